@@ -1,0 +1,20 @@
+using System;
+using System.Globalization;
+using Android.Graphics.Drawables;
+using DeltaMaster.Android.UI.Utils;
+using MvvmCross.Converters;
+using MvvmCross.Platforms.Android.Binding.Converters;
+
+namespace DeltaMaster.Android.UI.Dashboard.Converters.Applications
+{
+    public class IndicatorBackgroundConverter : MvxValueConverter<Pelmerel.Mobile.DeltaMaster.Core.Model.Indicator, ColorDrawable>
+    {
+        /// <summary>
+        /// A null indicator gives the Neutral background instead of throwing.
+        /// </summary>
+        protected override ColorDrawable Convert(Pelmerel.Mobile.DeltaMaster.Core.Model.Indicator indicator, Type targetType, object parameter, CultureInfo culture)
+        {
+            return new ColorDrawable(AndroidUtils.GetBackgroundColor(ConverterHelper.GetIndicatorValueClass(indicator)));
+        }
+    }
+}

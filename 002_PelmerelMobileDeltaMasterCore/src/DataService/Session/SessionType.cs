@@ -1,0 +1,11 @@
+namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Session
+{
+    /// <summary>
+    /// Distinguishes ordinary sessions from export sessions.
+    /// </summary>
+    public enum SessionType
+    {
+        Common,
+        Export
+    }
+}

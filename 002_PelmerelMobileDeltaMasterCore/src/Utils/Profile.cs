@@ -1,0 +1,12 @@
+namespace Pelmerel.Mobile.DeltaMaster.Core.Utils
+{
+    /// <summary>
+    /// Build distribution profile.
+    /// </summary>
+    public enum Profile
+    {
+        Development,
+        AdHocDistribution,
+        AppStoreDistribution
+    }
+}

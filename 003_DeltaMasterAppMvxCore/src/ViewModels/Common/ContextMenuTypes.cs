@@ -1,0 +1,3 @@
+namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
+{
+}
