@@ -20,9 +20,9 @@ namespace DeltaMaster.Android.CoreServices
         { }
 
         /// <summary>
-        /// Returns UnsupportedCertificateType when the file cannot be read or its content type is
-        /// unknown, ErrorLoadingCertificateFromDecodedData when the password or data fail to load,
-        /// and sets thumbprint only on Success.
+        /// Returns InvalidFormat when the file cannot be read or its content type is
+        /// unknown, InvalidPassword when the password or data fail to load,
+        /// and sets thumbprint only on Ok.
         /// </summary>
         public override CertificateDecodingResult TryAddCertificate(string filename, string password,
             out string thumbprint)
@@ -41,13 +41,13 @@ namespace DeltaMaster.Android.CoreServices
                 if (contentType == X509ContentType.Unknown)
                 {
                     thumbprint = null;
-                    return CertificateDecodingResult.UnsupportedCertificateType;
+                    return CertificateDecodingResult.InvalidFormat;
                 }
             }
             catch (Exception)
             {
                 thumbprint = null;
-                return CertificateDecodingResult.UnsupportedCertificateType;
+                return CertificateDecodingResult.InvalidFormat;
             }
 
             try
@@ -56,7 +56,7 @@ namespace DeltaMaster.Android.CoreServices
                 if (!IsConvertableToSecIdentity(cert))
                 {
                     thumbprint = null;
-                    return CertificateDecodingResult.CouldNotLoadSecIdentitiy;
+                    return CertificateDecodingResult.InvalidFormatOnPlatform;
                 }
                 // Falls back to the full subject as display name when it carries no CN clause.
                 AddCertificate(cert.Thumbprint, base64EncodedCert, password,
@@ -66,9 +66,9 @@ namespace DeltaMaster.Android.CoreServices
             catch (Exception)
             {
                 thumbprint = null;
-                return CertificateDecodingResult.ErrorLoadingCertificateFromDecodedData;
+                return CertificateDecodingResult.InvalidPassword;
             }
-            return CertificateDecodingResult.Success;
+            return CertificateDecodingResult.Ok;
         }
 
         /// <summary>

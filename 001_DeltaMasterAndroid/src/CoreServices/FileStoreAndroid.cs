@@ -26,7 +26,7 @@ namespace DeltaMaster.Android.CoreServices
         private readonly ILogger _logger = MvvmCross.Mvx.IoCProvider.GetSingleton<ILoggerFactory>()
             .CreateLogger<FileStoreAndroid>();
         /// <summary>
-        /// Only LocalApplicationData and LogData are mapped; any other FolderType throws in
+        /// Only Personal, LogData and InternetCache are mapped; any other FolderType throws in
         /// GetFullPath.
         /// </summary>
         private readonly Dictionary<FolderType, string> _folderMappings = new();
@@ -38,8 +38,9 @@ namespace DeltaMaster.Android.CoreServices
         
         private void InitializeMappings()
         {
-            _folderMappings[FolderType.LocalApplicationData] = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            _folderMappings[FolderType.Personal] = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             _folderMappings[FolderType.LogData] = LoggingPath;
+            _folderMappings[FolderType.InternetCache] = System.IO.Path.Combine(_basePath, "cache");
         }
         
         /// <summary>

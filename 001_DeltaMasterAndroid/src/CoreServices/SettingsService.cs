@@ -247,7 +247,7 @@ namespace DeltaMaster.Android.CoreServices
 
             // Matches the names written by ProvideDBFiles, including any -wal or -shm companions
             // via the trailing wildcard.
-            var files = FileStore.GetFiles(FileStore.GetFullPath(FolderType.Temp, ""), "LocalStorage-*.db*");
+            var files = FileStore.GetFiles(FileStore.GetFullPath(FolderType.InternetCache, ""), "LocalStorage-*.db*");
             foreach (var file in files)
             {
                 FileStore.TryDeleteFile(file);
@@ -289,7 +289,7 @@ namespace DeltaMaster.Android.CoreServices
             // LocalStorage-2024-01-31-13-05-09.db; two exports in one second share a name.
             suffix = suffix ?? $"{DateTime.Now:yyyy-MM-dd-HH-mm-ss}";
 
-            LocalStorage.ProvideDBFiles(FileStore.GetFullPath(FolderType.Temp, $"LocalStorage-{suffix}.db"));
+            LocalStorage.ProvideDBFiles(FileStore.GetFullPath(FolderType.InternetCache, $"LocalStorage-{suffix}.db"));
         }
     }
 }

@@ -132,7 +132,7 @@ namespace DeltaMaster.Android.DataService
         {
             try
             {
-                RequestResult res = RequestResult.OK;
+                RequestResult res = RequestResult.Ok;
                 await CheckPrerequisites(checkApi);
                 using (new NetworkActivityScope())
                 {
@@ -142,9 +142,9 @@ namespace DeltaMaster.Android.DataService
                             var hasDatabaseLoginError = r != null && HasDatabaseLoginError(r.Headers);
                             if (hasDatabaseLoginError)
                             {
-                                res=RequestResult.DatabaseLoginError;
+                                res=RequestResult.DatabaseCredentialsRequired;
                             }
-                            if (res==RequestResult.OK && expectResponseContent && r?.Content.ReadAsStringAsync().Result.Length == 0)
+                            if (res==RequestResult.Ok && expectResponseContent && r?.Content.ReadAsStringAsync().Result.Length == 0)
                             {
                                 throw new System.ApplicationException("Web request failed, content is empty");
                             }
@@ -279,8 +279,8 @@ namespace DeltaMaster.Android.DataService
                     {
                         if (response != null && HasDatabaseLoginError(response.Headers))
                         {
-                            Logger.Log(LogLevel.Debug, LogScopes.WebService, $@"Response of {url} with result {RequestResult.DatabaseLoginError}");
-                            return new Tuple<RequestResult, ExportDocument>(RequestResult.DatabaseLoginError, null);
+                            Logger.Log(LogLevel.Debug, LogScopes.WebService, $@"Response of {url} with result {RequestResult.DatabaseCredentialsRequired}");
+                            return new Tuple<RequestResult, ExportDocument>(RequestResult.DatabaseCredentialsRequired, null);
                         }
 
                         if (response?.Content.Headers.ContentLength == 0)
@@ -303,7 +303,7 @@ namespace DeltaMaster.Android.DataService
                         };
 
                         return
-                            new Tuple<RequestResult, ExportDocument>(RequestResult.OK,
+                            new Tuple<RequestResult, ExportDocument>(RequestResult.Ok,
                                                                      exportDocument);
                     }
                 }
@@ -381,7 +381,7 @@ namespace DeltaMaster.Android.DataService
                         var response = await GenericAjaxCallImpl(url, httpMethod, postData);
                         if (response != null && HasDatabaseLoginError(response.Headers))
                         {
-                            Logger.Log(LogLevel.Debug, LogScopes.WebService, $@"Response of {relativeUrl} with result {RequestResult.DatabaseLoginError}");
+                            Logger.Log(LogLevel.Debug, LogScopes.WebService, $@"Response of {relativeUrl} with result {RequestResult.DatabaseCredentialsRequired}");
                         }
                         Logger.Log(LogLevel.Debug, LogScopes.WebService, "Call returned " + relativeUrl);
 
@@ -493,7 +493,7 @@ namespace DeltaMaster.Android.DataService
 
             if (handler != null &&
                 (authenticationMode == AuthenticationMode.Anonymous ||
-                 authenticationMode == AuthenticationMode.WindowsNT))
+                 authenticationMode == AuthenticationMode.Standard))
             {
                 handler.Credentials = Credential.ToNetworkCredential();
             }

@@ -72,7 +72,7 @@ namespace DeltaMaster.Android.Test
             ReportDetailsMode = ReportDetailsMode.Single;
         }
 
-        public async Task<IBundle> GetObjectBundleByIDAsync(ID id, CachePolicy cachePolicy = CachePolicy.AllowCachedData, DataServiceMode targetMode = DataServiceMode.Automatic)
+        public async Task<IBundle> GetObjectBundleByIDAsync(ID id, CachePolicy cachePolicy = CachePolicy.CachedAndRemote, DataServiceMode targetMode = DataServiceMode.Online)
         {
             if (ThrottleSpeed)
             {

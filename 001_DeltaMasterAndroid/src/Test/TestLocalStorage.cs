@@ -45,14 +45,14 @@ namespace DeltaMaster.Android.Test
         }
 
         /// <summary>
-        /// Reports every object as native, whatever is passed in.
+        /// Reports every object as RemoteOnly, whatever is passed in.
         /// </summary>
         public Availibility GetObjectAvailibility(IStorable @object)
         {
-            return Availibility.Native;
+            return Availibility.RemoteOnly;
         }
 
-        public Task<IBundle> GetObjectBundleByIDAsync(ID id, CachePolicy cachePolicy = CachePolicy.AllowCachedData, DataServiceMode targetMode = DataServiceMode.Automatic)
+        public Task<IBundle> GetObjectBundleByIDAsync(ID id, CachePolicy cachePolicy = CachePolicy.CachedAndRemote, DataServiceMode targetMode = DataServiceMode.Online)
         {
             throw new NotImplementedException();
         }

@@ -8,7 +8,8 @@ using Pelmerel.Mobile.DeltaMaster.Core.Diagnostics;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
 using Pelmerel.Mobile.DeltaMaster.Core.Model;
 using Pelmerel.Mobile.DeltaMaster.Core.Report;
-using Pelmerel.Mobile.DeltaMaster.Core.Utils.ServicesCore;
+using Pelmerel.Mobile.DeltaMaster.Core.Utils;
+using LogScopes = Pelmerel.Mobile.DeltaMaster.Core.Diagnostics.LogScopes;
 using Pelmerel.Mobile.DeltaMaster.Core.Common.Threading;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Application;
 using Pelmerel.Mobile.DeltaMaster.Core.Pgk.Extensions;
@@ -199,7 +200,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
 
         /// <summary>
         /// Item1 is true only when the user cancelled the dialog or a cancellation for this app id
-        /// is still recent; Item2 is then default. Results other than Success and
+        /// is still recent; Item2 is then default. Results other than Ok and
         /// DatabaseCredentialsRequired are retried with no limit.
         /// </summary>
         internal async Task<Tuple<bool, T>> MakeRequestWithCredentialRetryAsync<T>(
@@ -216,7 +217,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                 {
                     var tuple = await executeRequestFunc();
 
-                    if (tuple.Item1 == RequestResult.Success)
+                    if (tuple.Item1 == RequestResult.Ok)
                     {
                         return new Tuple<bool, T>(false, tuple.Item2);
                     }
@@ -417,7 +418,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             }
 
             _mode = value;
-            Settings.CurrentDataServiceMode = _mode;
+            ServicesCore.Settings.CurrentDataServiceMode = _mode;
             _logger.LogInformation("Switching to " + _mode.ToString().ToLower() + " mode");
             if (_mode == DataServiceMode.Offline)
             {
@@ -442,7 +443,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             // entry (cache turned off) is skipped by Flatten.
             var stack = new IEnumerable<IChainableDataService>[]
             {
-                Settings.MemoryCacheEnabled ? AddLogger(MemoryCache = new MemoryCache(false)) : null,
+                ServicesCore.Settings.MemoryCacheEnabled ? AddLogger(MemoryCache = new MemoryCache(false)) : null,
                 AddLogger(_testDataService ?? WebService, LogScopes.WebService)
             };
             return ChainServices(Flatten(stack));
@@ -452,7 +453,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
         {
             var stack = new IEnumerable<IChainableDataService>[]
             {
-                Settings.MemoryCacheEnabled ? AddLogger(MemoryCache = new MemoryCache(true)) : null,
+                ServicesCore.Settings.MemoryCacheEnabled ? AddLogger(MemoryCache = new MemoryCache(true)) : null,
                 AddLogger(LocalStorage),
                 AddLogger(new NullDataService(_loggerFactory))
             };

@@ -1236,7 +1236,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             }
             // This is super ugly, but define an anonymous type, so that NewtonSoft will serialize it to the JSON format that ASP.NET expects, e.g.
             // [{"DimensionID":360,"HierarchyID":9310,"Elements":[{"ID":"55:1094724:1094724","Level":0},{"ID":"55:1094713:","Level":1},{"ID":"55:1094706:","Level":2},{"ID":"55:1094719:","Level":2}]}]
-            return JsonConvert.SerializeObject(elementSelections.Select(es => new { es.Hierarchy.Dimension.ID, es.Hierarchy.ID, Elements = es.SortedElements.Select(e => new { e.ID, Level = e.Level.Index }).ToArray() }).Where(es => es.Elements.Any()).ToList());
+            return JsonConvert.SerializeObject(elementSelections.Select(es => new { DimensionID = es.Hierarchy.Dimension.ID, HierarchyID = es.Hierarchy.ID, Elements = es.SortedElements.Select(e => new { e.ID, Level = e.Level.Index }).ToArray() }).Where(es => es.Elements.Any()).ToList());
         }
 
         public async Task<HttpResponseMessage> GenericAjaxCallBase(string relativeUrl, string httpMethod, byte[] postData, NameValueCollectionCore arguments)
@@ -1271,7 +1271,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                 throw new NoHostException();
             }
 
-            if (authenticationMode == AuthenticationMode.BasicAuthentication || authenticationMode == AuthenticationMode.TwoFactor)
+            if (authenticationMode == AuthenticationMode.Standard || authenticationMode == AuthenticationMode.TwoFactor)
             {
                 // Both the user name and the password must be non-empty in the modes that send
                 // basic credentials. TwoFactor requires a certificate as well.
@@ -1424,13 +1424,13 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             // this client.
             if (clientApiVersion < MinSupportedServiceVersion)
             {
-                throw new ApiIncompatibleException(ApiIncompatibleException.Direction.ServerToOld);
+                throw new ApiIncompatibleException(ApiIncompatibleException.Direction.Downwards);
             }
 
             // Any server major version above 4 is treated as newer than this client understands.
             if (clientApiVersion.Major > 4)
             {
-                throw new ApiIncompatibleException(ApiIncompatibleException.Direction.ClientToOld);
+                throw new ApiIncompatibleException(ApiIncompatibleException.Direction.Upwards);
             }
 
             // Features are replaced only after both checks pass; until then they stay at the 1.0

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Pelmerel.Mobile.DeltaMaster.Helper;
 
 namespace Pelmerel.Mobile.DeltaMaster.Core.Model
 {

@@ -77,6 +77,8 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Utils
         public static string CancelDownload => StringManager.GetString(nameof(CancelDownload));
         public static string UpdateLocally => StringManager.GetString(nameof(UpdateLocally));
         public static string RemoveLocally => StringManager.GetString(nameof(RemoveLocally));
+        public static string RemovingClientApplicationTitle => StringManager.GetString(nameof(RemovingClientApplicationTitle));
+        public static string RemovingClientApplicationMessage => StringManager.GetString(nameof(RemovingClientApplicationMessage));
         public static string ProvideOfflineStorage => StringManager.GetString(nameof(ProvideOfflineStorage));
         public static string ClearOfflineStorage => StringManager.GetString(nameof(ClearOfflineStorage));
         public static string GoOffline => StringManager.GetString(nameof(GoOffline));
@@ -395,6 +397,8 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Utils
             StringManager.AddString(nameof(CancelDownload), "Herunterladen abbrechen", "Cancel Download");
             StringManager.AddString(nameof(UpdateLocally), "Aktualisieren", "Update");
             StringManager.AddString(nameof(RemoveLocally), "Löschen", "Remove");
+            StringManager.AddString(nameof(RemovingClientApplicationTitle), "Offline-Kopie löschen", "Remove offline copy");
+            StringManager.AddString(nameof(RemovingClientApplicationMessage), "Soll das Objekt wirklich vom Gerät gelöscht werden?", "Do you really want to remove the object from this device?");
             StringManager.AddString(nameof(ProvideOfflineStorage), "Daten bereitstellen", "Provide Data");
             StringManager.AddString(nameof(ClearOfflineStorage), "Daten löschen", "Clear Data");
             StringManager.AddString(nameof(GoOffline), "Offline gehen", "Go offline");

@@ -17,7 +17,7 @@ namespace DeltaMasterApp.Mvx.Core.Services
 		public DiagnosticService(IFileStore fileStore)
 		{
 			_fileStore = fileStore;
-			_logFile = fileStore.GetFullPath(FolderType.Data, "Log.txt");
+			_logFile = fileStore.GetFullPath(FolderType.LogData, "Log.txt");
 			LogScopes = new Pelmerel.Mobile.Commons.Core.Logging.LogScopes();
 			LogScopes.AddRange(Pelmerel.Mobile.DeltaMaster.Core.Diagnostics.LogScopes.GetScopes());
 		}

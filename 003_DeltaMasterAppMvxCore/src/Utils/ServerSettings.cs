@@ -73,7 +73,7 @@ namespace DeltaMasterApp.Mvx.Core.Utils
 				UserName = string.Empty,
 				Password = string.Empty,
 				Id = -1,
-				AuthenticationMode = AuthenticationMode.Relative,
+				AuthenticationMode = AuthenticationMode.Standard,
 				ClientCertificateThumbprint = string.Empty,
 				AccessToken = string.Empty,
 				RefreshToken = string.Empty

@@ -240,8 +240,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels
                                                                                               Strings.Yes, Strings.No);
 
                                        // Strings.Yes is the positive button, and it is reported as
-                                       // DialogResult.Ok.
-                                       if (dialogResult == DialogResult.Ok)
+                                       // DialogResult.Positive.
+                                       if (dialogResult == DialogResult.Positive)
                                        {
                                            GoOffline(true);
                                        }

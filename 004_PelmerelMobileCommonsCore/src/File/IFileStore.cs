@@ -45,6 +45,7 @@ namespace Pelmerel.Mobile.Commons.Core.File
     /// </summary>
     public enum FolderType {
         InternetCache,
-        Personal
+        Personal,
+        LogData
     }
 }

@@ -55,7 +55,7 @@ namespace DeltaMaster.Android.UI.Common
             {
                 // SetResult throws if the source has already been completed, so each alert needs a
                 // fresh source.
-                dialogService.AlertTaskCompletionSource.SetResult(DialogResult.OK);
+                dialogService.AlertTaskCompletionSource.SetResult(DialogResult.Positive);
             });
 
             // A null or empty negative label leaves the dialog with only one button.
@@ -63,7 +63,7 @@ namespace DeltaMaster.Android.UI.Common
             {
                 adb.SetNegativeButton(negBtn, (s, args) =>
                 {
-                    dialogService.AlertTaskCompletionSource.SetResult(DialogResult.Cancel);
+                    dialogService.AlertTaskCompletionSource.SetResult(DialogResult.Negative);
                 });
             }
 

@@ -87,7 +87,7 @@ namespace DeltaMaster.Android.UI.Common
                 }
                 // SetResult throws if the source is already completed, so each prompt needs a new
                 // source.
-                dialogService.CodeLockTaskCompletionSource.SetResult(new CodeLockDialogResult { Result = DialogResult.OK, Password = etPassword.Text });
+                dialogService.CodeLockTaskCompletionSource.SetResult(new CodeLockDialogResult { Result = DialogResult.Positive, Password = etPassword.Text });
             });
 
             // Without a negative label the prompt cannot be cancelled from a button.
@@ -103,7 +103,7 @@ namespace DeltaMaster.Android.UI.Common
                         });
                     }
                     // Cancel leaves Password unset.
-                    dialogService.CodeLockTaskCompletionSource.SetResult(new CodeLockDialogResult { Result = DialogResult.Cancel}); 
+                    dialogService.CodeLockTaskCompletionSource.SetResult(new CodeLockDialogResult { Result = DialogResult.Negative}); 
                 });
             }
 

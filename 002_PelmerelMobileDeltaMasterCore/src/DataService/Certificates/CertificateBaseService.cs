@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Pelmerel.Mobile.Commons.Core.File;
 using Pelmerel.Mobile.Commons.Core.Security;
 using Microsoft.Extensions.Logging;
-using Xamarin.Auth;
 
 namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Certificates
 {
@@ -36,7 +35,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Certificates
             _keyStore = keyStore;
             _logger = loggerFactory.CreateLogger<CertificateBaseService>();
 
-            _filepath = _fileStore.GetFullPath(FolderType.AppData, "CertificatesStorage.xml");
+            _filepath = _fileStore.GetFullPath(FolderType.Personal, "CertificatesStorage.xml");
             if (string.IsNullOrWhiteSpace(_filepath))
                 throw new ArgumentException(nameof(_filepath));
             if (keyStore == null)

@@ -249,7 +249,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage
 
         private string DBFile()
         {
-            return _fileStore.GetFullPath(FolderType.LibraryFolder, "LocalStorage.sqlite");
+            return _fileStore.GetFullPath(FolderType.Personal, "LocalStorage.sqlite");
         }
 
         private string DBWalFile()

@@ -9,5 +9,12 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage
         /// exception.
         /// </summary>
         public DownloadException(Exception innerException) : base("Download failed", innerException) { }
+
+        public string Title { get; set; }
+
+        /// <summary>
+        /// The object whose download failed, so that it can be tried again.
+        /// </summary>
+        public IStorable StorableItem { get; set; }
     }
 }

@@ -129,7 +129,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage
                 // Cancellation is swallowed above and ends quietly. Every other exception,
                 // including one thrown by a Changed handler, reaches the caller as
                 // DownloadException.
-                throw new DownloadException(e);
+                throw new DownloadException(e) { Title = Utils.Strings.DownloadFailedTitle, StorableItem = @object };
             }
         }
 
@@ -549,7 +549,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage
             StringWriter writer = new StringWriter();
             Serialization.Serialization.GetSerializer(id.ObjectType).Serialize(value, writer);
 
-            _db.StoreObjectBundle(new DataService.LocalStorage.Dtos.ObjectBundle()
+            _db.StoreObjectBundle(new Dtos.ObjectBundle()
             {
                 ID = id,
                 Serialization = writer.GetStringBuilder().ToString(),

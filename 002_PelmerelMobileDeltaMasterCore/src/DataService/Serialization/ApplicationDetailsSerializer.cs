@@ -58,7 +58,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization
                     var relativeReportID = GetIntAttribute(childElement, "id");
                     // "has-weather" and "show-in-folder" count as false when missing; "index" and
                     // "is-pre-calculated" must be present or parsing throws.
-                    parentFolder.Children.Add(new Report(GetStringAttribute(childElement, "kpi-name"), GetStringAttribute(childElement, "kpi-value"), GetStringAttribute(childElement, "kpi-filter"))
+                    parentFolder.Children.Add(new Model.Report.Report(GetStringAttribute(childElement, "kpi-name"), GetStringAttribute(childElement, "kpi-value"), GetStringAttribute(childElement, "kpi-filter"))
                     {
                         BasicID = new ReportID(applicationID ?? GetIntAttribute(childElement, "application-id"), relativeReportID),
                         Title = GetStringAttribute(childElement, "title"),
@@ -121,7 +121,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization
 
             foreach (var child in parentFolder.Children)
             {
-                if (child is Report report)
+                if (child is Model.Report.Report report)
                 {
                     // The element is attached before its attributes are set, so an exception
                     // partway leaves a half-filled element in the tree.

@@ -164,7 +164,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization
                                   ? (SelectionMode?)null
                                   : (xmlHierarchy.Attribute("selection-mode").Value == "single"
                                         ? SelectionMode.Single
-                                        : SelectionMode.Multiple)
+                                        : SelectionMode.Multi)
             };
 
             // Level Index is the position in document order, so the first level element gets 0,

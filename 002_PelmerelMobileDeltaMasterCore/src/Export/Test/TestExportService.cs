@@ -30,7 +30,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Export.Test
 			await Task.Delay(2000);
 			if (ThrowException)
 			{
-				throw new AuthenticationFailedException();
+				throw new AuthenticationFailedException(null);
 			}
 
 			return new ExportDocument

@@ -559,7 +559,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
 
             // load document in new tab or dialog
             DocumentType = message.DocumentType;
-            // ProvisioningType comes from the menu action, Document for export or Print for print.
+            // ProvisioningType comes from the menu action, Export for export or Print for print.
             // DocumentType comes from the export screen.
             _contextMenuHelper.LoadDocument(ExportItem, DocumentType, ProvisioningType, this);
         }
@@ -572,7 +572,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             switch (message.ActionType)
             {
                 case ContextMenuActionType.Export:
-                    ProvisioningType = ProvisioningType.Document;
+                    ProvisioningType = ProvisioningType.Export;
                     OpenExportMenu();
                     break;
                 case ContextMenuActionType.Print:
@@ -782,7 +782,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             if (linkedReportId == CurrentReport.Report.BasicID.RelativeReportID)
             {
                 var fullScaled = await _appToWebViewConnectorService.IsReportScaled();
-                SetReportScaling(fullScaled ? ReportScaling.Full : ReportScaling.Detail);
+                SetReportScaling(fullScaled ? ReportScaling.Overview : ReportScaling.Detail);
             }
             else
             {
@@ -996,13 +996,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
 
         public void ChangeReportScaling()
         {
-            if (CurrentReport.Scaling == ReportScaling.Full)
+            if (CurrentReport.Scaling == ReportScaling.Overview)
             {
                 CurrentReport.Scaling = ReportScaling.Detail;
             }
             else
             {
-                CurrentReport.Scaling = ReportScaling.Full;
+                CurrentReport.Scaling = ReportScaling.Overview;
             }
             UpdateReportScaling();
         }
@@ -1015,11 +1015,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         {
             if (CurrentReport == null) { return; }
 
-            if (CurrentReport.Scaling != ReportScaling.Full)
+            if (CurrentReport.Scaling != ReportScaling.Overview)
             {
                 if (CurrentReport.FullReportSupported == true)
                 {
-                    SetReportScaling(ReportScaling.Full);
+                    SetReportScaling(ReportScaling.Overview);
                 }
             }
         }
@@ -1314,7 +1314,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         /// </summary>
         public async Task UpdateExpiredReportTree()
         {
-            var mode = DataServiceMode.OnlineOnly;
+            var mode = DataServiceMode.Online;
             await _webService.OpenSession(mode);
             await _webService.SelectApplication(_applicationId, mode);
 
@@ -1329,10 +1329,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
 
             // Invalidating the cached application reportTree and updating it. 
             var applicationId = new ID(new ApplicationID(_applicationId), ObjectType.Application);
-            // The tree is dropped from memory and refetched with WriteAlways, so the new server
+            // The tree is dropped from memory and refetched with CachedAndRemote, so the new server
             // state replaces the cached one.
             DataService.MemoryCache?.Invalidate(applicationId);
-            var details = (ApplicationDetails)await DataService.GetObjectBundleByIDAsync(applicationId, CachePolicy.WriteAlways, mode);
+            var details = (ApplicationDetails)await DataService.GetObjectBundleByIDAsync(applicationId, CachePolicy.CachedAndRemote, mode);
             var newReportTreeItems = ((ReportTreeItem)details.ReportRoot).GetDescendantReportItems(false).ToList();
 
 

@@ -197,7 +197,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
                 await _viewLoader.SelectReportAsync((ReportID)Report.ID.BasicID);
 
                 // Each initialisation starts in fitted mode.
-                Scaling = ReportScaling.FitDefault;
+                Scaling = ReportScaling.Overview;
                 await LoadAsync(_cancellationTokenSource.Token);
 
                 if (wasReportDetailsSet)
@@ -429,7 +429,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             {
                 // Fitted mode turns off user interaction for the whole-report view; any other mode
                 // turns it on for scrolling.
-                if (Scaling == ReportScaling.FitDefault)
+                if (Scaling == ReportScaling.Overview)
                 {
                     _appToWebViewConnectorService.SetWebViewUserInteractionEnabled(false);
                     await _appToWebViewConnectorService.ShowFullReport();

@@ -44,13 +44,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
             return new AlertCommand[]
             {
                 new AlertCommand { Title = Strings.Download, ActionType = ContextMenuActionType.Download, CanExecute =
-                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.Downloadable && _dataService.IsOnline},
+                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.RemoteOnly && _dataService.IsOnline},
                 new AlertCommand { Title = Strings.UpdateLocally, ActionType = ContextMenuActionType.UpdateLocally, CanExecute =
-                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.Updatetable && _dataService.IsOnline},
+                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.Local && _dataService.IsOnline},
                 new AlertCommand { Title = Strings.CancelDownload, ActionType = ContextMenuActionType.CancelDownload, CanExecute =
-                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.Cancelable},
+                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.Downloading},
                 new AlertCommand { Title = Strings.RemoveLocally, ActionType = ContextMenuActionType.RemoveLocally, CanExecute =
-                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.Updatetable}
+                        _localStorage.GetObjectAvailibility(storeItem) == Availibility.Local}
             };
         }
 
@@ -75,10 +75,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
             }
             catch (DownloadException e)
             {
-                // Button2 is "Yes". Confirming retries the item named in the exception with update
+                // Negative is "Yes". Confirming retries the item named in the exception with update
                 // forced to true. Each further DownloadException asks again, so retries last as
                 // long as the user keeps confirming.
-                if (await _dialogService.ShowDialogAsync(e.Title, e.Message, Strings.No, Strings.Yes) == DialogResult.Button2)
+                if (await _dialogService.ShowDialogAsync(e.Title, e.Message, Strings.No, Strings.Yes) == DialogResult.Negative)
                 {
                     Download(e.StorableItem, application, true);
                 }
@@ -87,9 +87,9 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
 
         public async void RemoveObject(IStorable @object)
         {
-            // Button1 is "OK", so removal happens only after explicit confirmation.
+            // Positive is "OK", so removal happens only after explicit confirmation.
             if (await _dialogService.ShowDialogAsync(Strings.RemovingClientApplicationTitle, Strings.RemovingClientApplicationMessage, Strings.OK,
-                                                     Strings.Cancel) == DialogResult.Button1)
+                                                     Strings.Cancel) == DialogResult.Positive)
             {
                 await _localStorage.RemoveObjectAsync(@object);
             }
@@ -103,11 +103,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
         {
             try
             {
-                // Server provisioning always exports as PDF, whatever type was requested. The
+                // Print provisioning always exports as PDF, whatever type was requested. The
                 // message reports the type actually used.
-                var exportDocumentType = provisioningType == ProvisioningType.Server ? DocumentType.Pdf : documentType;
+                var exportDocumentType = provisioningType == ProvisioningType.Print ? DocumentType.Pdf : documentType;
                 var document = await exportItem.Export(exportDocumentType);
-                var path = document.SaveLocal(FolderType.Document);
+                var path = document.SaveLocal(FolderType.Personal);
                 _messenger.Publish(new DocumentDoneMessage(sender, path, document.FileName, exportDocumentType));
             }
             catch (Exception e)

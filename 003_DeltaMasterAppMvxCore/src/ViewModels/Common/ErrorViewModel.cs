@@ -220,13 +220,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
             if (exception is AuthenticationFailedException)
             {
                 // The mode is read from the exception's Data dictionary; a missing entry counts as
-                // NotSet and gets the standard message, while a value of another type makes the
+                // Standard and gets the standard message, while a value of another type makes the
                 // cast throw.
                 var authMode = exception.Data.Contains("authenticationMode")
                     ? (Pelmerel.Mobile.DeltaMaster.Core.Settings.AuthenticationMode)exception.Data["authenticationMode"]
-                    : Pelmerel.Mobile.DeltaMaster.Core.Settings.AuthenticationMode.NotSet;
+                    : Pelmerel.Mobile.DeltaMaster.Core.Settings.AuthenticationMode.Standard;
 
-                if (authMode == Pelmerel.Mobile.DeltaMaster.Core.Settings.AuthenticationMode.NonStandard)
+                if (authMode != Pelmerel.Mobile.DeltaMaster.Core.Settings.AuthenticationMode.Standard)
                 {
                     return new ErrorViewModel(Strings.AuthenticationFailedTitle,
                         Strings.AuthenticationNonStandardFailedMessage);
@@ -259,7 +259,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
             if (exception is ApiIncompatibleException)
             {
                 return new ErrorViewModel(Strings.IncompatibleTitle,
-                    ((ApiIncompatibleException)exception).AppIncompatibilityDirection == ApiIncompatibleException.Direction.Downward
+                    ((ApiIncompatibleException)exception).AppIncompatibilityDirection == ApiIncompatibleException.Direction.Downwards
                         ? Strings.AppDownwardIncompatibleMessage
                         : Strings.AppUpwardIncompatibleMessage);
             }

@@ -131,12 +131,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 case ContextMenuActionType.Export:
                     // Export and Print both open the format picker; the provisioning type must be
                     // set first because ShowExportViewModel passes it on.
-                    ProvisioningType = ProvisioningType.Default;
+                    ProvisioningType = ProvisioningType.Export;
                     ShowExportViewModel();
                     break;
 
                 case ContextMenuActionType.Print:
-                    ProvisioningType = ProvisioningType.ForPrinting;
+                    ProvisioningType = ProvisioningType.Print;
                     ShowExportViewModel();
                     break;
 

@@ -201,9 +201,9 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
 
         private void HandleClearStorage(StorageOperationState state)
         {
-            if (state == StorageOperationState.Cleared)
+            if (state == StorageOperationState.RemovedAll)
             {
-                // Assumes Initialize has already assigned DashboardViewModels. A Cleared event
+                // Assumes Initialize has already assigned DashboardViewModels. A RemovedAll event
                 // before that would enumerate null.
                 foreach (var dashboardBaseViewModel in DashboardViewModels)
                 {

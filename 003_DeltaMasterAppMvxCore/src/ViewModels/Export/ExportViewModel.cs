@@ -165,7 +165,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
                     DocumentShareText = Strings.Print;
                     DocumentLoadVisible = true;
                     ActionButtonText = Strings.Print;
-                    DoExport(DocumentType.PDF);
+                    DoExport(DocumentType.Pdf);
                     break;
             }
 
@@ -189,7 +189,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
         {
             get
             {
-                _pdfCommand = _pdfCommand ?? new MvxCommand(() => DoExport(DocumentType.PDF));
+                _pdfCommand = _pdfCommand ?? new MvxCommand(() => DoExport(DocumentType.Pdf));
                 return _pdfCommand;
             }
         }
@@ -200,7 +200,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
         {
             get
             {
-                _wordCommand = _wordCommand ?? new MvxCommand(() => DoExport(DocumentType.DOCX));
+                _wordCommand = _wordCommand ?? new MvxCommand(() => DoExport(DocumentType.Word));
                 return _wordCommand;
             }
         }
@@ -211,7 +211,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
         {
             get
             {
-                _excelCommand = _excelCommand ?? new MvxCommand(() => DoExport(DocumentType.XLSX));
+                _excelCommand = _excelCommand ?? new MvxCommand(() => DoExport(DocumentType.Excel));
                 return _excelCommand;
             }
         }
@@ -222,7 +222,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
         {
             get
             {
-                _powerPointCommand = _powerPointCommand ?? new MvxCommand(() => DoExport(DocumentType.PPTX));
+                _powerPointCommand = _powerPointCommand ?? new MvxCommand(() => DoExport(DocumentType.PowerPoint));
                 return _powerPointCommand;
             }
         }

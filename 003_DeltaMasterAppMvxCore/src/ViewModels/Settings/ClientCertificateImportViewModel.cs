@@ -98,13 +98,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                 {
                     // Each failure keeps the file and leaves the screen open so the user can retry
                     // with another password.
-                    case CertificateDecodingResult.File:
+                    case CertificateDecodingResult.InvalidFormat:
                         await _dialogService.ShowDialogAsync(Strings.CertificateImportError, Strings.CertificateImportErrorFormat, Strings.OK);
                         break;
-                    case CertificateDecodingResult.Platform:
+                    case CertificateDecodingResult.InvalidFormatOnPlatform:
                         await _dialogService.ShowDialogAsync(Strings.CertificateImportError, Strings.CertificateImportErrorFormatOnPlatform, Strings.OK);
                         break;
-                    case CertificateDecodingResult.Password:
+                    case CertificateDecodingResult.InvalidPassword:
                         await _dialogService.ShowDialogAsync(Strings.CertificateImportError, Strings.CertificateImportErrorPassword, Strings.OK);
                         break;
                     // Any result other than the three failure cases counts as success, so a new

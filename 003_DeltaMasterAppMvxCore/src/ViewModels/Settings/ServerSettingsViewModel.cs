@@ -125,7 +125,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
 
         /// <summary>
         /// Turning encryption off cascades. Certificate checking goes off, which shows the caution
-        /// text. Any certificate-based login mode drops to UserCredentials, and the client
+        /// text. Any certificate-based login mode drops to Standard, and the client
         /// certificate is cleared. Turning it on changes nothing else besides re-enabling the check
         /// switch.
         /// </summary>
@@ -139,10 +139,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                 if (!value)
                 {
                     CheckServerCertificate = false;
-                    if ((AuthenticationMode == AuthenticationMode.ClientCertificate) ||
-                        (AuthenticationMode == AuthenticationMode.UserCredentialsAndClientCertificate))
+                    if ((AuthenticationMode == AuthenticationMode.Certificate) ||
+                        (AuthenticationMode == AuthenticationMode.TwoFactor))
                     {
-                        AuthenticationMode = AuthenticationMode.UserCredentials;
+                        AuthenticationMode = AuthenticationMode.Standard;
                     }
 
                     ClientCertificateThumbprint = null;
@@ -400,7 +400,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
         {
             var answer = await DialogService.ShowDialogAsync(
                 Strings.DeleteServer, Strings.DeleteServerConfirm, Strings.Yes, Strings.No);
-            if (answer == DialogResult.Ok)
+            if (answer == DialogResult.Positive)
             {
                 _settingsService.Delete(_id);
                 Close(true);
@@ -501,8 +501,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
             AuthenticationMode = result.Param;
             // Certificate-based modes need an encrypted connection, so it is switched on here.
             // Setting it to true does not clear the certificate or mode.
-            if ((AuthenticationMode == AuthenticationMode.ClientCertificate)
-                || (AuthenticationMode == AuthenticationMode.UserCredentialsAndClientCertificate))
+            if ((AuthenticationMode == AuthenticationMode.Certificate)
+                || (AuthenticationMode == AuthenticationMode.TwoFactor))
             {
                 SecureConnection = true;
             }
@@ -526,26 +526,26 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
         }
 
         /// <summary>
-        /// Shows the credential fields and the certificate row according to the mode. Windows and
+        /// Shows the credential fields and the certificate row according to the mode. SingleSignOn and
         /// anonymous login show neither.
         /// </summary>
         private void UpdateVisibilities()
         {
             switch (AuthenticationMode)
             {
-                case AuthenticationMode.UserCredentials:
+                case AuthenticationMode.Standard:
                     UserCredentialsVisible = true;
                     ClientCertificateVisible = false;
                     break;
-                case AuthenticationMode.ClientCertificate:
+                case AuthenticationMode.Certificate:
                     UserCredentialsVisible = false;
                     ClientCertificateVisible = true;
                     break;
-                case AuthenticationMode.UserCredentialsAndClientCertificate:
+                case AuthenticationMode.TwoFactor:
                     UserCredentialsVisible = true;
                     ClientCertificateVisible = true;
                     break;
-                case AuthenticationMode.WindowsAuthentication:
+                case AuthenticationMode.SingleSignOn:
                     UserCredentialsVisible = false;
                     ClientCertificateVisible = false;
                     break;

@@ -273,7 +273,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                             }
 
                             var result = lockDialogResult;
-                            if (result.Result != DialogResult.OK)
+                            if (result.Result != DialogResult.Positive)
                             {
                                 break;
                             }
@@ -315,7 +315,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                             }
 
                             var changePasswordDialogResult = lockDialogResult;
-                            if (changePasswordDialogResult.Result != DialogResult.OK)
+                            if (changePasswordDialogResult.Result != DialogResult.Positive)
                             {
                                 break;
                             }
@@ -392,7 +392,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                         Strings.OK, Strings.Cancel);
                 }
                 var result = lockDialogResult;
-                if (result.Result != DialogResult.OK)
+                if (result.Result != DialogResult.Positive)
                 {
                     break;
                 }
@@ -402,7 +402,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                 {
                     var repeatDialogResult = await DialogService.ShowCodeLockDialogAsync(caption, repeatText,
                         Strings.OK, Strings.Cancel);
-                    if (repeatDialogResult.Result != DialogResult.OK)
+                    if (repeatDialogResult.Result != DialogResult.Positive)
                     {
                         break;
                     }

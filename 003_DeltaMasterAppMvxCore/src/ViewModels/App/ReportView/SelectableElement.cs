@@ -47,7 +47,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
 
 		public bool CanAddToSelection => !IsSelected
 										 && Selection.Hierarchy.SelectionMode.HasValue
-										 && Selection.Hierarchy.SelectionMode.Value == SelectionMode.Explicite
+										 && Selection.Hierarchy.SelectionMode.Value == SelectionMode.Multi
 										 && (Element.Level.Enabled ?? false);
 
 		public void AddToSelection()
@@ -58,7 +58,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
 		public bool CanRemoveFromSelection
 			=> IsSelected
 			   && Selection.Hierarchy.SelectionMode ==
-			   SelectionMode.Explicite
+			   SelectionMode.Multi
 			   && Selection.Elements.Count() > 1;
 
 		public void RemoveFromSelection()
