@@ -11,6 +11,7 @@ using System.Reflection;
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
+using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Android.Views.InputMethods;

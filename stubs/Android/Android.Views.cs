@@ -15,7 +15,6 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
-using Android.Views.Animations;
 
 namespace Android.Views
 {
@@ -67,7 +66,7 @@ namespace Android.Views
         public bool Post(Action action) => true;
         public bool Post(Java.Lang.IRunnable action) => true;
         public bool PostDelayed(Action action, long delayMillis) => true;
-        public void StartAnimation(Animation animation) { }
+        public void StartAnimation(Animations.Animation animation) { }
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator();
         public void SetOnClickListener(IOnClickListener l) { }
         public void GetLocationOnScreen(int[] outLocation) { }
@@ -192,8 +191,11 @@ namespace Android.Views
 
             if ((id ?? element.Attribute(AndroidNs + "id")?.Value) is { } idValue)
                 view.Id = (ResourceIdMap.IdOf ?? throw new InvalidOperationException("Set Android.Runtime.ResourceIdMap.IdOf to read android:id."))(Reference(idValue));
-            if (element.Attribute(AndroidNs + "visibility")?.Value is "gone" or "invisible" and var visibility)
-                view.Visibility = visibility == "gone" ? ViewStates.Gone : ViewStates.Invisible;
+            switch (element.Attribute(AndroidNs + "visibility")?.Value)
+            {
+                case "gone": view.Visibility = ViewStates.Gone; break;
+                case "invisible": view.Visibility = ViewStates.Invisible; break;
+            }
             if (parent != null)
             {
                 var layoutParams = parent.GenerateDefaultLayoutParams();

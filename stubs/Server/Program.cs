@@ -15,7 +15,7 @@
 //
 // Endpoints (paths relative to http://127.0.0.1:PORT/; "//" in a path is read as "/"):
 //   Services/MobileService.asmx/<Method>  GetApiVersion, Ping, OpenSession, GetApplications, GetPortalText,
-//     SelectApplication, ResetSession, GetApplicationDetails, SelectReport, GetCurrentReportView,
+//     SelectApplication, GetApplicationDetails, SelectReport, GetCurrentReportView,
 //     GetCurrentView, GetInitialView, SetSelectionForReport, GetFolderView, SetSelectionForFolder,
 //     StartReportIndicatorsUpdate, GetReportIndicatorsUpdate, GetReportIndicators, GetHierarchy,
 //     GetChildElements, FindElements, StartGetApplicationIndicator, FinishGetApplicationIndicator,
@@ -98,7 +98,7 @@ namespace Server
             app.MapGet("/sso/.well-known/openid-configuration", (HttpContext ctx) =>
                 Results.Json(new { issuer = Authority(ctx), authorization_endpoint = Authority(ctx) + "/authorize", token_endpoint = Authority(ctx) + "/token" }));
             app.MapGet("/sso/authorize", Authorize);
-            app.MapPost("/sso/token", Token);
+            app.MapPost("/sso/token", (Delegate)Token);
             app.Map("/Services/MobileService.asmx/{method}", MobileService);
             app.MapGet("/Session.aspx", ReportPage);
             app.Map("/Handlers/ExportForMobile.ashx", Export);
@@ -109,16 +109,10 @@ namespace Server
             app.Run();
         }
 
-        #region Pipeline: paths, authentication, sessions, errors
-
         static async Task Pipeline(HttpContext ctx, Func<Task> next)
         {
-            var path = ctx.Request.Path.Value ?? "";
-            if (path.Contains("//"))
-            {
-                ctx.Request.Path = Regex.Replace(path, "/{2,}", "/");
-            }
-
+            // The app's MVC calls arrive as "//MVC/...".
+            ctx.Request.Path = Regex.Replace(ctx.Request.Path.Value ?? "", "/{2,}", "/");
             try
             {
                 if (!ctx.Request.Path.StartsWithSegments("/sso"))
@@ -127,16 +121,13 @@ namespace Server
                     {
                         return;
                     }
-
                     BindSession(ctx);
-
                     string forced = ctx.Request.Query["force-exc"];
                     if (!string.IsNullOrEmpty(forced))
                     {
                         throw new Fault(ToInt(forced), "Test exception", $"Error {forced} requested by force-exc.");
                     }
                 }
-
                 await next();
             }
             catch (Exception e) when (!ctx.Response.HasStarted)
@@ -235,24 +226,13 @@ namespace Server
             return new string(RandomNumberGenerator.GetBytes(length).Select(b => chars[b % chars.Length]).ToArray());
         }
 
-        #endregion
-
-        #region Single sign-on authority
-
         static IResult Authorize(HttpContext ctx)
         {
             var q = ctx.Request.Query;
-            string redirect = q["redirect_uri"];
-            string user = q["username"];
-
-            if (string.IsNullOrEmpty(redirect))
+            string redirect = q["redirect_uri"], user = q["username"], state = q["state"];
+            if (string.IsNullOrEmpty(redirect) || (user != null && !Data.Users.Any(u => u.Name == user && u.Password == q["password"])))
             {
-                return Results.BadRequest("redirect_uri is missing");
-            }
-
-            if (user != null && !Data.Users.Any(u => u.Name == user && u.Password == q["password"]))
-            {
-                return Results.Unauthorized();
+                return string.IsNullOrEmpty(redirect) ? Results.BadRequest("redirect_uri is missing") : Results.Unauthorized();
             }
 
             var code = NewId(32);
@@ -260,8 +240,6 @@ namespace Server
             {
                 Codes[code] = user ?? Data.Users[0].Name;
             }
-
-            string state = q["state"];
             return Results.Redirect(redirect + (redirect.Contains('?') ? "&" : "?") + "code=" + code + (state != null ? "&state=" + Uri.EscapeDataString(state) : ""));
         }
 
@@ -291,17 +269,12 @@ namespace Server
                     return Results.Json(new { error = "invalid_grant" }, statusCode: 400);
                 }
 
-                var access = NewId(32);
-                var refresh = NewId(32);
+                string access = NewId(32), refresh = NewId(32);
                 AccessTokens[access] = DateTime.UtcNow.AddSeconds(Opt.TokenSeconds);
                 RefreshTokens[refresh] = user;
                 return Results.Json(new { access_token = access, refresh_token = refresh, token_type = "Bearer", expires_in = Opt.TokenSeconds });
             }
         }
-
-        #endregion
-
-        #region Mobile service
 
         static async Task MobileService(HttpContext ctx, string method)
         {
@@ -326,202 +299,144 @@ namespace Server
 
         static object Mobile(HttpContext ctx, Session s, string method, string body)
         {
-            var now = DateTime.UtcNow;
+            App Application(string name = "applicationID") => AppOf(Q(ctx, name));
+            Item Report(App a, string name = "reportID") => ItemOf(a, Q(ctx, name), false);
+            Item Folder(App a) => ItemOf(a, Q(ctx, "folderID"), true);
 
             switch (method)
             {
                 case "getapiversion":
                     return new XElement(NS + "api-version", A("version", Data.ApiVersion));
-
                 case "ping":
                 case "opensession":
                     return "";
-
                 case "getapplications":
                     return new XElement(NS + "application-tree", Data.Groups.Select(g => new XElement(NS + "application-group", A("id", g.Id), A("title", g.Title),
                         g.Applications.Select(a => ApplicationXml(s, a)))));
-
                 case "getportaltext":
                     return new XElement(NS + "portal-text", Data.PortalText);
-
                 case "selectapplication":
-                case "resetsession":
-                {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    s.SelectedApp = a.Id;
-                    if (method == "resetsession")
-                    {
-                        s.Views.Clear();
-                    }
+                    s.SelectedApp = Application().Id;
                     return "";
-                }
-
                 case "getapplicationdetails":
                 {
-                    var a = AppOf(Q(ctx, "appID"));
+                    var a = Application("appID");
                     return DbReady(ctx, s, a) ? DetailsXml(s, a) : "";
                 }
-
                 case "selectreport":
                 {
-                    var a = AppOf(Q(ctx, "appID"));
-                    var r = ItemOf(a, Q(ctx, "reportID"), false);
+                    var a = Application("appID");
+                    var r = Report(a);
                     if (DbReady(ctx, s, a))
                     {
-                        s.SelectedApp = a.Id;
-                        s.SelectedReport = r.Id;
+                        (s.SelectedApp, s.SelectedReport) = (a.Id, r.Id);
                     }
                     return "";
                 }
-
                 case "getcurrentreportview":
                 case "getcurrentview":
                 case "getinitialview":
                 {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    var r = ItemOf(a, Q(ctx, "reportID"), false);
-                    return ViewXml(NS + "view", a.Id, r.Id, Effective(method == "getinitialview" ? null : s, RKey(a.Id, r.Id)));
+                    var a = Application();
+                    var r = Report(a);
+                    return ViewXml(a.Id, r.Id, Effective(method == "getinitialview" ? null : s, RKey(a.Id, r.Id)));
                 }
-
                 case "setselectionforreport":
                 {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    var r = ItemOf(a, Q(ctx, "reportID"), false);
+                    var a = Application();
+                    var r = Report(a);
                     SetSelection(s, RKey(a.Id, r.Id), ParseSelections(body));
-                    return ViewXml(NS + "view", a.Id, r.Id, Effective(s, RKey(a.Id, r.Id)));
+                    return ViewXml(a.Id, r.Id, Effective(s, RKey(a.Id, r.Id)));
                 }
-
                 case "getfolderview":
                 {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    var f = ItemOf(a, Q(ctx, "folderID"), true);
-                    return ViewXml(NS + "view", a.Id, f.Id, Effective(s, FKey(a.Id, f.Id)));
+                    var a = Application();
+                    var f = Folder(a);
+                    return ViewXml(a.Id, f.Id, Effective(s, FKey(a.Id, f.Id)));
                 }
-
                 case "setselectionforfolder":
                 {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    var f = ItemOf(a, Q(ctx, "folderID"), true);
+                    var a = Application();
+                    var f = Folder(a);
                     var selection = ParseSelections(body);
                     // A folder's view applies to everything below it.
-                    foreach (var item in f.SelfAndDescendants())
+                    foreach (var i in f.SelfAndDescendants())
                     {
-                        SetSelection(s, item.IsFolder ? FKey(a.Id, item.Id) : RKey(a.Id, item.Id), selection);
+                        SetSelection(s, i.IsFolder ? FKey(a.Id, i.Id) : RKey(a.Id, i.Id), selection);
                     }
-                    return new XElement(NS + "folder-updates",
-                        ViewXml(NS + "view", a.Id, f.Id, Effective(s, FKey(a.Id, f.Id))),
+                    return new XElement(NS + "folder-updates", ViewXml(a.Id, f.Id, Effective(s, FKey(a.Id, f.Id))),
                         new XElement(NS + "reports", f.Descendants().Where(i => !i.IsFolder).Select(i => UpdateXml(i, Effective(s, RKey(a.Id, i.Id))))),
                         new XElement(NS + "folders", f.SelfAndDescendants().Where(i => i.IsFolder && i != a.Root).Select(i => UpdateXml(i, Effective(s, FKey(a.Id, i.Id))))));
                 }
-
                 case "startreportindicatorsupdate":
                 {
-                    var a = AppOf(Q(ctx, "applicationID"));
+                    var a = Application();
                     if (DbReady(ctx, s, a))
                     {
-                        s.Jobs["ri"] = now.AddMilliseconds(Opt.ComputeMs);
+                        s.Jobs["ri"] = DateTime.UtcNow.AddMilliseconds(Opt.ComputeMs);
                         s.IndicatorApp = a.Id;
                     }
                     return "";
                 }
-
                 case "getreportindicatorsupdate":
-                {
-                    if (!s.Jobs.TryGetValue("ri", out var ready))
-                    {
-                        return IndicatorsXml(true, s, null, Enumerable.Empty<Item>());
-                    }
-                    if (ready > now)
-                    {
-                        return IndicatorsXml(false, s, null, Enumerable.Empty<Item>());
-                    }
-                    s.Jobs.Remove("ri");
-                    var a = AppOf(s.IndicatorApp.ToString());
-                    return IndicatorsXml(true, s, a, a.Root.Descendants());
-                }
-
+                    // Without a started update there is nothing to wait for.
+                    return !s.Jobs.ContainsKey("ri") ? IndicatorsXml(true, s, null, new Item[0])
+                        : !Computed(s, "ri") ? IndicatorsXml(false, s, null, new Item[0])
+                        : IndicatorsXml(true, s, AppOf(s.IndicatorApp.ToString()), AppOf(s.IndicatorApp.ToString()).Root.Descendants());
                 case "getreportindicators":
                 {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    var f = ItemOf(a, Q(ctx, "folderID"), true);
-                    var key = $"ri:{a.Id}:{f.Id}";
-                    if (!s.Jobs.TryGetValue(key, out var ready))
-                    {
-                        s.Jobs[key] = ready = now.AddMilliseconds(Opt.ComputeMs);
-                    }
-                    if (ready > now)
-                    {
-                        return IndicatorsXml(false, s, a, Enumerable.Empty<Item>());
-                    }
-                    s.Jobs.Remove(key);
-                    return IndicatorsXml(true, s, a, f.Descendants());
+                    var a = Application();
+                    var f = Folder(a);
+                    return Computed(s, $"ri:{a.Id}:{f.Id}") ? IndicatorsXml(true, s, a, f.Descendants()) : IndicatorsXml(false, s, a, new Item[0]);
                 }
-
                 case "gethierarchy":
                 {
                     var (a, d, h) = HierarchyArgs(ctx);
                     var selection = Effective(s, RKey(a.Id, ToInt(Q(ctx, "reportID"))))[d.Id];
                     return HierarchyXml(h, selection.Hier == h.Id ? selection : null, true);
                 }
-
                 case "getchildelements":
                 {
                     var (_, _, h) = HierarchyArgs(ctx);
-                    var parent = ElementOf(h, Q(ctx, "parentElementID"));
-                    return new XElement(NS + "elements", parent.Children.Select(c => ElementXml(c, 0, new HashSet<El>())));
+                    return new XElement(NS + "elements", ElementOf(h, Q(ctx, "parentElementID")).Children.Select(c => ElementXml(c, 0, new HashSet<El>())));
                 }
-
                 case "findelements":
                 {
                     var (_, _, h) = HierarchyArgs(ctx);
                     var term = Q(ctx, "searchTerm");
                     var hits = h.All.Where(e => e.Caption.Contains(term, StringComparison.CurrentCultureIgnoreCase)).ToList();
                     var open = Ancestors(hits);
-                    return new XElement(NS + "search-result",
-                        hits.Select(e => new XElement(NS + "element", A("id", e.Id))),
+                    return new XElement(NS + "search-result", hits.Select(e => new XElement(NS + "element", A("id", e.Id))),
                         new XElement(NS + "context-tree-root", h.Elements.Where(e => open.Contains(e) || hits.Contains(e)).Select(e => ElementXml(e, 0, open))));
                 }
-
                 case "startgetapplicationindicator":
-                {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    s.Jobs["ai:" + a.Id] = now.AddMilliseconds(Opt.ComputeMs);
+                    s.Jobs["ai:" + Application().Id] = DateTime.UtcNow.AddMilliseconds(Opt.ComputeMs);
                     return "";
-                }
-
                 case "finishgetapplicationindicator":
                 {
-                    var a = AppOf(Q(ctx, "applicationID"));
-                    var key = "ai:" + a.Id;
-                    if (!s.Jobs.TryGetValue(key, out var ready))
-                    {
-                        s.Jobs[key] = ready = now.AddMilliseconds(Opt.ComputeMs);
-                    }
-                    if (ready > now)
+                    var a = Application();
+                    if (!Computed(s, "ai:" + a.Id))
                     {
                         return new XElement(NS + "application-kpi", A("has-result", false));
                     }
-                    s.Jobs.Remove(key);
-                    var x = new XElement(NS + "application-kpi", A("has-result", true), A("title", a.Title));
-                    if (a.KpiReport != 0)
+                    if (a.KpiReport == 0)
                     {
-                        var r = ItemOf(a, a.KpiReport.ToString(), false);
-                        var selection = Effective(s, RKey(a.Id, r.Id));
-                        x.SetAttributeValue("title", r.Kpi);
-                        x.Add(A("view-description", Description(selection)), A("color-class", ColorClass(r, selection)), A("formatted-value", Format(r, Value(r, selection))));
+                        return new XElement(NS + "application-kpi", A("has-result", true), A("title", a.Title));
                     }
-                    return x;
+                    var r = ItemOf(a, a.KpiReport.ToString(), false);
+                    var selection = Effective(s, RKey(a.Id, r.Id));
+                    return new XElement(NS + "application-kpi", A("has-result", true), A("title", r.Kpi), A("view-description", Description(selection)),
+                        A("color-class", ColorClass(r, selection)), A("formatted-value", Format(r, Value(r, selection))));
                 }
-
                 case "getconnectrequirements":
                 {
-                    var a = AppOf(Q(ctx, "appId"));
+                    var a = Application("appId");
                     s.LoginApp = a.Id;
                     return new XElement(NS + "requirements", A("connect-dialog", a.Database != null), A("connect-password", a.Database?.PasswordRequired == true));
                 }
-
                 case "connectapplication":
                 {
+                    // The login is for the application that last asked for one, else the selected one.
                     int appId = s.LoginApp != 0 ? s.LoginApp : s.SelectedApp;
                     if (appId == 0)
                     {
@@ -529,21 +444,32 @@ namespace Server
                     }
                     var a = AppOf(appId.ToString());
                     string user = ctx.Request.Query["username"];
-                    if (a.Database == null || a.Database.Accepts(user, ctx.Request.Query["password"]))
+                    if (a.Database != null && !a.Database.Accepts(user, ctx.Request.Query["password"]))
                     {
-                        s.DbConnected.Add(a.Id);
-                        return "";
+                        return $"Login failed for user '{user}'.";
                     }
-                    return $"Login failed for user '{user}'.";
+                    s.DbConnected.Add(a.Id);
+                    return "";
                 }
-
                 case "disconnect":
                     s.Ended = true;
                     return "";
-
                 default:
                     throw new Fault(2, "Unknown method", $"The mobile service has no method {method}.");
             }
+        }
+
+        /// <summary>
+        /// Starts the computation named by key if none runs; true (and forgotten) once it has finished.
+        /// </summary>
+        static bool Computed(Session s, string key)
+        {
+            var now = DateTime.UtcNow;
+            if (!s.Jobs.TryGetValue(key, out var ready))
+            {
+                s.Jobs[key] = ready = now.AddMilliseconds(Opt.ComputeMs);
+            }
+            return ready <= now && s.Jobs.Remove(key);
         }
 
         /// <summary>
@@ -613,10 +539,6 @@ namespace Server
                     A("kpi-name", r.Kpi), A("kpi-value", Format(r, Value(r, selection))), A("kpi-filter", Description(selection)));
             }));
 
-        #endregion
-
-        #region Views
-
         static string RKey(int app, int report) => $"r:{app}:{report}";
 
         static string FKey(int app, int folder) => $"f:{app}:{folder}";
@@ -627,14 +549,16 @@ namespace Server
         static Dictionary<int, Sel> Effective(Session s, string key)
         {
             var result = Data.Dimensions.ToDictionary(d => d.Id, d => new Sel { Hier = d.Hierarchies[0].Id, Ids = d.Hierarchies[0].Default });
-            if (s != null && key != null && s.Views.TryGetValue(key, out var set))
+            return s != null && key != null && s.Views.TryGetValue(key, out var set) ? Merge(result, set) : result;
+        }
+
+        static Dictionary<int, Sel> Merge(Dictionary<int, Sel> target, Dictionary<int, Sel> changes)
+        {
+            foreach (var pair in changes ?? new Dictionary<int, Sel>())
             {
-                foreach (var pair in set)
-                {
-                    result[pair.Key] = pair.Value;
-                }
+                target[pair.Key] = pair.Value;
             }
-            return result;
+            return target;
         }
 
         /// <summary>
@@ -645,16 +569,10 @@ namespace Server
             if (selection == null)
             {
                 s.Views.Remove(key);
-                return;
             }
-
-            if (!s.Views.TryGetValue(key, out var set))
+            else
             {
-                s.Views[key] = set = new Dictionary<int, Sel>();
-            }
-            foreach (var pair in selection)
-            {
-                set[pair.Key] = pair.Value;
+                s.Views[key] = Merge(s.Views.TryGetValue(key, out var set) ? set : new Dictionary<int, Sel>(), selection);
             }
         }
 
@@ -694,15 +612,15 @@ namespace Server
             e.EnumerateObject().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value is var v && v.ValueKind != JsonValueKind.Undefined
                 ? v : throw new Fault(1, "Invalid selection", $"Property {name} is missing.");
 
-        static XElement ViewXml(XName name, int appId, int objectId, Dictionary<int, Sel> selection) =>
-            new XElement(name, A("id", objectId), A("application-id", appId), A("report-id", objectId),
+        static XElement ViewXml(int appId, int objectId, Dictionary<int, Sel> selection) =>
+            new XElement(NS + "view", A("id", objectId), A("application-id", appId), A("report-id", objectId),
                 Data.Dimensions.Select(d => new XElement(NS + "dimension", A("id", d.Id), A("caption", d.Caption),
-                    d.Hierarchies.Select(h => HierarchyXml(h, selection[d.Id].Hier == h.Id ? selection[d.Id] : null, selection[d.Id].Hier == h.Id, NS + "hierarchy")))),
+                    d.Hierarchies.Select(h => HierarchyXml(h, selection[d.Id].Hier == h.Id ? selection[d.Id] : null, selection[d.Id].Hier == h.Id)))),
                 Data.Dimensions.Select(d => SelectionXml(d, selection[d.Id])));
 
-        static XElement HierarchyXml(Hier h, Sel selection, bool withElements, XName name = null)
+        static XElement HierarchyXml(Hier h, Sel selection, bool withElements)
         {
-            var x = new XElement(name ?? NS + "hierarchy", A("id", h.Id), A("caption", h.Caption), A("element-count", h.All.Count), A("enabled", true),
+            var x = new XElement(NS + "hierarchy", A("id", h.Id), A("caption", h.Caption), A("element-count", h.All.Count), A("enabled", true),
                 A("fixed", false), A("selection-mode", h.Mode), A("elements-available", withElements),
                 h.Levels.Select((level, i) => new XElement(NS + "level", A("caption", level), A("element-count", h.ByLevel[i].Count), A("enabled", true))));
             if (withElements)
@@ -774,10 +692,6 @@ namespace Server
             var d = DimensionOf(ToInt(Q(ctx, "dimensionID")));
             return (a, d, d.Hierarchy(ToInt(Q(ctx, "hierarchyID"))));
         }
-
-        #endregion
-
-        #region Figures: values, indicators, titles
 
         static string Display(Dim d, Sel selection)
         {
@@ -864,10 +778,6 @@ namespace Server
                 rows = Rows(r, selection, depth, parentId).Select(x => new { id = x.Element.Id, caption = x.Element.Caption, value = Format(r, x.Value), hasChildren = x.Element.Children.Count > 0 }).ToList()
             };
         }
-
-        #endregion
-
-        #region Report page, in-report calls, export
 
         static async Task ReportPage(HttpContext ctx)
         {
@@ -1071,11 +981,7 @@ namespace Server
                 var format = Q(ctx, "exportType");
                 string reportId = ctx.Request.Query["reportID"], folderId = ctx.Request.Query["folderID"];
                 var item = reportId != null ? ItemOf(a, reportId, false) : folderId != null ? ItemOf(a, folderId, true) : a.Root;
-                var selection = Effective(null, null);
-                foreach (var pair in ParseSelections(body) ?? new Dictionary<int, Sel>())
-                {
-                    selection[pair.Key] = pair.Value;
-                }
+                var selection = Merge(Effective(null, null), ParseSelections(body));
 
                 var title = item == a.Root ? a.Title : Title(item.Title, selection);
                 var sections = (item.IsFolder ? item.Descendants().Where(i => !i.IsFolder) : new[] { item })
@@ -1095,10 +1001,6 @@ namespace Server
             ctx.Response.ContentLength = document.Bytes.Length;
             await ctx.Response.Body.WriteAsync(document.Bytes);
         }
-
-        #endregion
-
-        #region Helpers
 
         static async Task<string> ReadBody(HttpContext ctx)
         {
@@ -1145,8 +1047,6 @@ namespace Server
 
         static El ElementOf(Hier h, string id) =>
             id != null && h.ById.TryGetValue(id, out var e) ? e : throw new Fault(85, "Object not found", $"Element {id} does not exist in hierarchy {h.Id}.");
-
-        #endregion
     }
 
     class Fault : Exception

@@ -11,6 +11,9 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 
+// The sample's fields are filled by the JSON reader.
+#pragma warning disable CS0649
+
 namespace Server
 {
     class Sample
@@ -170,22 +173,16 @@ namespace Server
         /// </summary>
         public static Document Build(string format, string title, string view, List<Section> sections)
         {
-            switch (format.ToLowerInvariant())
+            const string office = "application/vnd.openxmlformats-officedocument.";
+            var (extension, mimeType, build) = format.ToLowerInvariant() switch
             {
-                case "pdf":
-                    return new Document { Bytes = Pdf(title, view, sections), Extension = ".pdf", MimeType = "application/pdf" };
-                case "word":
-                case "docx":
-                    return new Document { Bytes = Docx(title, view, sections), Extension = ".docx", MimeType = "application/vnd.openxmlformats-officedocument.wordprocessingml.document" };
-                case "excel":
-                case "xlsx":
-                    return new Document { Bytes = Xlsx(title, view, sections), Extension = ".xlsx", MimeType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" };
-                case "powerpoint":
-                case "pptx":
-                    return new Document { Bytes = Pptx(title, view, sections), Extension = ".pptx", MimeType = "application/vnd.openxmlformats-officedocument.presentationml.presentation" };
-                default:
-                    return null;
-            }
+                "pdf" => (".pdf", "application/pdf", (Func<string, string, List<Section>, byte[]>)Pdf),
+                "word" or "docx" => (".docx", office + "wordprocessingml.document", Docx),
+                "excel" or "xlsx" => (".xlsx", office + "spreadsheetml.sheet", Xlsx),
+                "powerpoint" or "pptx" => (".pptx", office + "presentationml.presentation", Pptx),
+                _ => (null, null, null)
+            };
+            return build == null ? null : new Document { Bytes = build(title, view, sections), Extension = extension, MimeType = mimeType };
         }
 
         static List<(string Text, int Size)> Lines(string title, string view, List<Section> sections)

@@ -21,9 +21,9 @@ namespace DeltaMaster.Android.Common
         {
             switch (profile)
             {
-                case Profile.Dev: return "Dev";
-                case Profile.AdHoc: return "AdHoc";
-                case Profile.Store: return "Store";
+                case Profile.Development: return "Dev";
+                case Profile.AdHocDistribution: return "AdHoc";
+                case Profile.AppStoreDistribution: return "Store";
                 default: throw new InvalidOperationException();
             }
         }

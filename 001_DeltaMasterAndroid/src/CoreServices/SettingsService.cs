@@ -120,9 +120,9 @@ namespace DeltaMaster.Android.CoreServices
                 return JsonConvert.DeserializeObject<List<ServerSettings>>(json) ?? new List<ServerSettings>();
             }
             var assetHandler = new AssetHandler(global::Android.App.Application.Context.Assets);
-            // Only the Dev profile seeds from the bundled asset, and it persists the seed so the
+            // Only the Development profile seeds from the bundled asset, and it persists the seed so the
             // asset is read once.
-            if (Pelmerel.Mobile.DeltaMaster.Core.Utils.BuildConfiguration.Profile == Pelmerel.Mobile.DeltaMaster.Core.Utils.Profile.Dev)
+            if (Pelmerel.Mobile.DeltaMaster.Core.Utils.BuildConfiguration.Profile == Pelmerel.Mobile.DeltaMaster.Core.Utils.Profile.Development)
             {
                 string assetFileServers = assetHandler.GetAssetAsString("test_data/InitServers.json");
 

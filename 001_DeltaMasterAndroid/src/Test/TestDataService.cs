@@ -83,7 +83,7 @@ namespace DeltaMaster.Android.Test
             MaybeThrowObjectException(id);
             switch (id.ObjectType)
             {
-                case ObjectType.RootNode:
+                case ObjectType.ApplicationTree:
                     return await GetApplicationTreeAsync();
                 case ObjectType.ApplicationIndicator:
                     return await GetApplicationIndicatorAsync((ApplicationID)id.BasicID);

@@ -160,7 +160,7 @@ namespace DeltaMaster.Android.Widgets
             // Touches reach the page only with this feature or with UserInteractionEnabled.
             // Otherwise they are consumed, but pinch detection above still runs.
             var webService = Mvx.IoCProvider.Resolve<IWebService>();
-            if (webService.Features.IsFeatureSupported(WebServiceFeature.SupportBookmarkInPrompt) || UserInteractionEnabled)
+            if (webService.Features.IsFeatureSupported(WebServiceFeature.ReportBlocksInScaledMode) || UserInteractionEnabled)
             {
                 return base.OnTouchEvent(e);
             }

@@ -1,6 +1,7 @@
 using System;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
+using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using DeltaMasterApp.Core.Services;
 using DeltaMasterApp.Mvx.Core.Common;
 using DeltaMasterApp.Mvx.Core.Messages;

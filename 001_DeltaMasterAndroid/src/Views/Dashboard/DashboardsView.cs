@@ -146,8 +146,8 @@ namespace DeltaMaster.Android.Views.Dashboard
         protected override void OnResume()
         {
             base.OnResume();
-            ViewModel.ToolbarViewModel.Style = ToolbarStyle.Default;
-            ViewModel.NavigationbarViewModel.Style = NavigationbarStyle.Default;
+            ViewModel.ToolbarViewModel.Style = ToolbarStyle.Dashboard;
+            ViewModel.NavigationbarViewModel.Style = NavigationbarStyle.Dashboard;
 
             // The binding can deliver the view models before or after resume, so both paths build
             // the pager once, guarded by _fragments being null.

@@ -398,7 +398,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             _sessionBasedModel.ReportIndicatorCache.Clear();
 
             // Fetch the initial reportIndicators with the already implemented _reportIndicatorCache method.
-            _sessionBasedModel.ReportIndicatorCache.UpdateInitialReportIndicatorsAsync(_applicationId);
+            _sessionBasedModel.ReportIndicatorCache.UpdateInitialReportIndicatorsAsync(_applicationId, null);
 
             await Initialize();
         }
@@ -601,7 +601,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         }
 
         /// <summary>
-        /// Returns null for an unknown type or id. A Connection always maps to the application
+        /// Returns null for an unknown type or id. An Application always maps to the application
         /// itself, whatever the id.
         /// </summary>
         private IMainObject GetObject(ObjectType? type, int? id)
@@ -609,7 +609,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             IMainObject obj = null;
             switch (type)
             {
-                case ObjectType.Connection:
+                case ObjectType.Application:
                     obj = Application;
                     break;
                 case ObjectType.Folder:
@@ -665,7 +665,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
                 }
                 catch (SessionExpiredException)
                 {
-                    await CurrentReport.Reload(forceReauthentication: true);
+                    await CurrentReport.Reload(isSessionExpired: true);
                 }
                 finally
                 {
@@ -822,7 +822,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             }
             catch (SessionExpiredException)
             {
-                await CurrentReport.Reload(forceReauthentication: true);
+                await CurrentReport.Reload(isSessionExpired: true);
             }
             catch (WebServiceException e)
             {
@@ -1325,7 +1325,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             _sessionBasedModel.ReportIndicatorCache.Clear();
 
             // Fetch the initial reportIndicators with the already implemented _reportIndicatorCache method.
-            _sessionBasedModel.ReportIndicatorCache.UpdateInitialReportIndicatorsAsync(_applicationId);
+            _sessionBasedModel.ReportIndicatorCache.UpdateInitialReportIndicatorsAsync(_applicationId, null);
 
             // Invalidating the cached application reportTree and updating it. 
             var applicationId = new ID(new ApplicationID(_applicationId), ObjectType.Application);

@@ -4,12 +4,9 @@ using System;
 using Pelmerel.Mobile.Commons.Core.Net.Exceptions;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.Model;
-using Pelmerel.Mobile.DeltaMaster.Core.Model.Messages;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
-using Pelmerel.Mobile.DeltaMaster.Core.Model.Security;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using DeltaMasterApp.Mvx.Core.Messages;
-using DeltaMasterApp.Mvx.Core.ViewModels.Base;
 using DeltaMasterApp.Mvx.Core.ViewModels.Common;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Plugin.Messenger;
@@ -85,7 +82,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         /// </summary>
         public void ResetChildReportIndicatorValueClasses()
         {
-            foreach (ReportTreeItem reportTreeItem in Folder.GetDescendants())
+            foreach (ReportTreeItem reportTreeItem in Folder.GetDescendants(false))
             {
                 reportTreeItem.SetCalculatedIndicatorValueClass(new IndicatorValueClass(0));
             }

@@ -5,16 +5,12 @@ using System.Threading.Tasks;
 using Pelmerel.Mobile.Commons.Core.Net.Exceptions;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.Model;
-using Pelmerel.Mobile.DeltaMaster.Core.Model.Messages;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Report.WebControl;
-using Pelmerel.Mobile.DeltaMaster.Core.Service;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
-using DeltaMasterApp.Mvx.Core.Dialog;
 using DeltaMasterApp.Mvx.Core.Messages;
 using DeltaMasterApp.Mvx.Core.Services;
-using DeltaMasterApp.Mvx.Core.ViewModels.Base;
 using DeltaMasterApp.Mvx.Core.ViewModels.Common;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -153,8 +149,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         public ApplicationViewModel ParentViewModel { get; }
         public bool IsBlockingViewNeeded
         {
-            // A blocking view is needed whenever the service lacks Excel export support.
-            get { return !_webService.Features.IsFeatureSupported(WebServiceFeature.ExcelExport); }
+            // A blocking view is needed whenever the service lacks ReportBlocksInScaledMode support.
+            get { return !_webService.Features.IsFeatureSupported(WebServiceFeature.ReportBlocksInScaledMode); }
         }
 
         #region Constructors

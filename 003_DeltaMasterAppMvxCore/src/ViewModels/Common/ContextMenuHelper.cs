@@ -71,7 +71,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
         {
             try
             {
-                await _localStorage.StoreObjectAsync(@object, application, update);
+                await _localStorage.StoreObject(@object, application);
             }
             catch (DownloadException e)
             {
@@ -91,7 +91,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
             if (await _dialogService.ShowDialogAsync(Strings.RemovingClientApplicationTitle, Strings.RemovingClientApplicationMessage, Strings.OK,
                                                      Strings.Cancel) == DialogResult.Positive)
             {
-                await _localStorage.RemoveObjectAsync(@object);
+                _localStorage.RemoveObject(@object);
             }
         }
 
@@ -108,7 +108,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
                 var exportDocumentType = provisioningType == ProvisioningType.Print ? DocumentType.Pdf : documentType;
                 var document = await exportItem.Export(exportDocumentType);
                 var path = document.SaveLocal(FolderType.Personal);
-                _messenger.Publish(new DocumentDoneMessage(sender, path, document.FileName, exportDocumentType));
+                _messenger.Publish(new DocumentDoneMessage(sender, path, document.FileName, exportDocumentType, true));
             }
             catch (Exception e)
             {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Pelmerel.Mobile.Commons.Core;
-using Pelmerel.Mobile.Commons.Core.Common;
 using Pelmerel.Mobile.Commons.Core.Net.Exceptions;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
@@ -303,7 +302,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 Indicator applicationIndicator = (application as ApplicationExt)?.Indicator ??
                                                  application.StaticIndicator;
                 await NavigateTo(application,
-                    applicationIndicator.GetIndicatorValueClass().Equals(IndicatorValueClass.Neutral),
+                    Util.GetIndicatorValueClass(applicationIndicator).Equals(IndicatorValueClass.Neutral),
                     applicationDetails);
             }
             catch (ObjectException ex)

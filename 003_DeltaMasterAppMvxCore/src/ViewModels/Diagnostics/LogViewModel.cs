@@ -1,5 +1,4 @@
 using System;
-using Pelmerel.Mobile.Commons.Core.Common;
 using DeltaMasterApp.Mvx.Core.Common;
 using DeltaMasterApp.Mvx.Core.Services;
 using Microsoft.Extensions.Logging;

@@ -5,7 +5,6 @@ using Pelmerel.Mobile.DeltaMaster.Core.DataService.Certificates;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using DeltaMasterApp.Mvx.Core.Utils;
 using DeltaMasterApp.Mvx.Core.ViewModels.Diagnostics;
-using DeltaMasterApp.Mvx.Core.ViewModels.Reports;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

@@ -7,8 +7,6 @@ using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using DeltaMasterApp.Core.Services;
 using DeltaMasterApp.Mvx.Core.Services;
 using DeltaMasterApp.Mvx.Core.Utils;
-using DeltaMasterApp.Mvx.Core.ViewModels.Identity;
-using DeltaMasterApp.Mvx.Core.ViewModels.Reports;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

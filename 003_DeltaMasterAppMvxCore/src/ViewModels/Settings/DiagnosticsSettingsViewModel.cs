@@ -7,14 +7,12 @@ using MvvmCross.Navigation;
 using DeltaMasterApp.Core.Services;
 using MvvmCross.Commands;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
-using DeltaMasterApp.Mvx.Core.ViewModels.Reports;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
-using DeltaMasterApp.Mvx.Core.Common.Utils.Services;
+using static DeltaMasterApp.Mvx.Core.Common.Utils.Services;
 using DeltaMasterApp.Mvx.Core.Common;
 using DeltaMasterApp.Mvx.Core.Utils;
 using Microsoft.Extensions.Logging;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
-using Pelmerel.Mobile.DeltaMaster.Core.DataService.DeltaMasterData;
 
 namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
 {
@@ -115,7 +113,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
             if (result == DialogResult.Positive)
             {
                 _settingsService.Reset();
-                _settingsService.GetAll().ApplyBundleSettings();
+                Core.Common.Utils.Services.Settings.ApplyBundleSettings(_settingsService.GetAll());
                 _webService.ApplySettings();
                 // Setting through the property raises the change notification for the switch.
                 DiagnosticsMode = _settingsService.DiagnosticsEnabled();
@@ -168,7 +166,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
             if (result == DialogResult.Positive)
             {
                 // If LocalStorage.Clear throws, ClearLog in the same block does not run.
-                Common.Util.LogExceptions(() =>
+                Core.Common.Util.LogExceptions(() =>
                 {
                     LocalStorage.Clear();
                     _diagnosticsService.ClearLog();

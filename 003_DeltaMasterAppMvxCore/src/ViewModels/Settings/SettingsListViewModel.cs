@@ -9,9 +9,7 @@ using System.Windows.Input;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.Certificates;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
-using Pelmerel.Mobile.DeltaMaster.Core.Utils.LogUtils;
 using DeltaMasterApp.Mvx.Core.Utils;
-using DeltaMasterApp.Mvx.Core.Utils.Loggers;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Plugin.WebBrowser;
@@ -19,7 +17,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
-using Pelmerel.Mobile.DeltaMaster.Core.DocumentManager;
 
 namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
 {

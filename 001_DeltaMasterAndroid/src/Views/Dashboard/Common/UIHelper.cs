@@ -97,7 +97,7 @@ namespace DeltaMaster.Android.Views.Dashboard.Common
             {
                 X = (reportThumbnailWidth - sideMarginOffset) / 2,
                 Y = clickedLocation[1] - buttonSize - contextMenuHeight - statusBarHeight,
-                CalloutType = CalloutType.Bottom
+                CalloutType = CalloutType.Down
             };
 
             // The menu goes above the tile only when it fits below the status bar with two button
@@ -146,14 +146,14 @@ namespace DeltaMaster.Android.Views.Dashboard.Common
             {
                 X = clickedLocation[0] - (buttonWidth - sideMarginOffset) / 2,
                 Y = clickedLocation[1] + sideMarginOffset - statusbarHeight,
-                CalloutType = CalloutType.Top
+                CalloutType = CalloutType.Up
             };
 
             ContextMenuPosition positionTop = new ContextMenuPosition
             {
                 X = clickedLocation[0] - (buttonWidth - sideMarginOffset) / 2,
                 Y = clickedLocation[1] - buttonSize - contextMenuHeight - statusbarHeight,
-                CalloutType = CalloutType.Bottom
+                CalloutType = CalloutType.Down
             };
 
             // Order of preference: beside a tile at the left edge, beside one at the right edge,

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Linq;
 using Pelmerel.Mobile.Commons.Core.Extensions;
-using Pelmerel.Mobile.DeltaMaster.Core.Extensions;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.View;
 
 namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView

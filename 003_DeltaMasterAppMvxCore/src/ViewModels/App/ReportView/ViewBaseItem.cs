@@ -65,4 +65,35 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
     {
         public ElementSelection ElementSelection { get; set; }
     }
+
+    /// <summary>
+    /// An element row of the view tree; changing its selection redraws the tree.
+    /// </summary>
+    public class ViewElementItem : ViewBaseTreeItem
+    {
+        public SelectableElement SelectableElement { get; set; }
+        public ViewViewModel ViewViewModel { get; set; }
+
+        public void AddOrRemoveSelection()
+        {
+            if (SelectableElement.CanAddToSelection)
+            {
+                SelectableElement.AddToSelection();
+                ViewViewModel.UpdateItems();
+            }
+            else if (SelectableElement.CanRemoveFromSelection)
+            {
+                SelectableElement.RemoveFromSelection();
+                ViewViewModel.UpdateItems();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The placeholder row shown at Level while an element's children load.
+    /// </summary>
+    public class ViewLoadingItem : ViewBaseTreeItem
+    {
+        public int Level { get; set; }
+    }
 }
