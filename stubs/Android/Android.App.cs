@@ -31,6 +31,12 @@ namespace Android.App
             get => _context ??= new Application();
             set => _context = value;
         }
+
+        public Application() { }
+        protected Application(IntPtr javaReference, Runtime.JniHandleOwnership transfer) { }
+
+        /// <summary>Called by the host once, before the launcher activity starts.</summary>
+        public virtual void OnCreate() { }
     }
 
     public class Activity : Context
@@ -40,6 +46,7 @@ namespace Android.App
 
         public Window Window => _window ??= new Window(this);
         public FragmentManager FragmentManager => _fragmentManager ??= new FragmentManager(this);
+        public Intent Intent { get; set; }
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public bool IsFinishing { get; private set; }
 
@@ -243,17 +250,11 @@ namespace Android.Print
 
     public sealed class PrintDocumentInfo : Java.Lang.Object
     {
-        PrintDocumentInfo(string name, PrintContentType contentType) { Name = name; ContentType = contentType; }
-        public string Name { get; }
-        public PrintContentType ContentType { get; }
-
         public sealed class Builder : Java.Lang.Object
         {
-            readonly string _name;
-            PrintContentType _contentType;
-            public Builder(string name) { _name = name; }
-            public Builder SetContentType(PrintContentType type) { _contentType = type; return this; }
-            public PrintDocumentInfo Build() => new PrintDocumentInfo(_name, _contentType);
+            public Builder(string name) { }
+            public Builder SetContentType(PrintContentType type) => this;
+            public PrintDocumentInfo Build() => new PrintDocumentInfo();
         }
     }
 

@@ -79,17 +79,14 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionChooser = "android.intent.action.CHOOSER";
 
-        public Intent(string action) { Action = action; }
+        public Intent(string action) { }
 
-        public string Action { get; }
         public Uri Data { get; private set; }
-        public string Type { get; private set; }
-        public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get; set; }
 
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) => this;
         public Intent SetData(Uri data) { Data = data; return this; }
-        public Intent SetDataAndType(Uri data, string type) { Data = data; Type = type; return this; }
+        public Intent SetDataAndType(Uri data, string type) { Data = data; return this; }
 
         /// <summary>No other app is installed on the stand-in device.</summary>
         public ComponentName ResolveActivity(PackageManager pm) => null;

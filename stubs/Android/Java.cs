@@ -74,7 +74,6 @@ namespace Java.IO
     {
         public File(string path) { Path = path; }
         public string Path { get; }
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
     }
 
     /// <summary>The stand-in has no file descriptors; writes to one are dropped.</summary>

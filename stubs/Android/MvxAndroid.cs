@@ -3,7 +3,9 @@
 // BindingInflate inflates the layout without binding; a setup base runs start-up in MvvmCross' order.
 using System;
 using System.Globalization;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
@@ -17,6 +19,7 @@ using MvvmCross.DroidX.RecyclerView.ItemTemplates;
 using MvvmCross.IoC;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.Views;
+using MvvmCross.Plugin.WebBrowser;
 using MvvmCross.ViewModels;
 using Activity = Android.App.Activity;
 using Application = Android.App.Application;
@@ -90,12 +93,10 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
     {
         public MvxAndroidBindingContext(Context droidContext, IMvxLayoutInflaterHolder layoutInflaterHolder, object source = null)
         {
-            Context = droidContext;
             LayoutInflaterHolder = layoutInflaterHolder;
             DataContext = source;
         }
 
-        public Context Context { get; }
         public IMvxLayoutInflaterHolder LayoutInflaterHolder { get; set; }
         public object DataContext { get; set; }
     }
@@ -147,13 +148,6 @@ namespace MvvmCross.Platforms.Android.Presenters.Attributes
         public int ExitAnimation { get; set; }
         public int PopEnterAnimation { get; set; }
         public int PopExitAnimation { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class MvxDialogFragmentPresentationAttribute : Attribute
-    {
-        public MvxDialogFragmentPresentationAttribute(bool cancelable = true) { Cancelable = cancelable; }
-        public bool Cancelable { get; set; }
     }
 }
 
@@ -279,10 +273,10 @@ namespace MvvmCross.Platforms.Android.Views.ViewPager
             Request = request;
         }
 
-        public string Title { get; set; }
-        public string Tag { get; set; }
-        public Type FragmentType { get; set; }
-        public MvxViewModelRequest Request { get; set; }
+        public string Title { get; }
+        public string Tag { get; }
+        public Type FragmentType { get; }
+        public MvxViewModelRequest Request { get; }
     }
 }
 
@@ -346,6 +340,17 @@ namespace MvvmCross.DroidX.RecyclerView.Binding { internal static class Placehol
 
 namespace MvvmCross.Plugin.Email
 {
+    /// <summary>Plain stand-in: keeps the last composed email instead of opening a mail app.</summary>
+    public class MvxComposeEmailTask
+    {
+        public static (string[] To, string Subject, string Body, EmailAttachment[] Attachments) LastEmail { get; private set; }
+
+        public void ComposeEmail(IEnumerable<string> to, IEnumerable<string> cc, string subject, string body, bool isHtml, IEnumerable<EmailAttachment> attachments, string dialogTitle)
+        {
+            LastEmail = (to?.ToArray(), subject, body, attachments?.ToArray());
+        }
+    }
+
     public class EmailAttachment
     {
         public Stream Content { get; set; }
@@ -363,5 +368,17 @@ namespace MvvmCross.Plugin.Color
 
         protected override System.Drawing.Color Convert(T value, Type targetType, object parameter, CultureInfo culture) =>
             Convert(value, parameter, culture);
+    }
+}
+
+namespace MvvmCross.Plugin.WebBrowser.Platforms.Android
+{
+    /// <summary>Plain stand-in for the plugin's Android browser task: keeps the last page asked for
+    /// instead of opening a browser.</summary>
+    public class MvxWebBrowserTask : IMvxWebBrowserTask
+    {
+        public static string LastUrl { get; private set; }
+
+        public void ShowWebPage(string url) => LastUrl = url;
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +11,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using MvvmCross;
 using MvvmCross.IoC;
 using Pelmerel.Mobile.Commons.Core.File;
+using Pelmerel.Mobile.Commons.Core.Localization;
 using Pelmerel.Mobile.Commons.Core.Logging;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization;
@@ -25,7 +27,7 @@ namespace Tests.Core
 {
     /// <summary>
     /// Test stand-in for an interface: records every call by member name and answers from the
-    /// given function, or else with an empty value (a completed task, null, zero or false).
+    /// given function, or else with an empty value (a completed Task, null, zero or false).
     /// </summary>
     public class Fake<T> : DispatchProxy where T : class
     {
@@ -45,8 +47,7 @@ namespace Tests.Core
 
         protected override object Invoke(MethodInfo method, object[] args)
         {
-            lock (Calls)
-                Calls.Add((method.Name, args));
+            Calls.Add((method.Name, args));
             return _answer(method.Name, args) ?? Empty(method.ReturnType);
         }
 
@@ -54,11 +55,6 @@ namespace Tests.Core
         {
             if (type == typeof(Task))
                 return Task.CompletedTask;
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
-            {
-                var resultType = type.GetGenericArguments()[0];
-                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(resultType).Invoke(null, new[] { Empty(resultType) });
-            }
             return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
         }
     }
@@ -70,11 +66,8 @@ namespace Tests.Core
     public class BundleSource : IChainableDataService
     {
         public List<ID> Requests { get; } = new List<ID>();
-
         public Func<ID, IBundle> Serve { get; set; } = id => throw new ObjectException(id);
-
         public Task Gate { get; set; } = Task.CompletedTask;
-
         public IDataService Next { get; set; }
 
         public async Task<IBundle> GetObjectBundleByIDAsync(ID id, CachePolicy cachePolicy = CachePolicy.CachedAndRemote, DataServiceMode targetMode = DataServiceMode.Online)
@@ -92,20 +85,20 @@ namespace Tests.Core
         public static Stream Stream(string xml) => new MemoryStream(Encoding.UTF8.GetBytes(xml));
     }
 
+    /// <summary>
+    /// Classes that replace Mvx.IoCProvider or ServicesCore.Settings run one after another.
+    /// </summary>
     [CollectionDefinition(Name)]
     public class StaticsCollection
     {
-        /// <summary>
-        /// Classes that replace Mvx.IoCProvider or ServicesCore.Settings run one after another.
-        /// </summary>
         public const string Name = "Core statics";
     }
 
     /// <summary>
-    /// A fresh container with what the core code resolves: logging, settings with the memory
-    /// cache on, a recording preview cache and web service, a data service whose online source is
-    /// Source and whose offline store is a LocalStorage in a temporary folder, and the session
-    /// model that reports read.
+    /// A fresh container with what the core code resolves: log scopes, English texts, settings with
+    /// the memory cache on, a recording preview cache and web service, a data service whose online
+    /// source is Source and whose offline store is a LocalStorage in a temporary folder, and the
+    /// session model that reports read.
     /// </summary>
     public sealed class CoreEnvironment : IDisposable
     {
@@ -118,6 +111,8 @@ namespace Tests.Core
 
         public CoreEnvironment()
         {
+            Pelmerel.Mobile.DeltaMaster.Core.Diagnostics.LogScopes.GetScopes();
+            Strings.Initialize(new StringManagerCore(new[] { new CultureInfo("en") }));
             var ioc = new MvxIoCContainer();
             Mvx.IoCProvider = ioc;
             ioc.RegisterSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
@@ -132,24 +127,13 @@ namespace Tests.Core
             ioc.RegisterSingleton(new SessionBasedModel(webService, DataService, NullLoggerFactory.Instance));
         }
 
-        /// <summary>
-        /// Another LocalStorage on the same SQLite file.
-        /// </summary>
+        /// <summary>Another LocalStorage on the same SQLite file.</summary>
         public Storage NewLocalStorage()
         {
             var fileStore = Fake<IFileStore>.Create(out _, (member, args) => member == nameof(IFileStore.GetFullPath) ? Path.Combine(Folder, (string)args[1]) : null);
             return new Storage(NullLoggerFactory.Instance, fileStore);
         }
 
-        public void Dispose()
-        {
-            try
-            {
-                Directory.Delete(Folder, true);
-            }
-            catch (IOException)
-            {
-            }
-        }
+        public void Dispose() => Directory.Delete(Folder, true);
     }
 }

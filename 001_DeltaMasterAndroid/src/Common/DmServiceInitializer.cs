@@ -6,6 +6,7 @@ using Pelmerel.Mobile.Commons.Core.Localization;
 using Pelmerel.Mobile.DeltaMaster.Core.Common;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
+using Pelmerel.Mobile.DeltaMaster.Core.DataService.Test;
 using Pelmerel.Mobile.DeltaMaster.Core.Settings;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 

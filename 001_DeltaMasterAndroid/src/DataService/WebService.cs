@@ -26,6 +26,7 @@ using Microsoft.Extensions.Logging;
 using ModernHttpClient;
 using MvvmCross;
 using Xamarin.Android.Net;
+using Uri = System.Uri;
 using LogScopes = Pelmerel.Mobile.DeltaMaster.Core.Diagnostics.LogScopes;
 
 namespace DeltaMaster.Android.DataService

@@ -18,7 +18,6 @@ using System.Text;
 using Android.App;
 using Android.Runtime;
 using Pelmerel.Mobile.DeltaMaster.Core.Common.Collections;
-using Pelmerel.Mobile.DeltaMaster.Core.DataService.NotAutoExported;
 
 namespace DeltaMaster.Android.ReportView
 {
@@ -29,7 +28,7 @@ namespace DeltaMaster.Android.ReportView
     public class AppConnector : Java.Lang.Object
     {
         private readonly WeakReference<Context> _contextRef;
-        private readonly DataService _dataService;
+        private readonly Pelmerel.Mobile.DeltaMaster.Core.DataService.DataService _dataService;
         private readonly ILogger _logger;
 
         public int ID { get; set; }
@@ -40,7 +39,7 @@ namespace DeltaMaster.Android.ReportView
             // Held weakly so the bridge does not keep the activity alive; after the activity is
             // collected every call becomes a no-op.
             _contextRef = new WeakReference<Context>(context);
-            _dataService = Mvx.IoCProvider.Resolve<DataService>();
+            _dataService = Mvx.IoCProvider.Resolve<Pelmerel.Mobile.DeltaMaster.Core.DataService.DataService>();
         }
 
         [Export]

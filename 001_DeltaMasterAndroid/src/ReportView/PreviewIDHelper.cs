@@ -2,7 +2,6 @@ using Android.Content;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Report;
 
-using DeltaMaster.Android.Globals;
 
 using MvvmCross;
 

@@ -8,6 +8,7 @@ using Pelmerel.Mobile.Commons.Core.Net;
 using Pelmerel.Mobile.Commons.Core.Net.Exceptions;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization;
+using Pelmerel.Mobile.DeltaMaster.Core.DataService.Test;
 using Pelmerel.Mobile.DeltaMaster.Core.Model;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Application;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;

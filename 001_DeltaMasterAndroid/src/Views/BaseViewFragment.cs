@@ -14,6 +14,7 @@ using DeltaMaster.Android.UI.App;
 using DeltaMaster.Android.Views.Common;
 using DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.DroidX.RecyclerView.ItemTemplates;
 using MvvmCross.Platforms.Android.Views.Fragments;
 using MvvmCross.ViewModels;

@@ -110,7 +110,7 @@ namespace DeltaMaster.Android.Widgets
 
             // The script handshake only starts when connecting to reports is enabled and the data
             // service is online.
-            if (ServicesCore.Settings.ConnectToReport && Mvx.IoCProvider.Resolve<DataService>().IsOnline)
+            if (ServicesCore.Settings.ConnectToReport && Mvx.IoCProvider.Resolve<Pelmerel.Mobile.DeltaMaster.Core.DataService.DataService>().IsOnline)
             {
                 InitReport();
             }
@@ -119,6 +119,8 @@ namespace DeltaMaster.Android.Widgets
         }
 
         public bool UserInteractionEnabled { get; set; }
+
+        public Pelmerel.Mobile.DeltaMaster.Core.Report.WebControl.ReportProxy ReportProxy { get; } = new Pelmerel.Mobile.DeltaMaster.Core.Report.WebControl.ReportProxy();
 
         /// <summary>
         /// Finger distance at the first two-finger Move of a gesture. It is reset on Down.

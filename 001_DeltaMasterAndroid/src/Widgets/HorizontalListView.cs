@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using View = Android.Views.View;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.View;
 using MvvmCross.Commands;
 using System.Collections.ObjectModel;

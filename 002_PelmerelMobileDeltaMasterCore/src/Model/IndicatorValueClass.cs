@@ -1,3 +1,6 @@
+using System;
+using System.Drawing;
+
 namespace Pelmerel.Mobile.DeltaMaster.Core.Model
 {
 	/// <summary>
@@ -13,6 +16,24 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model
 		public IndicatorValueClass(int valueClass)
 		{
 			ValueClass = valueClass;
+		}
+
+		/// <summary>
+		/// Red for bad, green for good, grey for neutral.
+		/// </summary>
+		public Color BaseColor => ValueClass < 0 ? Color.FromArgb(226, 0, 26) : ValueClass > 0 ? Color.FromArgb(0, 150, 64) : Color.FromArgb(128, 128, 128);
+
+		/// <summary>
+		/// The base colour, paler the closer the class is to neutral (classes reach from -3 to 3).
+		/// </summary>
+		public Color Color
+		{
+			get
+			{
+				var strength = ValueClass == 0 ? 0.25 : Math.Min(Math.Abs(ValueClass), 3) / 3.0;
+				int Blend(int channel) => (int)Math.Round(255 - (255 - channel) * strength);
+				return Color.FromArgb(Blend(BaseColor.R), Blend(BaseColor.G), Blend(BaseColor.B));
+			}
 		}
 
 		public static IndicatorValueClass? FromNullableInt(int? valueClass)

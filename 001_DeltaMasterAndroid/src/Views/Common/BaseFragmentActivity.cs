@@ -1,5 +1,4 @@
 using System.Linq;
-using Taltalix.DeltaMaster.DockApp.Droid.Resources;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -9,7 +8,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.View;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
-using DeltaMasterApp.Core.ViewModels;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views;
 using MvvmCross.ViewModels;

@@ -16,7 +16,6 @@ using AndroidX.Fragment.App;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using AndroidX.ViewPager.Widget;
-using Pelmerel.DeltaMasterApp.Core.Helpers;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using MvvmCross;
 using MvvmCross.Base;
@@ -27,23 +26,18 @@ using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.ViewPager;
 using MvvmCross.ViewModels;
 using DeltaMaster.Android.UI.Dashboard;
-using DeltaMaster.Android.UI.Dialogs;
 using DeltaMaster.Android.Utils;
-using DeltaMaster.Android.Views.App.Common;
 using DeltaMaster.Android.Views.Common;
 using DeltaMaster.Android.Views.Dashboard.Common;
 using DeltaMaster.Android.Views.Tree;
 using DeltaMaster.Android.Widgets;
-using DeltaMasterApp.Core.Domain;
 using DeltaMasterApp.Mvx.Core.Services;
 using DeltaMasterApp.Mvx.Core.Utils;
 using DeltaMasterApp.Mvx.Core.ViewModels;
 using DeltaMasterApp.Mvx.Core.ViewModels.Dashboard;
-using DeltaMasterApp.Mvx.Core.Utils.Messenger.Dashboard;
 using AndroidX.Lifecycle;
 using Microsoft.Extensions.Logging;
 using ICSharpCode.SharpZipLib.Zip;
-using Mobile.Commons.Core.Utils.Commands;
 using Xamarin.Essentials;
 
 namespace DeltaMaster.Android.Views.Dashboard
@@ -407,7 +401,7 @@ namespace DeltaMaster.Android.Views.Dashboard
 
             // The intent is cleared only after the reload, so an import is still pending while the
             // reload is awaited.
-            await ViewModel.ReloadAllApplications(forceWebQuery: true);
+            await ViewModel.ReloadAllApplications(invalidateCache: true);
             SplashScreen.SettingsFileIntent = null;
         }
 

@@ -10,6 +10,7 @@ using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using DeltaMaster.Android.Views.Common;
 using DeltaMasterApp.Mvx.Core.ViewModels.Settings;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.Fragments;
 

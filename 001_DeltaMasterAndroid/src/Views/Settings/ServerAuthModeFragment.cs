@@ -5,6 +5,7 @@ using AndroidX.RecyclerView.Widget;
 using DeltaMaster.Android.Views.Common;
 using DeltaMasterApp.Mvx.Core.ViewModels.Settings;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.DroidX.RecyclerView.Binding;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.Fragments;

@@ -4,6 +4,7 @@ using Android.Views;
 using DeltaMaster.Android.Views.Common;
 using DeltaMasterApp.Mvx.Core.ViewModels.Settings;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.Fragments;
 

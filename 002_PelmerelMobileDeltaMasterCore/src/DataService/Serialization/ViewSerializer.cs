@@ -109,6 +109,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization
                 // References are resolved only for enabled selections, after their elements are
                 // set.
                 elementSelection.ResolveReferences();
+                elementSelection.RememberState();
 
                 return elementSelection;
 

@@ -3,8 +3,6 @@ using Android.Content;
 using DeltaMasterApp.Mvx.Core.Utils;
 using AndroidX.RecyclerView.Widget;
 using Android.Util;
-using DeltaMaster.Android.Widgets.Trees;
-using DeltaMasterApp.Core.Domain;
 using DeltaMaster.Android.Utils;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using MvvmCross.DroidX.RecyclerView;

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging.Abstractions;
+using Pelmerel.Mobile.Commons.Core.Net.Exceptions;
+using Pelmerel.Mobile.DeltaMaster.Core.Common.Collections;
+using Pelmerel.Mobile.DeltaMaster.Core.DataService;
+using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
+using Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization;
+using Pelmerel.Mobile.DeltaMaster.Core.DataService.Session;
+using Pelmerel.Mobile.DeltaMaster.Core.Export;
+using Pelmerel.Mobile.DeltaMaster.Core.Model;
+using Pelmerel.Mobile.DeltaMaster.Core.Model.Application;
+using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
+using Xunit;
+using Application = Pelmerel.Mobile.DeltaMaster.Core.Model.Application.Application;
+
+namespace Tests.Core
+{
+    public class StoredIdTests
+    {
+        [Fact]
+        public void StoredNumberKeepsTypeAndBasicNumberAndEqualsTheTypedID()
+        {
+            var report = new ID(new ReportID(2, 5), ObjectType.ReportDetails);
+            Assert.Equal((8L << 32) | 131077, report.AsNumber());
+            var decoded = new NumericID(report.AsNumber());
+            Assert.Equal("ReportDetails 131077", $"{decoded.ObjectType} {decoded.BasicID.AsNumber()}");
+            Assert.True(decoded.Equals(report) && report.Equals(decoded));
+
+            // The placeholder root folder has negative numbers, which must not spill into the type.
+            var root = new NumericID(new ID(new FolderID(-1, -1), ObjectType.Folder).AsNumber());
+            Assert.Equal($"Folder {new FolderID(-1, -1).AsNumber()}", $"{root.ObjectType} {root.BasicID.AsNumber()}");
+            Assert.False(new NumericID(ApplicationTreeID.ID.AsNumber()).Equals(new ID(new ApplicationID(0), ObjectType.Application)));
+        }
+    }
+
+    public class ApiCompatibilityTests
+    {
+        /// <summary>
+        /// A web service whose server answers GetApiVersion with Version and every other call with
+        /// an empty body, checking prerequisites first as the platform service does.
+        /// </summary>
+        private class VersionServer : WebServiceBase
+        {
+            public string Version;
+            public readonly List<(string Path, NameValueCollectionCore Arguments)> Requests = new List<(string, NameValueCollectionCore)>();
+
+            public VersionServer(string version) : base(NullLoggerFactory.Instance)
+            {
+                Version = version;
+                Server = "host";
+                Credential = new Credential("user", "secret");
+                new SessionBasedModel(this, null, NullLoggerFactory.Instance);
+            }
+
+            protected override ApiVersion MinSupportedServiceVersion => new ApiVersion(2, 4);
+            protected override string AppType => "android";
+
+            protected override async Task<Tuple<RequestResult, Stream>> CallMobileWebServiceAsync(SessionType sessionType, string path, bool expectResponseContent, NameValueCollectionCore arguments, string postContent, bool checkApi = true, string contentType = "application/xml")
+            {
+                await CheckPrerequisites(checkApi);
+                Requests.Add((path.Split('/').Last(), arguments));
+                var body = path.EndsWith("/GetApiVersion") ? $"<api-version version=\"{Version}\"/>" : "";
+                return Tuple.Create(RequestResult.Ok, (Stream)new MemoryStream(Encoding.UTF8.GetBytes(body)));
+            }
+
+            protected override void CreateClients() { }
+            protected override void CancelPendingRequests() { }
+            protected override Task<HttpResponseMessage> GenericAjaxCall(string relativeUrl, string httpMethod, byte[] postData, NameValueCollectionCore arguments) => throw new NotSupportedException();
+            protected override Task<Tuple<RequestResult, ExportDocument>> Export(SessionType sessionType, NameValueCollectionCore arguments, byte[] postData) => throw new NotSupportedException();
+            protected override Task<HttpResponseMessage> CallWebServiceAsync(string method, byte[] postData, NameValueCollectionCore arguments) => throw new NotSupportedException();
+            protected override bool HasClientCertificate() => false;
+            protected override bool IsNetworkAvailable() => true;
+            protected override void UpdateClientCertificate(string thumbprint) { }
+            protected override void UpdateClientHandlerTimeouts(TimeSpan timeout) { }
+            protected override void SaveAccessToken() { }
+        }
+
+        [Fact]
+        public async Task ServerOutsideTheSupportedRangeIsRejectedUntilACheckPasses()
+        {
+            var service = new VersionServer("2.3");
+            Assert.Equal(ApiIncompatibleException.Direction.Downwards, (await Assert.ThrowsAsync<ApiIncompatibleException>(() => service.OpenSession())).AppIncompatibilityDirection);
+            service.Version = "5.0";
+            Assert.Equal(ApiIncompatibleException.Direction.Upwards, (await Assert.ThrowsAsync<ApiIncompatibleException>(() => service.OpenSession())).AppIncompatibilityDirection);
+            // 2.10 is above the minimum 2.4 but below 4.0, where OpenSession starts to be sent.
+            service.Version = "2.10";
+            await service.OpenSession();
+            Assert.Equal(new[] { "GetApiVersion", "GetApiVersion", "GetApiVersion" }, service.Requests.Select(request => request.Path));
+        }
+
+        [Fact]
+        public async Task CheckedVersionDecidesClientInfoAndIsNotAskedAgain()
+        {
+            var service = new VersionServer("4.1");
+            await service.OpenSession();
+            await service.OpenSession();
+
+            Assert.Equal(new[] { "GetApiVersion", "OpenSession", "OpenSession" }, service.Requests.Select(request => request.Path));
+            var (versionCall, openSession) = (service.Requests[0].Arguments, service.Requests[1].Arguments);
+            Assert.Equal("ios " + service.SessionBasedModel.DeviceID, versionCall["ct"] + " " + versionCall["deviceID"]);
+            Assert.Equal("app android", openSession["clienttype"] + " " + openSession["apptype"]);
+            Assert.False(openSession.ContainsKey("ct"));
+        }
+    }
+
+    [Collection(StaticsCollection.Name)]
+    public class DataServiceTests
+    {
+        private static readonly ID TreeID = ApplicationTreeID.ID;
+        private static readonly ID SalesDetails = new ID(new ApplicationID(1), ObjectType.ApplicationDetails);
+        private static readonly ID RevenueDetails = new ID(new ReportID(1, 3), ObjectType.ReportDetails);
+
+        /// <summary>
+        /// The server holds the applications Sales (1) and Costs (2); Sales has a report at the top
+        /// and one in a folder.
+        /// </summary>
+        private static void Serve(CoreEnvironment environment) => environment.Source.Serve = id => id.ObjectType switch
+        {
+            ObjectType.ApplicationTree => new ApplicationTreeSerializer().DeserializeTyped(new StringReader($"""
+                <application-tree {Xml.Ns}><application-group id="1" title="All"><application id="1" title="Sales"/><application id="2" title="Costs"/></application-group></application-tree>
+                """)),
+            ObjectType.ApplicationDetails => new ApplicationDetailsSerializer().DeserializeTyped(new StringReader($"""
+                <application-details {Xml.Ns} id="1"><report id="4" title="Overview" index="0" is-pre-calculated="false"/>
+                <report-folder id="2" title="Folder"><report id="3" title="Revenue" index="1" is-pre-calculated="false"/></report-folder></application-details>
+                """)),
+            ObjectType.ApplicationIndicator => new ApplicationIndicator { HasResult = true, FormattedValue = "12 M" },
+            ObjectType.ReportDetails => new ReportDetails($"<html>report {((ReportID)id.BasicID).RelativeReportID}</html>"),
+            _ => (IBundle)null
+        };
+
+        private static Application Sales(CoreEnvironment environment) => ((ApplicationTree)environment.Source.Serve(TreeID)).GetDescendants(false).OfType<Application>().First();
+
+        private static Task<IBundle> Get(CoreEnvironment environment, ID id) => environment.DataService.GetObjectBundleByIDAsync(id);
+
+        [Fact]
+        public async Task OnlineChainCachesAllButReportsAndOfflineChainEndsInAnEmptyTree()
+        {
+            using var environment = new CoreEnvironment();
+            Serve(environment);
+            foreach (var id in new[] { TreeID, TreeID, RevenueDetails, RevenueDetails })
+                await Get(environment, id);
+            Assert.Equal(new[] { TreeID, RevenueDetails, RevenueDetails }, environment.Source.Requests);
+            DataServiceModeChangedEventArgs changed = null;
+            environment.DataService.ModeChanged += (sender, args) => changed = args;
+
+            environment.DataService.Mode = DataServiceMode.Offline;
+            Assert.Equal(DataServiceMode.Offline, changed.NewMode);
+            Assert.Equal(new object[] { true }, environment.WebService.CallsTo(nameof(IWebService.SetDisabled)).Last());
+            Assert.Equal(2, environment.PreviewCache.CallsTo("Clear").Count());
+            Assert.Empty(((ApplicationTree)await Get(environment, TreeID)).Children);
+            await Assert.ThrowsAsync<ObjectException>(() => Get(environment, SalesDetails));
+            Assert.Equal(3, environment.Source.Requests.Count);
+
+            environment.DataService.Mode = DataServiceMode.Online;
+            Assert.Equal(new object[] { false }, environment.WebService.CallsTo(nameof(IWebService.SetDisabled)).Last());
+            Assert.Equal(2, ((ApplicationTree)await Get(environment, TreeID)).GetDescendants(false).OfType<Application>().Count());
+        }
+
+        [Fact]
+        public async Task StoredApplicationIsReadOfflineFromSqliteUntilRemoved()
+        {
+            using var environment = new CoreEnvironment();
+            Serve(environment);
+            var sales = Sales(environment);
+
+            await environment.LocalStorage.StoreObject(sales, sales);
+            Assert.Equal(new object[] { DataServiceMode.Offline }, environment.WebService.CallsTo(nameof(IWebService.OpenSession)).Single());
+            Assert.Equal(new object[] { 1, DataServiceMode.Offline }, environment.WebService.CallsTo(nameof(IWebService.SelectApplication)).Single());
+            var asked = environment.Source.Requests.Count;
+
+            environment.DataService.Mode = DataServiceMode.Offline;
+            Assert.Equal("<html>report 3</html>", ((ReportDetails)await Get(environment, RevenueDetails)).Html);
+            var details = (ApplicationDetails)await Get(environment, SalesDetails);
+            Assert.Equal(new[] { "Overview", "Folder", "Revenue" }, details.ReportRoot.GetDescendants(false).Select(item => item.Title));
+            Assert.Equal("12 M", ((ApplicationIndicator)await Get(environment, new ID(sales.BasicID, ObjectType.ApplicationIndicator))).FormattedValue);
+            Assert.Equal(asked, environment.Source.Requests.Count);
+            Assert.Equal(Availibility.Local, environment.NewLocalStorage().GetObjectAvailibility(sales));
+
+            environment.LocalStorage.RemoveObject(sales);
+            Assert.Equal(Availibility.RemoteOnly, environment.LocalStorage.GetObjectAvailibility(sales));
+            Assert.False(environment.LocalStorage.IsDetailAvailable(SalesDetails) || environment.LocalStorage.IsDetailAvailable(RevenueDetails));
+            Assert.True(environment.LocalStorage.IsDetailAvailable(TreeID));
+        }
+
+        [Fact]
+        public async Task CancelledDownloadStoresNothing()
+        {
+            using var environment = new CoreEnvironment();
+            Serve(environment);
+            var sales = Sales(environment);
+            var gate = new TaskCompletionSource();
+            environment.Source.Gate = gate.Task;
+
+            var download = environment.LocalStorage.StoreObject(sales, sales);
+            Assert.Equal(Availibility.Downloading, environment.LocalStorage.GetObjectAvailibility(sales));
+            environment.LocalStorage.CancelStoringObject(sales);
+            gate.SetResult();
+            await download;
+
+            Assert.Equal(Availibility.RemoteOnly, environment.LocalStorage.GetObjectAvailibility(sales));
+            Assert.False(environment.LocalStorage.IsDetailAvailable(TreeID));
+            Assert.True(environment.LocalStorage.CanRemoveObjects());
+        }
+    }
+}
