@@ -124,6 +124,11 @@ namespace Android.App
         internal Activity Activity { get; }
         public IList<Fragment> Fragments { get; } = new List<Fragment>();
         public Fragment FindFragmentByTag(string tag) => Fragments.LastOrDefault(f => f.Tag == tag);
+
+        /// <summary>The stand-in's hook for a presenter: a dialog fragment was shown (true) or
+        /// dismissed (false).</summary>
+        internal event Action<DialogFragment, bool> DialogShown;
+        internal void OnDialogShown(DialogFragment dialog, bool shown) => DialogShown?.Invoke(dialog, shown);
     }
 
     public class DialogFragment : Fragment
@@ -141,16 +146,27 @@ namespace Android.App
             Tag = tag;
             manager.Fragments.Add(this);
             Dialog = OnCreateDialog(null);
+            if (Dialog != null)
+                Dialog.Dismissed += Dismiss;
             View = OnCreateView(LayoutInflater.From(Activity), null, null);
+            manager.OnDialogShown(this, true);
         }
 
-        public void Dismiss() => Activity?.FragmentManager.Fragments.Remove(this);
+        public void Dismiss()
+        {
+            if (Activity?.FragmentManager.Fragments.Remove(this) == true)
+                Activity.FragmentManager.OnDialogShown(this, false);
+        }
     }
 
     public class Dialog : Java.Lang.Object
     {
         public Dialog(Context context) { Context = context; }
         public Context Context { get; }
+
+        /// <summary>Also dismisses the dialog fragment that shows this dialog.</summary>
+        public void Dismiss() => Dismissed?.Invoke();
+        internal event Action Dismissed;
     }
 
     /// <summary>Keeps what the builder was given, so a host can read the dialog and press its buttons.</summary>
@@ -165,6 +181,14 @@ namespace Android.App
         public EventHandler<DialogClickEventArgs> PositiveButtonHandler { get; private set; }
         public string NegativeButtonText { get; private set; }
         public EventHandler<DialogClickEventArgs> NegativeButtonHandler { get; private set; }
+
+        /// <summary>Presses a button as a user would (which: -1 positive, -2 negative): its handler
+        /// runs, then the dialog is dismissed.</summary>
+        public void PerformClick(int which)
+        {
+            (which == -1 ? PositiveButtonHandler : NegativeButtonHandler)?.Invoke(this, new DialogClickEventArgs(which));
+            Dismiss();
+        }
 
         public class Builder : Java.Lang.Object
         {

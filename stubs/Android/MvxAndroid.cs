@@ -37,11 +37,13 @@ namespace MvvmCross.Platforms.Android.Core
 {
     /// <summary>Start-up in MvvmCross' order: the log factory and the platform's first-chance
     /// registrations, then the app's Initialize (its services and app start), then last-chance
-    /// registrations.</summary>
+    /// registrations. The top activity is the one the registered presenter shows on top.</summary>
     public abstract class MvxAndroidSetup
     {
         public virtual void Initialize()
         {
+            Mvx.IoCProvider.RegisterSingleton<IMvxAndroidCurrentTopActivity>(() =>
+                (IMvxAndroidCurrentTopActivity)Mvx.IoCProvider.Resolve<MvvmCross.Views.IMvxViewPresenter>());
             Mvx.IoCProvider.RegisterSingleton(CreateLogFactory());
             InitializeFirstChance(Mvx.IoCProvider);
             CreateApp().Initialize();

@@ -1,13 +1,15 @@
 // Stands in for MvvmCross' Android view presenter (MvvmCross.Platforms.Android.Presenters) and for
 // the part of the Android framework that starts activities and commits fragment transactions. It
 // finds a view model's view by the view's generic type argument, creates it and calls the lifecycle
-// Android would call; it keeps the shown screens in a stack. Nothing is rendered or bound.
+// Android would call; it keeps the shown screens in a stack, with the framework dialog fragments
+// that the app shows itself on its activities. Nothing is rendered or bound.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Content;
 using Android.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views;
@@ -110,13 +112,15 @@ namespace MvvmCross.Platforms.Android.Presenters
         /// <summary>Creates and starts an activity as Android does for an intent that names it: the
         /// previous top activity pauses (and finishes when it was started with noHistory), the new
         /// one is created and resumed.</summary>
-        public Activity StartActivity(Type activityType, IMvxViewModel viewModel = null, bool noHistory = false)
+        public Activity StartActivity(Type activityType, IMvxViewModel viewModel = null, bool noHistory = false, Intent intent = null)
         {
             var activity = (Activity)Activator.CreateInstance(activityType);
+            activity.Intent = intent;
             if (viewModel != null)
                 ((IMvxAndroidView)activity).ViewModel = viewModel;
             var previous = TopActivityScreen;
             var screen = new MvxAndroidScreen("activity", activity, viewModel, activity) { NoHistory = noHistory };
+            activity.FragmentManager.DialogShown += (dialog, shown) => OnDialogShown(activity, dialog, shown);
             Push(screen);
 
             var paused = previous == null || previous.Hidden ? new List<MvxAndroidScreen>() : Pause(previous);
@@ -181,6 +185,14 @@ namespace MvvmCross.Platforms.Android.Presenters
             dialog.Show(activity.SupportFragmentManager, dialogType.FullName);
             viewModel?.ViewCreated();
             Resume(screen);
+        }
+
+        void OnDialogShown(Activity activity, DialogFragment dialog, bool shown)
+        {
+            if (shown)
+                Push(new MvxAndroidScreen("dialog", dialog, null, activity));
+            else if (Screens.FirstOrDefault(s => s.View == dialog) is { } screen)
+                Remove(screen);
         }
 
         /// <summary>Pops the view model's screen: a fragment leaves its container (and the fragment
@@ -257,7 +269,7 @@ namespace MvvmCross.Platforms.Android.Presenters
 
         static void PauseOne(MvxAndroidScreen fragment)
         {
-            ((SupportFragment)fragment.View).OnPause();
+            (fragment.View as SupportFragment)?.OnPause();
             fragment.ViewModel?.ViewDisappearing();
             fragment.Hidden = true;
         }
@@ -271,7 +283,7 @@ namespace MvvmCross.Platforms.Android.Presenters
             if (screen.Kind == "activity")
                 _instrumentation.CallActivityOnResume((Activity)screen.View);
             else
-                ((SupportFragment)screen.View).OnResume();
+                (screen.View as SupportFragment)?.OnResume();
             screen.ViewModel?.ViewAppeared();
             if (screen.Kind == "activity")
             {
@@ -295,9 +307,11 @@ namespace MvvmCross.Platforms.Android.Presenters
         /// activity's fragment manager and from the stack.</summary>
         void Destroy(MvxAndroidScreen fragment, bool destroyViewModel)
         {
-            var view = (SupportFragment)fragment.View;
-            view.OnDestroy();
-            ((FragmentActivity)fragment.Host).SupportFragmentManager.Fragments.Remove(view);
+            if (fragment.View is SupportFragment view)
+            {
+                view.OnDestroy();
+                ((FragmentActivity)fragment.Host).SupportFragmentManager.Fragments.Remove(view);
+            }
             Remove(fragment);
             if (destroyViewModel)
                 fragment.ViewModel?.ViewDestroy(true);

@@ -1,9 +1,12 @@
 // Stands in for Mono.Android's Android.Runtime and Java.Interop attributes, plus the stand-in's own
 // hooks: where the "device" keeps its data, where assets and layouts are read from, and how resource
-// ids map to resource names (the generated Resource class is the app's, so the app fills the map).
+// ids map to resource names (read from the app's generated Resource class, as Android reads its
+// resource table).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 
 namespace Android.Runtime
@@ -21,11 +24,28 @@ namespace Android.Runtime
     public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
 
     /// <summary>Maps resource ids to entry names and back, e.g. Resource.Layout.dialog_codelock to
-    /// "dialog_codelock"; IdOf is asked for the names in android:id="@+id/NAME".</summary>
+    /// "dialog_codelock"; IdOf is asked for the names in android:id="@+id/NAME" (View.NoId if there
+    /// is none). By default both read the constants of the app's generated class named Resource (the
+    /// one with nested Layout and Id classes) in the loaded assemblies.</summary>
     public static class ResourceIdMap
     {
-        public static Func<int, string> Resolve { get; set; }
-        public static Func<string, int> IdOf { get; set; }
+        static readonly Lazy<(Dictionary<int, string> Names, Dictionary<string, int> Ids)> Table = new(ReadResourceClass);
+
+        public static Func<int, string> Resolve { get; set; } = id => Table.Value.Names.TryGetValue(id, out var name) ? name : null;
+        public static Func<string, int> IdOf { get; set; } = name => Table.Value.Ids.TryGetValue(name, out var id) ? id : Android.Views.View.NoId;
+
+        static (Dictionary<int, string>, Dictionary<string, int>) ReadResourceClass()
+        {
+            var resource = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => a.GetExportedTypes())
+                .FirstOrDefault(t => t.Name == "Resource" && t.GetNestedType("Layout") != null && t.GetNestedType("Id") != null)
+                ?? throw new InvalidOperationException("No generated Resource class with Layout and Id is loaded.");
+            static IEnumerable<FieldInfo> Constants(Type type) =>
+                type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral && f.FieldType == typeof(int));
+            var names = new Dictionary<int, string>();
+            foreach (var field in resource.GetNestedTypes().SelectMany(Constants))
+                names.TryAdd((int)field.GetRawConstantValue(), field.Name.TrimStart('@'));
+            return (names, Constants(resource.GetNestedType("Id")).ToDictionary(f => f.Name.TrimStart('@'), f => (int)f.GetRawConstantValue()));
+        }
     }
 
     /// <summary>The folders the stand-in device uses. DataDir (DM_DATA_DIR, default a folder under the

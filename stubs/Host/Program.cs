@@ -17,6 +17,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Android.App;
+using Android.Content;
 using Android.Runtime;
 using MvvmCross;
 using MvvmCross.IoC;
@@ -70,6 +71,10 @@ namespace Host
         /// <summary>Called for each screen as the presenter shows it (on the thread that shows it).</summary>
         public Action<MvxAndroidScreen> ScreenShown { get; set; }
 
+        /// <summary>The intent the launcher activity starts with; by default MAIN, as from the home
+        /// screen. An ACTION_VIEW intent with a file's Uri as Data opens the app with that file.</summary>
+        public Intent LaunchIntent { get; set; }
+
         /// <summary>How long Boot waits for the first screen that shows a view model.</summary>
         public TimeSpan StartTimeout { get; set; } = TimeSpan.FromSeconds(30);
     }
@@ -90,21 +95,26 @@ namespace Host
 
         /// <summary>Waits until a screen in sight shows a TViewModel (at once if one does) and gives its
         /// view model; throws TimeoutException after the timeout (default 30 s).</summary>
-        public async Task<TViewModel> WaitFor<TViewModel>(TimeSpan? timeout = null) where TViewModel : class, IMvxViewModel
+        public async Task<TViewModel> WaitFor<TViewModel>(TimeSpan? timeout = null) where TViewModel : class, IMvxViewModel =>
+            (TViewModel)(await WaitForScreen(s => s.ViewModel is TViewModel, timeout)).ViewModel;
+
+        /// <summary>Waits until a screen in sight matches (at once if one does), e.g. a dialog fragment
+        /// the app shows itself: s => s.View is CodeLockDialogFragment.</summary>
+        public async Task<MvxAndroidScreen> WaitForScreen(Func<MvxAndroidScreen, bool> match, TimeSpan? timeout = null)
         {
-            var shown = new TaskCompletionSource<TViewModel>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var shown = new TaskCompletionSource<MvxAndroidScreen>(TaskCreationOptions.RunContinuationsAsynchronously);
             EventHandler<MvxAndroidScreen> onShown = (_, screen) =>
             {
-                if (screen.ViewModel is TViewModel viewModel)
-                    shown.TrySetResult(viewModel);
+                if (match(screen))
+                    shown.TrySetResult(screen);
             };
             Presenter.ScreenShown += onShown;
             try
             {
-                if (Screens.LastOrDefault(s => !s.Hidden && s.ViewModel is TViewModel)?.ViewModel is TViewModel current)
+                if (Screens.LastOrDefault(s => !s.Hidden && match(s)) is { } current)
                     return current;
                 if (await Task.WhenAny(shown.Task, Task.Delay(timeout ?? TimeSpan.FromSeconds(30))) != shown.Task)
-                    throw new TimeoutException($"No {typeof(TViewModel).Name} was shown; top is {TopViewModel?.GetType().Name ?? "none"}.");
+                    throw new TimeoutException($"No such screen was shown; the screens are: {string.Join(", ", Screens)}.");
                 return await shown.Task;
             }
             finally
@@ -118,7 +128,8 @@ namespace Host
     {
         static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
 
-        /// <summary>Starts the app as Android starts a fresh process: a new IoC container, the
+        /// <summary>Starts the app as Android starts a fresh process: HOME in the device's data
+        /// folder (Android.Runtime.DeviceStorage.DataDir), a new IoC container, the
         /// manifest's Application class created with Application.Context set to it, its OnCreate
         /// (which must run the setup that registers an MvxAndroidViewPresenter as IMvxViewPresenter),
         /// then the launcher activity. Ends when the first screen with a view model is shown.</summary>
@@ -133,8 +144,18 @@ namespace Host
                 f.Elements("action").Any(e => (string)e.Attribute(AndroidNs + "name") == "android.intent.action.MAIN")
                 && f.Elements("category").Any(e => (string)e.Attribute(AndroidNs + "name") == "android.intent.category.LAUNCHER")))
                 ?? throw new InvalidOperationException($"{manifestPath} names no MAIN/LAUNCHER activity.");
-            var appAssembly = Assembly.Load(Path.GetFileNameWithoutExtension(Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(manifestPath)), "*.csproj").Single()));
+            var appDir = Path.GetDirectoryName(Path.GetFullPath(manifestPath));
+            var appAssembly = Assembly.Load(Path.GetFileNameWithoutExtension(Directory.GetFiles(appDir, "*.csproj").Single()));
+            // The app's assets and resources are those beside its manifest, unless set otherwise.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DM_ASSETS_DIR")))
+                DeviceStorage.AssetsDir = Path.Combine(appDir, "Assets");
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DM_RESOURCES_DIR")))
+                DeviceStorage.ResourcesDir = Path.Combine(appDir, "Resources");
 
+            // Android gives the app an existing private files folder, which .NET names Personal
+            // ($HOME/Documents here, and "" while that folder is missing); it is kept on the device.
+            Environment.SetEnvironmentVariable("HOME", DeviceStorage.DataDir);
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             Mvx.IoCProvider = new MvxIoCContainer();
             var app = (Application)Create(JavaType(appAssembly, package, (string)application.Attribute(AndroidNs + "name")) ?? typeof(Application));
             Application.Context = app;
@@ -153,7 +174,8 @@ namespace Host
 
             var launcherName = (string)launcher.Attribute(AndroidNs + "name");
             presenter.StartActivity(JavaType(appAssembly, package, launcherName) ?? throw new InvalidOperationException($"No class for activity {launcherName}."),
-                noHistory: (string)launcher.Attribute(AndroidNs + "noHistory") == "true");
+                noHistory: (string)launcher.Attribute(AndroidNs + "noHistory") == "true",
+                intent: options.LaunchIntent ?? new Intent("android.intent.action.MAIN"));
             if (await Task.WhenAny(started.Task, Task.Delay(options.StartTimeout)) != started.Task)
                 throw new TimeoutException($"The app showed no view model within {options.StartTimeout.TotalSeconds} s of starting {launcherName}.");
             return hosted;
