@@ -299,9 +299,23 @@ namespace Android.Print
         }
     }
 
-    /// <summary>There is no printer; print jobs are dropped.</summary>
+    /// <summary>There is no printer: a job is spooled as Android's print spooler does (layout, then
+    /// all pages written by the adapter) and kept as the last job.</summary>
     public class PrintManager : Java.Lang.Object
     {
-        public void Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes) { }
+        public static (string Name, byte[] Document) LastJob { get; private set; }
+
+        public void Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes)
+        {
+            var spool = new System.IO.MemoryStream();
+            var destination = new ParcelFileDescriptor();
+            destination.FileDescriptor.Stream = spool;
+            documentAdapter.OnLayout(null, attributes, new CancellationSignal(), new LayoutDone(), null);
+            documentAdapter.OnWrite(new[] { PageRange.AllPages }, destination, new CancellationSignal(), new WriteDone());
+            LastJob = (printJobName, spool.ToArray());
+        }
+
+        sealed class LayoutDone : PrintDocumentAdapter.LayoutResultCallback { }
+        sealed class WriteDone : PrintDocumentAdapter.WriteResultCallback { }
     }
 }

@@ -1,7 +1,9 @@
 // Stands in for Mono.Android's Android (Manifest), Android.Content (+ .PM, .Res), Android.Net,
 // Android.Media, Android.Preferences and Android.Util. One shared "device": assets are read from
 // DeviceStorage.AssetsDir, default shared preferences are kept under DeviceStorage.DataDir, network
-// state is the machine's, and everything else answers with defaults.
+// state is the machine's, bool resources come from the app's values(-sw600dp)/bools.xml as the
+// device is a phone or a tablet (Configuration.SmallestScreenWidthDp), and everything else answers
+// with defaults.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -189,13 +191,28 @@ namespace Android.Content.Res
     {
         public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
         public Orientation Orientation { get; set; }
+        /// <summary>The device's smallest width in dp: a phone's unless set to 600 or more (a tablet).</summary>
+        public int SmallestScreenWidthDp { get; set; } = 360;
     }
 
     public class Resources : Java.Lang.Object
     {
         public Configuration Configuration { get; } = new Configuration();
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
-        public bool GetBoolean(int id) => false;
+        /// <summary>The app's bool resource, from values-sw600dp/bools.xml on a tablet (else or if not
+        /// there, values/bools.xml); false if neither declares it.</summary>
+        public bool GetBoolean(int id)
+        {
+            var name = ResourceIdMap.Resolve(id);
+            foreach (var folder in Configuration.SmallestScreenWidthDp >= 600 ? new[] { "values-sw600dp", "values" } : new[] { "values" })
+            {
+                var file = Path.Combine(DeviceStorage.ResourcesDir, folder, "bools.xml");
+                var value = File.Exists(file) ? System.Xml.Linq.XDocument.Load(file).Root.Elements("bool").FirstOrDefault(b => (string)b.Attribute("name") == name)?.Value : null;
+                if (value != null)
+                    return bool.Parse(value.Trim());
+            }
+            return false;
+        }
         public int GetDimensionPixelSize(int id) => 0;
         public int GetIdentifier(string name, string defType, string defPackage) => 0;
     }

@@ -64,11 +64,22 @@ namespace Android.Views
         }
 
         public bool Post(Action action) => true;
-        public bool Post(Java.Lang.IRunnable action) => true;
+        /// <summary>Runs the runnable at once (there is no message loop).</summary>
+        public bool Post(Java.Lang.IRunnable action) { action.Run(); return true; }
         public bool PostDelayed(Action action, long delayMillis) => true;
         public void StartAnimation(Animations.Animation animation) { }
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator();
-        public void SetOnClickListener(IOnClickListener l) { }
+        IOnClickListener _onClick;
+        public void SetOnClickListener(IOnClickListener l) => _onClick = l;
+        /// <summary>A tap, as a user's: the click listener hears it; true if there is one.</summary>
+        public bool PerformClick() { _onClick?.OnClick(this); return _onClick != null; }
+        public event EventHandler<LongClickEventArgs> LongClick;
+        public bool PerformLongClick() { LongClick?.Invoke(this, new LongClickEventArgs(true)); return LongClick != null; }
+        public class LongClickEventArgs : EventArgs
+        {
+            public LongClickEventArgs(bool handled) { Handled = handled; }
+            public bool Handled { get; set; }
+        }
         public void GetLocationOnScreen(int[] outLocation) { }
         public virtual void Draw(Canvas canvas) { }
         public virtual void SetBackgroundColor(Color color) { }

@@ -1,5 +1,6 @@
 // Stands in for Mono.Android's Android.Widget and Android.Webkit: widgets keep their text and
-// layout rules; the web view loads and runs nothing (there is no renderer or JavaScript engine).
+// layout rules; the web view keeps the page and the scripts it is given and runs nothing (there is
+// no renderer or JavaScript engine).
 using System;
 using Android.Content;
 using Android.Graphics;
@@ -113,10 +114,21 @@ namespace Android.Webkit
         public WebView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public WebSettings Settings { get; } = new WebSettings();
-        public void SetWebViewClient(WebViewClient client) { }
+        WebViewClient _client;
+        public void SetWebViewClient(WebViewClient client) => _client = client;
         public void SetWebChromeClient(WebChromeClient client) { }
-        public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) { }
-        public void EvaluateJavascript(string script, IValueCallback resultCallback) { }
-        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) { }
+        /// <summary>The objects exposed to the page's scripts, by their global name.</summary>
+        public System.Collections.Generic.Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new System.Collections.Generic.Dictionary<string, Java.Lang.Object>();
+        public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) => JavascriptInterfaces[interfaceName] = obj;
+        /// <summary>The scripts given to EvaluateJavascript, in order; none runs, and a result comes back only when
+        /// whoever plays the page answers the script's callback in ScriptCallbacks (same index; null where none was given).</summary>
+        public System.Collections.Generic.List<string> Scripts { get; } = new System.Collections.Generic.List<string>();
+        /// <summary>The page last given to LoadDataWithBaseURL, and its base URL.</summary>
+        public string Data { get; private set; }
+        public string BaseUrl { get; private set; }
+        public System.Collections.Generic.List<IValueCallback> ScriptCallbacks { get; } = new System.Collections.Generic.List<IValueCallback>();
+        public void EvaluateJavascript(string script, IValueCallback resultCallback) { lock (Scripts) { Scripts.Add(script); ScriptCallbacks.Add(resultCallback); } }
+        /// <summary>Keeps the page; loading it finishes at once (nothing is fetched or run), as the client hears.</summary>
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) { BaseUrl = baseUrl; Data = data; _client?.OnPageFinished(this, baseUrl); }
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for the Xamarin.Essentials members 001 calls (the 1.8.1 package is a reference assembly
 // on net10.0 that throws). SecureStorage keeps its values in a file under DeviceStorage.DataDir, so
-// they survive a restart; sharing has no other app to hand to.
+// they survive a restart; sharing has no other app to hand to and keeps the last shared file.
 using System;
 using System.Threading.Tasks;
 using Android.Content.PM;
@@ -27,7 +27,14 @@ namespace Xamarin.Essentials
 
     public static class Share
     {
-        public static Task RequestAsync(ShareFileRequest request) => Task.CompletedTask;
+        /// <summary>The last file handed to the share sheet, for a host to see.</summary>
+        public static ShareFileRequest LastRequest { get; private set; }
+
+        public static Task RequestAsync(ShareFileRequest request)
+        {
+            LastRequest = request;
+            return Task.CompletedTask;
+        }
     }
 
     public abstract class ShareRequestBase

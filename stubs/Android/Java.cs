@@ -21,6 +21,14 @@ namespace Java.Lang
         public Exception(string message) : base(message) { }
     }
 
+    /// <summary>A Java string, as a web view hands a script's result to its callback.</summary>
+    public sealed class String : Object
+    {
+        readonly string _value;
+        public String(string value) { _value = value; }
+        public override string ToString() => _value;
+    }
+
     public interface IRunnable
     {
         void Run();
@@ -76,8 +84,12 @@ namespace Java.IO
         public string Path { get; }
     }
 
-    /// <summary>The stand-in has no file descriptors; writes to one are dropped.</summary>
-    public sealed class FileDescriptor : Java.Lang.Object { }
+    /// <summary>The stand-in has no file descriptors; writes to one go to its Stream, which
+    /// drops them unless whoever made the descriptor set another.</summary>
+    public sealed class FileDescriptor : Java.Lang.Object
+    {
+        internal Stream Stream { get; set; } = Stream.Null;
+    }
 
     public abstract class InputStream : Java.Lang.Object
     {
@@ -111,7 +123,7 @@ namespace Java.IO
 
     public class FileOutputStream : OutputStream
     {
-        public FileOutputStream(FileDescriptor fd) : base(Stream.Null) { }
+        public FileOutputStream(FileDescriptor fd) : base(fd.Stream) { }
     }
 }
 

@@ -19,6 +19,8 @@ namespace ModernHttpClient
 
         public TimeSpan Timeout { get; set; }
         public bool AddBasicAuthenticationHeaderToRequests { get; set; }
+        /// <summary>Settable after the first request, as on the device (the base handler refuses that).</summary>
+        public new System.Net.ICredentials Credentials { get; set; }
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
@@ -31,7 +33,16 @@ namespace ModernHttpClient
             using var timeout = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             if (Timeout > TimeSpan.Zero)
                 timeout.CancelAfter(Timeout);
-            return await base.SendAsync(request, timeout.Token);
+            try
+            {
+                return await base.SendAsync(request, timeout.Token);
+            }
+            catch (HttpRequestException e) when (e.StatusCode == null)
+            {
+                // The device's HTTP stack reports a connection that cannot be made (refused,
+                // unknown host, reset) as a java.io.IOException.
+                throw new Java.IO.IOException(e.Message);
+            }
         }
     }
 }

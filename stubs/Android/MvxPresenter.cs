@@ -125,6 +125,14 @@ namespace MvvmCross.Platforms.Android.Presenters
 
             var paused = previous == null || previous.Hidden ? new List<MvxAndroidScreen>() : Pause(previous);
             _instrumentation.CallActivityOnCreate(activity, null);
+            if (activity.IsFinishing)
+            {
+                // Finished in OnCreate, as an activity that only passes its intent on does: it is
+                // destroyed unseen, and the activity it covered resumes.
+                screen.Hidden = true;
+                Finish(screen, true);
+                return activity;
+            }
             viewModel?.ViewCreated();
             Resume(screen);
             paused.ForEach(s => s.ViewModel?.ViewDisappeared());

@@ -4,7 +4,9 @@
 // activity through the presenter that the app's setup registered, which then shows each screen.
 //
 // Command line:
-//   dotnet run --project stubs/Host -- [--exit-after-seconds N] [--manifest path/to/AndroidManifest.xml]
+//   dotnet run --project stubs/Host -- [--exit-after-seconds N] [--manifest path/to/AndroidManifest.xml] [--open FILE]
+//   --open starts the app with a VIEW intent for FILE's file:// Uri, as Android does when a file
+//   (e.g. a .dmsettings file) is opened with the app;
 //   prints one line per screen as it is shown: "activity|fragment|dialog ViewClass (ViewModelClass)";
 //   then runs for N seconds if given, else until stdin closes, and exits 0 (1 if the boot failed).
 // In-process (tests): var app = await AndroidHost.Boot(); app.TopViewModel, app.Screens,
@@ -40,7 +42,8 @@ namespace Host
                 {
                     case "--exit-after-seconds": exitAfterSeconds = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture); break;
                     case "--manifest": options.ManifestPath = value; break;
-                    default: Console.Error.WriteLine($"Usage: [--exit-after-seconds N] [--manifest PATH]; not understood: {args[i]}"); return 2;
+                    case "--open": options.LaunchIntent = new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse("file://" + Path.GetFullPath(value))); break;
+                    default: Console.Error.WriteLine($"Usage: [--exit-after-seconds N] [--manifest PATH] [--open FILE]; not understood: {args[i]}"); return 2;
                 }
             }
 

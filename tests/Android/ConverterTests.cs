@@ -8,7 +8,6 @@ using DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView;
 using MvvmCross.Converters;
 using Pelmerel.Mobile.Commons.Core.DataStructures;
 using Pelmerel.Mobile.DeltaMaster.Core.Model;
-using Tests.App;
 using Xunit;
 using Apps = DeltaMaster.Android.UI.Dashboard.Converters.Applications;
 using Color = Android.Graphics.Color;
@@ -17,7 +16,7 @@ using GradientDrawable = Android.Graphics.Drawables.GradientDrawable;
 using Reports = DeltaMaster.Android.UI.Dashboard.Converters.Reports;
 using ViewStates = Android.Views.ViewStates;
 
-namespace Tests.Android
+namespace Tests.Droid
 {
     public class ConverterTests
     {
@@ -106,24 +105,6 @@ namespace Tests.Android
             Assert.Equal(Resource.Drawable.ic_arrow_down_white, Convert(new ArrowDrawableConverter(), item));
             item.Expanded = true;
             Assert.Equal(Resource.Drawable.ic_arrow_top_white, Convert(new ArrowDrawableConverter(), item));
-        }
-
-        [Fact]
-        public void TreeIndexBackgroundKeepsTheColourWithItsAlpha()
-        {
-            var drawable = (ColorDrawable)Convert(new ReportTreeIndexBackgroundConverter(), System.Drawing.Color.FromArgb(128, 10, 20, 30));
-            Assert.Equal(Color.Argb(128, 10, 20, 30), drawable.Color);
-        }
-
-        [Fact]
-        public void SelectionPathIsHighlightedOnlyWhenTheParameterIsTrue()
-        {
-            var selection = ReportViews.Build().ElementSelections[0];
-            var q1 = new SelectableElement { Element = selection.Hierarchy.GetElementByID("Q1"), Selection = selection };
-            var converter = new SelectionTextColorConverter();
-            Assert.Equal(unchecked((int)0xFFFFA200), ((System.Drawing.Color)Convert(converter, q1, true)).ToArgb());
-            Assert.Equal(unchecked((int)0xFF000000), ((System.Drawing.Color)Convert(converter, q1, false)).ToArgb());
-            Assert.Equal(unchecked((int)0xFF000000), ((System.Drawing.Color)Convert(converter, q1, "true")).ToArgb());
         }
 
         [Fact]

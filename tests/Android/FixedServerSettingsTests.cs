@@ -5,21 +5,17 @@ using Pelmerel.Mobile.DeltaMaster.Core.Settings;
 using Tests.Core;
 using Xunit;
 
-namespace Tests.Android
+namespace Tests.Droid
 {
     /// <summary>
-    /// FixedServerSettingsFactory is internal to 001; these tests need
-    /// [assembly: InternalsVisibleTo("Tests")] in 001.
+    /// FixedServerSettingsFactory is internal to 001, which DeltaMasterAndroid.csproj opens to
+    /// Tests; it reads FixedServerSettings.xml from the device's assets.
     /// </summary>
     [Collection(StaticsCollection.Name)]
     public class FixedServerSettingsTests
     {
         private const string Ns = "http://www.pelmerel.de/2014/deltamaster/fixed-server-settings";
-
-        public FixedServerSettingsTests()
-        {
-            TestDevice.Start();
-        }
+        private readonly object _device = TestDevice.Start();
 
         private static FixedServerSettings Read(string xml)
         {

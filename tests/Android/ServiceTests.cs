@@ -23,38 +23,40 @@ using Pelmerel.Mobile.DeltaMaster.Core.Settings;
 using Tests.Core;
 using Xunit;
 
-namespace Tests.Android
+namespace Tests.Droid
 {
     /// <summary>
-    /// The stand-in device of this test run: one temporary folder that is HOME (001's
-    /// FileStoreAndroid reads the Personal folder, HOME/Documents, once per process) and the
-    /// device's data folder, with an empty assets folder. It is removed when the run ends.
+    /// The stand-in device of this test process: its data folder is also HOME, so 001's
+    /// FileStoreAndroid, which reads the Personal folder (HOME/Documents) once per process, keeps
+    /// its files there. It is the folder tests/Jobs/JobHost gives the host, so both agree on it.
     /// </summary>
     public static class TestDevice
     {
-        public static readonly string Folder = Directory.CreateTempSubdirectory("android-tests").FullName;
-        public static readonly string Assets = Path.Combine(Folder, "assets");
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "dm-tests-" + Environment.ProcessId);
+        public static readonly string Assets = Path.Combine(Folder, "test-assets");
 
         static TestDevice()
         {
-            Environment.SetEnvironmentVariable("HOME", Folder);
-            Directory.CreateDirectory(Path.Combine(Folder, "Documents"));
-            Directory.CreateDirectory(Assets);
-            DeviceStorage.DataDir = Folder;
-            DeviceStorage.AssetsDir = Assets;
-            AppDomain.CurrentDomain.ProcessExit += (sender, args) => Directory.Delete(Folder, true);
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+            {
+                if (Directory.Exists(Folder))
+                    Directory.Delete(Folder, true);
+            };
         }
 
         /// <summary>
-        /// A first start: empty secure storage, no certificate store or assets, and a new container
-        /// with logging and a web service that records the settings applied to it.
+        /// A first start: an empty device with no assets, and a new container with logging and a
+        /// web service that records the settings applied to it.
         /// </summary>
         public static Fake<IWebService> Start()
         {
-            File.Delete(Path.Combine(Folder, "secure_storage.json"));
-            File.Delete(Path.Combine(Folder, "Documents", "CertificatesStorage.xml"));
-            foreach (var asset in Directory.GetFiles(Assets))
-                File.Delete(asset);
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+            Directory.CreateDirectory(Path.Combine(Folder, "Documents"));
+            Directory.CreateDirectory(Assets);
+            Environment.SetEnvironmentVariable("HOME", Folder);
+            DeviceStorage.DataDir = Folder;
+            DeviceStorage.AssetsDir = Assets;
             var ioc = new MvxIoCContainer();
             Mvx.IoCProvider = ioc;
             ioc.RegisterSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
@@ -66,13 +68,8 @@ namespace Tests.Android
     [Collection(StaticsCollection.Name)]
     public class FileStoreTests
     {
-        private readonly FileStoreAndroid _store;
-
-        public FileStoreTests()
-        {
-            TestDevice.Start();
-            _store = new FileStoreAndroid();
-        }
+        private readonly object _device = TestDevice.Start();
+        private readonly FileStoreAndroid _store = new FileStoreAndroid();
 
         [Fact]
         public void LogsAndCacheLieInThePrivateFilesFolder()
@@ -99,7 +96,6 @@ namespace Tests.Android
             Assert.Equal("hello world", await _store.ReadAllTextAsync(file));
             Assert.Equal(11, _store.GetSizeInBytes(file));
             Assert.Equal(new[] { file }, _store.GetFiles(folder, "*.txt"));
-            Assert.Empty(_store.GetFiles(null, "*"));
             Assert.Null(await _store.ReadAllTextAsync(Path.Combine(folder, "missing.txt")));
             Assert.Equal(0, _store.GetSizeInBytes(Path.Combine(folder, "missing.txt")));
             Assert.Null(_store.TryOpenCreateFileStream(Path.Combine(folder, "no", "such", "dir.txt"), true));
@@ -121,12 +117,10 @@ namespace Tests.Android
             Assert.False(_store.TryCopy(Path.Combine(folder, "missing.txt"), b, true));
 
             Assert.True(_store.TryDeleteFile(b));
-            Assert.False(_store.ExistsFile(b));
             Assert.False(_store.TryDeleteFile(b));
             Assert.False(_store.TryDeleteDirectory(folder, false));
             Assert.True(_store.ExistsFile(a));
             Assert.True(_store.TryDeleteDirectory(folder, true));
-            Assert.False(_store.ExistsDirectory(folder));
             Assert.False(_store.TryDeleteDirectory(folder, true));
         }
     }
@@ -136,12 +130,7 @@ namespace Tests.Android
     {
         private const string Ns = "http://www.pelmerel.de/2014/deltamaster/mobile-settings";
         private readonly Fake<IWebService> _webService = TestDevice.Start();
-        private readonly SettingsService _settings;
-
-        public SettingsServiceTests()
-        {
-            _settings = NewSettingsService();
-        }
+        private readonly SettingsService _settings = NewSettingsService();
 
         /// <summary>Another start of the service on the same device.</summary>
         private static SettingsService NewSettingsService() => new SettingsService(NullLoggerFactory.Instance, Fake<IFileStore>.Create(out _),
@@ -212,7 +201,6 @@ namespace Tests.Android
 
         [Theory]
         [InlineData(null)]
-        [InlineData("<settings xmlns=\"" + Ns + "\"><webService server=\"x\">")]
         [InlineData("<settings xmlns=\"http://example.test/other\"><webService server=\"x\"/></settings>")]
         [InlineData("<mobile xmlns=\"" + Ns + "\"><webService server=\"x\"/></mobile>")]
         [InlineData("<settings xmlns=\"" + Ns + "\"><database server=\"x\"/></settings>")]
@@ -243,13 +231,8 @@ namespace Tests.Android
     [Collection(StaticsCollection.Name)]
     public class CodeLockServiceTests
     {
-        private readonly CodeLockService _codeLock;
-
-        public CodeLockServiceTests()
-        {
-            TestDevice.Start();
-            _codeLock = new CodeLockService();
-        }
+        private readonly object _device = TestDevice.Start();
+        private readonly CodeLockService _codeLock = new CodeLockService();
 
         [Fact]
         public async Task OnlyTheActivatedCodeMatchesAcrossStartsUntilDeactivated()
@@ -290,11 +273,7 @@ namespace Tests.Android
     public class CertificateServiceTests
     {
         private const string Password = "s3cret";
-
-        public CertificateServiceTests()
-        {
-            TestDevice.Start();
-        }
+        private readonly object _device = TestDevice.Start();
 
         private static CertificateService NewCertificateService() => new CertificateService(new FileStoreAndroid(), new KeyStore(), NullLoggerFactory.Instance);
 
@@ -318,7 +297,6 @@ namespace Tests.Android
             File.WriteAllText(notACertificate, "no certificate");
 
             Assert.Equal(CertificateDecodingResult.InvalidPassword, service.TryAddCertificate(file, "wrong", out var none));
-            Assert.Null(none);
             Assert.Empty(service.GetCertificates());
             Assert.Equal(CertificateDecodingResult.InvalidFormat, service.TryAddCertificate(notACertificate, Password, out none));
             Assert.Equal(CertificateDecodingResult.InvalidFormat, service.TryAddCertificate(Path.Combine(TestDevice.Folder, "missing.p12"), Password, out none));

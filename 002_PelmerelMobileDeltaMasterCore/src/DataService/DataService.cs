@@ -215,6 +215,9 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             {
                 while (true)
                 {
+                    // A credential another caller stores while this request is out is tried below
+                    // before the user is asked again.
+                    var sentCredential = databaseCredentials.GetCredential(server, appId);
                     var tuple = await executeRequestFunc();
 
                     if (tuple.Item1 == RequestResult.Ok)
@@ -245,13 +248,13 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                         // Try using any existing credentials for the server and app id.
                         // If there are existing credentials that were already used (to get a reponse from the server),
                         // they are outdated and need to be removed.
-                        if (databaseCredentials.HasUsedCredential(server, appId))
+                        if (databaseCredentials.HasUsedCredential(server, appId) && databaseCredentials.GetCredential(server, appId) == sentCredential)
                         {
                             // The server rejected a credential it was already sent, so it is
                             // discarded and the user is asked again.
                             databaseCredentials.RemoveCredenital(server, appId);
                         }
-                        else if (databaseCredentials.HasUnusedCredential(server, appId))
+                        else if (databaseCredentials.GetCredential(server, appId) != null)
                         {
                             // Retry, but now we should use databaseCredentials inside the request.
                             continue;

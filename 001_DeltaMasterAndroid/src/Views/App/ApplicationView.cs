@@ -7,8 +7,11 @@ using Android.Views;
 using AndroidX.Core.Content;
 using DeltaMaster.Android.Views.Common;
 using DeltaMaster.Android.Widgets;
+using DeltaMasterApp.Mvx.Core.Messages;
 using DeltaMasterApp.Mvx.Core.Services;
 using DeltaMasterApp.Mvx.Core.ViewModels.App;
+using MvvmCross;
+using MvvmCross.Plugin.Messenger;
 using Pelmerel.Mobile.DeltaMaster.Core.Model;
 
 namespace DeltaMaster.Android.Views.App
@@ -33,8 +36,14 @@ namespace DeltaMaster.Android.Views.App
         {
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.application_view);
+            FindViewById<ViewGroup>(Resource.Id.viewpager).LongClick += (sender, e) => OpenContextMenu();
             ViewModel.PropertyChanged += ViewModelPropertyChanged;
             ShowCurrentReport();
+            // The pager opens at the start page; turning to one other than the first reports it.
+            if (ViewModel.CurrentReport == null)
+            {
+                TurnTo(ViewModel.StartReportId ?? 0);
+            }
         }
 
         protected override void OnDestroy()
@@ -54,6 +63,23 @@ namespace DeltaMaster.Android.Views.App
             {
                 ShowCurrentReport();
             }
+            else if (e.PropertyName == nameof(ApplicationViewModel.SelectedReportPage))
+            {
+                TurnTo(ViewModel.SelectedReportPage);
+            }
+        }
+
+        /// <summary>
+        /// As the pager bound to the report pages does: turning to another page than the one shown
+        /// reports the page change.
+        /// </summary>
+        private void TurnTo(int page)
+        {
+            var items = ViewModel.Items;
+            if (items != null && page >= 0 && page < items.Count && items[page] != ViewModel.CurrentReport && (page > 0 || ViewModel.CurrentReport != null))
+            {
+                ViewModel.ItemPageChangedCommand.Execute(items[page]);
+            }
         }
 
         /// <summary>
@@ -71,6 +97,19 @@ namespace DeltaMaster.Android.Views.App
             var item = new CustomListItemView(this, this, ViewModel.CurrentReport, pager, Resource.Layout.row_report);
             pager.AddView(item);
             _webView = ViewModel.CurrentReport.WebView as ExtendedWebView;
+            // As the item's binding of Html to HtmlText would: a page loaded before the item existed.
+            _webView?.LoadHtml(ViewModel.CurrentReport.HtmlText, default);
+        }
+
+        /// <summary>
+        /// A long press on the page asks for the menu of the folder or report shown.
+        /// </summary>
+        private void OpenContextMenu()
+        {
+            var message = ViewModel.IsFolderSelected
+                ? new OpenContextMenuMessage(this, ObjectType.Folder, ViewModel.SelectedFolder?.Folder.BasicID.AsNumber(), 0)
+                : new OpenContextMenuMessage(this, ObjectType.Report, ViewModel.CurrentReport?.Report.BasicID.AsNumber(), 0);
+            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(message);
         }
 
         #region Calls from the report page

@@ -89,13 +89,13 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model.Report
 		}
 
 		/// <summary>
-		/// Offline mode always counts as available; online it depends on stored details.
+		/// Online mode always counts as available; offline it depends on stored details.
 		/// </summary>
 		public override bool DetailsAvailable
 		{
 		    get
 		    {
-		        var detailsAvailable = this._dataService.Mode == DataServiceMode.Offline || LocalStorage.IsDetailAvailable(new ID(this.BasicID, ObjectType.ReportDetails));
+		        var detailsAvailable = this._dataService.Mode == DataServiceMode.Online || LocalStorage.IsDetailAvailable(new ID(this.BasicID, ObjectType.ReportDetails));
 		        return detailsAvailable;
 		    }
 		}

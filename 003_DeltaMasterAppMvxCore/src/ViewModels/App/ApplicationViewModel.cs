@@ -1203,6 +1203,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
                 else if (_linkedReportID != null)
                 {
                     await _reportWebService.SetSelection(_linkedReportID, CurrentView.ElementSelections.Where(e => e.Changed).ToList());
+                    // The view loader still holds the linked report's view as edited; it is read again as applied.
+                    await _viewLoader.ReloadAndGetCurrentViewAsync(_linkedReportID);
                 }
                 else
                 {
@@ -1328,7 +1330,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             _sessionBasedModel.ReportIndicatorCache.UpdateInitialReportIndicatorsAsync(_applicationId, null);
 
             // Invalidating the cached application reportTree and updating it. 
-            var applicationId = new ID(new ApplicationID(_applicationId), ObjectType.Application);
+            var applicationId = new ID(new ApplicationID(_applicationId), ObjectType.ApplicationDetails);
             // The tree is dropped from memory and refetched with CachedAndRemote, so the new server
             // state replaces the cached one.
             DataService.MemoryCache?.Invalidate(applicationId);

@@ -285,7 +285,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 await SelectAppAndUpdateReportKpis(application.BasicID.ID, false);
 
                 // The memory cache is cleared for this application so GetDetails reads fresh data.
-                _dataService.MemoryCache?.Invalidate(new ID(application.BasicID, ObjectType.Application));
+                _dataService.MemoryCache?.Invalidate(new ID(application.BasicID, ObjectType.ApplicationDetails));
 
                 ApplicationDetails applicationDetails =
                     await application.GetDetails();

@@ -419,6 +419,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
 
             var details = await param.Application.GetDetails();
 
+            // Confidentiality levels of 2 and above show a notice every time the dashboard is
+            // refreshed for this application, before its pages or its application screen open.
+            if (details.ConfidentialityLevel.HasValue && details.ConfidentialityLevel >= 2)
+            {
+                await DialogService.ShowDialogAsync(Strings.Confidentiality, Strings.ConfidentialityMessage, Strings.OK);
+            }
+
             // Page 1 is the first report page. SuppressReportDashboardPage keeps the user on the
             // application page even when report pages exist.
             var pageNumber = param.SuppressReportDashboardPage ? 0 : 1;
@@ -446,12 +453,6 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 }
             }
 
-            // Confidentiality levels of 2 and above show a notice every time the dashboard is
-            // refreshed for this application.
-            if (details.ConfidentialityLevel.HasValue && details.ConfidentialityLevel >= 2)
-            {
-                await DialogService.ShowDialogAsync(Strings.Confidentiality, Strings.ConfidentialityMessage, Strings.OK);
-            }
             ActivityIndicator = false;
         }
 
@@ -463,11 +464,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
             var pageNumber = 1;
             for (var i = 1; i < DashboardViewModels.Count; i++)
             {
-                // Each report dashboard is identified by the parent of its first report. This
+                // Each report dashboard is identified by its folder, else by the parent of its
+                // first report (a tile shown in other folders has its own folder as parent). This
                 // assumes every report dashboard holds at least one report, which holds for pages
                 // built in RefreshReportDashboards, since FolderReports entries are only created
                 // with at least one report. The IDs are compared as strings.
-                if ((((ReportDashboardViewModel)DashboardViewModels[i]).Reports[0].Parent.ID).ToString() == (folder.ID).ToString())
+                if ((((ReportDashboardViewModel)DashboardViewModels[i]).Folder?.ID ?? ((ReportDashboardViewModel)DashboardViewModels[i]).Reports[0].Parent.ID).ToString() == (folder.ID).ToString())
                     pageNumber = i;
             }
 

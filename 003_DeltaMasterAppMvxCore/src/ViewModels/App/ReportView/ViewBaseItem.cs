@@ -74,6 +74,22 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
         public SelectableElement SelectableElement { get; set; }
         public ViewViewModel ViewViewModel { get; set; }
 
+        /// <summary>
+        /// Checking the row picks the element alone, as in the search results.
+        /// </summary>
+        public bool IsSelected
+        {
+            get => SelectableElement.IsSelected;
+            set
+            {
+                if (value && SelectableElement.CanSingleSelect())
+                {
+                    SelectableElement.SingleSelect();
+                    ViewViewModel.UpdateItems();
+                }
+            }
+        }
+
         public void AddOrRemoveSelection()
         {
             if (SelectableElement.CanAddToSelection)
