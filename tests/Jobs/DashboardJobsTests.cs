@@ -13,6 +13,7 @@ using Host;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using Xunit;
+using static Tests.Jobs.JobHost;
 using WebView = Android.Webkit.WebView;
 
 namespace Tests.Jobs
@@ -205,14 +206,5 @@ namespace Tests.Jobs
         /// <summary>The alert the app shows next (or shows now).</summary>
         internal static async Task<AlertDialog> Dialog(HostedApp app) =>
             (AlertDialog)((DialogFragment)(await app.WaitForScreen(s => s.View is AlertDialogFragment)).View).Dialog;
-
-        internal static async Task Until(Func<bool> done, string what, double seconds = 20)
-        {
-            for (var end = DateTime.UtcNow.AddSeconds(seconds); !done(); await Task.Delay(50))
-            {
-                if (DateTime.UtcNow > end)
-                    throw new TimeoutException("Waited in vain for " + what + ".");
-            }
-        }
     }
 }

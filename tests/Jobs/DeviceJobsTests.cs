@@ -20,6 +20,7 @@ using MvvmCross.Plugin.WebBrowser.Platforms.Android;
 using Pelmerel.Mobile.DeltaMaster.Core.Settings;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using Xunit;
+using static Tests.Jobs.JobHost;
 
 namespace Tests.Jobs
 {
@@ -58,13 +59,6 @@ namespace Tests.Jobs
 
         static ServerSettings[] Servers(SettingsListViewModel settings) =>
             settings.Items.OfType<SettingsServerItem>().Select(i => i.ServerSettings).Where(s => !ServerSettings.IsEmpty(s)).ToArray();
-
-        static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition());
-        }
 
         /// <summary>Fills in the settings list's empty "new server" entry and goes back.</summary>
         static async Task AddServer(HostedApp app, SettingsListViewModel settings, string host, string user)

@@ -29,5 +29,17 @@ namespace Tests.Jobs
             }
             return AndroidHost.Boot(options);
         }
+
+        /// <summary>
+        /// Waits until the app has done what a test expects; the app works on after each action.
+        /// </summary>
+        public static async Task Until(Func<bool> done, string what = "the app", double seconds = 30)
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(seconds); !done(); await Task.Delay(50))
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("Waited in vain for " + what + ".");
+            }
+        }
     }
 }

@@ -14,6 +14,7 @@ using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using Xunit;
+using static Tests.Jobs.JobHost;
 using AlertDialog = Android.App.AlertDialog;
 using R = DeltaMaster.Android.Resource;
 
@@ -26,14 +27,6 @@ namespace Tests.Jobs
     /// </summary>
     public class ReportJobsTests
     {
-        static async Task Until(Func<bool> done, string what, int seconds = 30)
-        {
-            for (var end = DateTime.UtcNow.AddSeconds(seconds); !done(); await Task.Delay(50))
-            {
-                if (DateTime.UtcNow > end)
-                    throw new TimeoutException("Waited in vain for " + what);
-            }
-        }
 
         /// <summary>Starts the app on the server and taps the application's tile; it has no report tiles, so its report opens.</summary>
         static async Task<(HostedApp, ApplicationViewModel)> OpenApplication(TestServer server, string title, Func<HostedApp, Task> tapped = null, HostOptions options = null)

@@ -5,6 +5,7 @@ using DeltaMasterApp.Mvx.Core.ViewModels.Settings;
 using Host;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using Xunit;
+using static Tests.Jobs.JobHost;
 using static Tests.Jobs.DashboardJobsTests;
 
 namespace Tests.Jobs

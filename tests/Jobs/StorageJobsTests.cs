@@ -29,6 +29,7 @@ using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Settings;
 using Xamarin.Essentials;
 using Xunit;
+using static Tests.Jobs.JobHost;
 
 namespace Tests.Jobs
 {
@@ -38,15 +39,6 @@ namespace Tests.Jobs
     /// </summary>
     public class StorageJobsTests
     {
-        static async Task Until(Func<bool> condition, string what, int seconds = 30)
-        {
-            for (var waited = 0; !condition(); waited += 50)
-            {
-                if (waited > seconds * 1000)
-                    throw new TimeoutException("Waited in vain for " + what);
-                await Task.Delay(50);
-            }
-        }
 
         /// <summary>A .dmsettings file for the server, opened with the app as from a file manager.</summary>
         static Intent SettingsFile(TestServer server, string mode)
