@@ -15,8 +15,8 @@ namespace DeltaMaster.Android.UI.Dashboard
 
         public override AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var holder = (MvxRecyclerViewHolder)base.OnCreateViewHolder(parent, viewType);
-            return new GridViewHolder(holder.ItemView, (IMvxAndroidBindingContext)holder.BindingContext) { Id = viewType };
+            var itemBindingContext = new MvxAndroidBindingContext(parent.Context, BindingContext.LayoutInflaterHolder);
+            return new GridViewHolder(InflateViewForHolder(parent, viewType, itemBindingContext), itemBindingContext) { Id = viewType };
         }
     }
 }
