@@ -51,6 +51,8 @@ namespace Android.Content
         public virtual PackageManager PackageManager => DevicePackageManager;
         public virtual string PackageName => Assembly.GetEntryAssembly()?.GetName().Name?.ToLowerInvariant() ?? "app";
         public virtual Context ApplicationContext => Application.Context;
+        /// <summary>The app's cache folder, which Android keeps in place: DeviceStorage.DataDir/cache.</summary>
+        public virtual Java.IO.File CacheDir => new Java.IO.File(Directory.CreateDirectory(System.IO.Path.Combine(Runtime.DeviceStorage.DataDir, "cache")).FullName);
 
         public virtual Java.Lang.Object GetSystemService(string name) => name switch
         {

@@ -82,6 +82,7 @@ namespace Java.IO
     {
         public File(string path) { Path = path; }
         public string Path { get; }
+        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
     }
 
     /// <summary>The stand-in has no file descriptors; writes to one go to its Stream, which

@@ -72,14 +72,14 @@ namespace Tests.Droid
         private readonly FileStoreAndroid _store = new FileStoreAndroid();
 
         [Fact]
-        public void LogsAndCacheLieInThePrivateFilesFolder()
+        public void LogsLieInThePrivateFilesFolderAndCacheInTheCacheFolder()
         {
             var personal = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             Assert.StartsWith(TestDevice.Folder, personal);
             Assert.Equal(Path.Combine(personal, "a.db"), _store.GetFullPath(FolderType.Personal, "a.db"));
             Assert.Equal(Path.Combine(personal, "Documents", "log.txt"), _store.GetFullPath(FolderType.LogData, "log.txt"));
             Assert.Equal(FileStoreAndroid.LoggingPath, _store.GetFullPath(FolderType.LogData, ""));
-            Assert.Equal(Path.Combine(personal, "cache", "p.png"), _store.GetFullPath(FolderType.InternetCache, "p.png"));
+            Assert.Equal(Path.Combine(TestDevice.Folder, "cache", "p.png"), _store.GetFullPath(FolderType.InternetCache, "p.png"));
         }
 
         [Fact]

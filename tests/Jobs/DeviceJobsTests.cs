@@ -196,6 +196,7 @@ namespace Tests.Jobs
                 var imported = Assert.Single(Servers(await OpenSettings(app)));
                 Assert.Equal(("localhost:9", false, AuthenticationMode.Anonymous, "importer", true),
                     (imported.Server, imported.SecureConnection, imported.AuthenticationMode, imported.UserName, imported.IsSelected));
+                Assert.DoesNotContain("Error while enumerating files", File.ReadAllText(DeltaMaster.Android.Common.Logging.FileLoggerFactory.LogFile));
             }
             finally
             {

@@ -289,6 +289,16 @@ namespace Tests.Jobs
             await Requested(server, r => r.StartsWith("GET /Session.aspx?application=3&report=1") && r.EndsWith("-> 200"), "the page in the new session", reopened);
             Assert.False(report.CurrentReport.ErrorViewModel.ErrorVisible);
             Assert.Equal(1, credentialDialogs);
+
+            // Two alerts open at once (as two failing calls show them): each answer goes to its own caller.
+            var dialogs = MvvmCross.Mvx.IoCProvider.Resolve<DeltaMasterApp.Core.Services.IDialogService>();
+            var first = dialogs.ShowDialogAsync(Strings.SessionExpiredTitle, "", Strings.OK);
+            var firstAlert = await AlertShown(app);
+            var second = dialogs.ShowDialogAsync(Strings.SessionExpiredTitle, "", Strings.OK, Strings.Cancel);
+            Alert(await app.WaitForScreen(s => s.View is AlertDialogFragment && s != firstAlert)).PerformClick(-2);
+            Alert(firstAlert).PerformClick(-1);
+            Assert.Equal(DeltaMasterApp.Core.Services.DialogResult.Negative, await second);
+            Assert.Equal(DeltaMasterApp.Core.Services.DialogResult.Positive, await first);
         }
     }
 }

@@ -130,9 +130,17 @@ namespace Tests.Jobs
             using var server = await TestServer.Start("--compute-ms", "100");
             var (app, dashboards, apps) = await Start(server);
             var sales = apps.Items.Select(i => i.Application).First(a => a.Title == "Sales Dashboard");
+            var marketing = apps.Items.Select(i => i.Application).First(a => a.Title == "Marketing");
 
+            // An export screen left with Cancel exports nothing, then or with the next tile's export.
+            apps.ItemLongClickedCommand.Execute(marketing);
+            await Choose(app, ContextMenuActionType.Export);
+            var cancelled = await app.WaitFor<ExportViewModel>();
+            cancelled.CloseCommand.Execute(null);
+            await Until(() => !app.Screens.Any(s => s.ViewModel == cancelled), "the export screen to close");
             var pdf = await ExportFrom(app, () => apps.ItemLongClickedCommand.Execute(sales), ContextMenuActionType.Export, e => e.PdfCommand);
             Assert.EndsWith(".pdf", pdf);
+            Assert.Contains($"applicationID={sales.BasicID.AsNumber()}&", Assert.Single(server.Requests, r => r.Contains("ExportForMobile.ashx")));
             Assert.Equal(pdf, Share.LastRequest.File.FullPath);
 
             apps.ItemClickedCommand.Execute(sales);

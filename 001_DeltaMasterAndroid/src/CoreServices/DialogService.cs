@@ -10,8 +10,8 @@ using MvvmCross.Platforms.Android.Views;
 namespace DeltaMaster.Android.CoreServices
 {
     /// <summary>
-    /// Each dialog kind keeps one completion source that the dialog fragments complete; showing a
-    /// new dialog replaces it, so an earlier awaiting task is left uncompleted.
+    /// Each dialog kind keeps the completion source of the dialog shown last, which its fragment
+    /// completes; an alert is handed the source it is shown with, so each alert answers its own caller.
     /// </summary>
     public class DialogService : IDialogService
     {
@@ -47,7 +47,7 @@ namespace DeltaMaster.Android.CoreServices
         /// </summary>
         private async Task<DialogResult?> ShowDialogAsync(string title, string message, string positiveButton, string negativeButton, bool diagnosticsStyle = false)
         {
-            AlertTaskCompletionSource = new TaskCompletionSource<DialogResult?>();
+            var completionSource = AlertTaskCompletionSource = new TaskCompletionSource<DialogResult?>();
             var activity = ActivityHelper.GetTopActivity();
             if (!(activity is MvxActivity act))
             {
@@ -61,6 +61,7 @@ namespace DeltaMaster.Android.CoreServices
                 await Task.Delay(20);
             }
             AlertDialogFragment newFragment = AlertDialogFragment.NewInstance(title, message, positiveButton, negativeButton, diagnosticsStyle);
+            newFragment.CompletionSource = completionSource;
             // The DialogFragment's lifecycle is tied to the Activity's lifecycle,
             // which doesn't seem to work properly for us. The dialog is destroyed, e.g.
             // while the app is still in background.
@@ -81,7 +82,7 @@ namespace DeltaMaster.Android.CoreServices
             newFragment.Show((activity as MvxActivity).FragmentManager, "alert");
 
             // Completes only when the fragment sets a result on this source.
-            return await AlertTaskCompletionSource.Task;
+            return await completionSource.Task;
         }
 
 

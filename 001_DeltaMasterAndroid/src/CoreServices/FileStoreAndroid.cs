@@ -40,7 +40,7 @@ namespace DeltaMaster.Android.CoreServices
         {
             _folderMappings[FolderType.Personal] = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             _folderMappings[FolderType.LogData] = LoggingPath;
-            _folderMappings[FolderType.InternetCache] = System.IO.Path.Combine(_basePath, "cache");
+            _folderMappings[FolderType.InternetCache] = Application.Context.CacheDir.AbsolutePath;
         }
         
         /// <summary>

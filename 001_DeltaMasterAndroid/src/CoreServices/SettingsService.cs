@@ -289,7 +289,6 @@ namespace DeltaMaster.Android.CoreServices
             // LocalStorage-2024-01-31-13-05-09.db; two exports in one second share a name.
             suffix = suffix ?? $"{DateTime.Now:yyyy-MM-dd-HH-mm-ss}";
 
-            FileStore.TryCreateDirectory(FileStore.GetFullPath(FolderType.InternetCache, ""));
             LocalStorage.ProvideDBFiles(FileStore.GetFullPath(FolderType.InternetCache, $"LocalStorage-{suffix}.db"));
         }
     }

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -7,7 +8,7 @@ using MvvmCross;
 namespace DeltaMaster.Android.UI.Common
 {
     /// <summary>
-    /// Alert whose button answer goes to the shared dialog service's alert completion source.
+    /// Alert whose button answer goes to the completion source the dialog service showed it with.
     /// </summary>
     public class AlertDialogFragment : DialogFragment
     {
@@ -16,6 +17,8 @@ namespace DeltaMaster.Android.UI.Common
         private const string Positive = "positive";
         private const string Negative = "negative";
         private const string DiagnosticsStyle = "diagnostics_style";
+
+        public TaskCompletionSource<DialogResult?> CompletionSource { get; set; }
 
         /// <summary>
         /// Values are kept in Arguments so the fragment can be rebuilt with them after it is
@@ -42,10 +45,6 @@ namespace DeltaMaster.Android.UI.Common
             var negBtn = Arguments.GetString(Negative);
             var diagnosticsStyle = Arguments.GetBoolean(DiagnosticsStyle);
 
-            // The service is resolved here, so the completion source that is set belongs to the
-            // alert shown now.
-            var dialogService = Mvx.IoCProvider.Resolve<IDialogService>();
-
             // With diagnosticsStyle the diagnostics theme is used; otherwise the default alert
             // theme.
             var adb = diagnosticsStyle ? new AlertDialog.Builder(Activity, Resource.Style.DiagnosticsAlertDialogTheme) : new AlertDialog.Builder(Activity);
@@ -55,7 +54,7 @@ namespace DeltaMaster.Android.UI.Common
             {
                 // SetResult throws if the source has already been completed, so each alert needs a
                 // fresh source.
-                dialogService.AlertTaskCompletionSource.SetResult(DialogResult.Positive);
+                CompletionSource.SetResult(DialogResult.Positive);
             });
 
             // A null or empty negative label leaves the dialog with only one button.
@@ -63,7 +62,7 @@ namespace DeltaMaster.Android.UI.Common
             {
                 adb.SetNegativeButton(negBtn, (s, args) =>
                 {
-                    dialogService.AlertTaskCompletionSource.SetResult(DialogResult.Negative);
+                    CompletionSource.SetResult(DialogResult.Negative);
                 });
             }
 

@@ -557,11 +557,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             // unsubscribe to ExportActionMessage, because one message is enough
             Messenger.Unsubscribe<ExportActionMessage>(_exportActionToken);
 
+            if (message.DocumentType == null)
+                return;
             // load document in new tab or dialog
-            DocumentType = message.DocumentType;
+            DocumentType = message.DocumentType.Value;
             // ProvisioningType comes from the menu action, Export for export or Print for print.
-            // DocumentType comes from the export screen.
-            _contextMenuHelper.LoadDocument(ExportItem, DocumentType, ProvisioningType, this);
+            // DocumentType comes from the export screen, which gets the document back.
+            _contextMenuHelper.LoadDocument(ExportItem, DocumentType, ProvisioningType, message.Sender);
         }
 
         private void OnContextMenuActionMessageArrived(ContextMenuActionMessage message)

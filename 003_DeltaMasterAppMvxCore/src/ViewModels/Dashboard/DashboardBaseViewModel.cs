@@ -167,10 +167,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
             // One answer per export screen; the token from the latest ShowExportViewModel call is
             // the one released.
             Messenger.Unsubscribe<ExportActionMessage>(_exportActionToken);
-            DocumentType = message.DocumentType;
+            if (message.DocumentType == null)
+                return;
+            DocumentType = message.DocumentType.Value;
             // Uses the ProvisioningType set by the menu action, so Print and Export differ only in
-            // that value and share the same format choice.
-            _contextMenuHelper.LoadDocument(ExportItem, DocumentType, ProvisioningType, this);
+            // that value and share the same format choice. The document goes back to the screen that asked.
+            _contextMenuHelper.LoadDocument(ExportItem, DocumentType, ProvisioningType, message.Sender);
         }
 
 

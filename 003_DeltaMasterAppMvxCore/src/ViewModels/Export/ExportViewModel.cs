@@ -183,6 +183,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
             }
         }
 
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            // A screen left without choosing a format still answers, so its opener stops waiting.
+            if (!DocumentLoadVisible && !DocumentDoneVisible)
+                _messenger.Publish(new ExportActionMessage(this, null));
+        }
+
         private MvxCommand _pdfCommand;
 
         public IMvxCommand PdfCommand
@@ -240,8 +247,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
 
         private void OnDocumentDoneMessageArrived(DocumentDoneMessage message)
         {
-            // The subscription is dropped on the first reply, so later DocumentDoneMessages are
-            // ignored until the next export.
+            // Only the reply to this screen's request counts; the subscription is dropped on it, so
+            // later DocumentDoneMessages are ignored until the next export.
+            if (message.Sender != this)
+                return;
             _messenger.Unsubscribe<DocumentDoneMessage>(_documentDoneToken);
             if (message.Success == false)
             {
