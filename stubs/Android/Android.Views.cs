@@ -50,9 +50,7 @@ namespace Android.Views
         public int Right => 0;
         public int Bottom => 0;
         public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
 
         public View FindViewById(int id) => id == NoId ? null : FindViewTraversal(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
@@ -60,7 +58,7 @@ namespace Android.Views
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
-            PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom;
+            PaddingLeft = left; PaddingRight = right;
         }
 
         public bool Post(Action action) => true;
@@ -134,7 +132,6 @@ namespace Android.Views
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
             public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
             public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
         }
@@ -195,7 +192,7 @@ namespace Android.Views
                 element = Load(Reference(element.Attribute("layout")?.Value));
             var name = element.Name.LocalName;
             var type = FindViewType(name) ?? (element.HasElements || name.EndsWith("Layout") ? typeof(ViewGroup) : typeof(View));
-            var attrs = new XmlAttributeSet(element);
+            var attrs = new XmlAttributeSet();
             var view = (View)(type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) }) is { } withAttrs
                 ? withAttrs.Invoke(BindingFlags.DoNotWrapExceptions, null, new object[] { Context, attrs }, null)
                 : type.GetConstructor(new[] { typeof(Context) }).Invoke(BindingFlags.DoNotWrapExceptions, null, new object[] { Context }, null));
@@ -254,13 +251,6 @@ namespace Android.Views
 
         sealed class XmlAttributeSet : IAttributeSet
         {
-            readonly XAttribute[] _attributes;
-            public XmlAttributeSet(XElement element) { _attributes = element.Attributes().Where(a => !a.IsNamespaceDeclaration).ToArray(); }
-            public int AttributeCount => _attributes.Length;
-            public string GetAttributeName(int index) => _attributes[index].Name.LocalName;
-            public string GetAttributeValue(int index) => _attributes[index].Value;
-            public string GetAttributeValue(string namespaceUri, string name) =>
-                _attributes.FirstOrDefault(a => a.Name.LocalName == name && (namespaceUri == null || a.Name.NamespaceName == namespaceUri))?.Value;
         }
     }
 
@@ -330,18 +320,12 @@ namespace Android.Animation
     {
         public interface IAnimatorListener
         {
-            void OnAnimationCancel(Animator animation);
             void OnAnimationEnd(Animator animation);
-            void OnAnimationRepeat(Animator animation);
-            void OnAnimationStart(Animator animation);
         }
     }
 
     public abstract class AnimatorListenerAdapter : Java.Lang.Object, Animator.IAnimatorListener
     {
-        public virtual void OnAnimationCancel(Animator animation) { }
         public virtual void OnAnimationEnd(Animator animation) { }
-        public virtual void OnAnimationRepeat(Animator animation) { }
-        public virtual void OnAnimationStart(Animator animation) { }
     }
 }

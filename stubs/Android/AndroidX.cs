@@ -42,7 +42,7 @@ namespace AndroidX.Core.App
 
 namespace AndroidX.Core.View
 {
-    public static class ViewCompat { }
+    internal static class ViewCompat { }
 }
 
 namespace AndroidX.AppCompat.App
@@ -105,26 +105,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnConfigurationChanged(Configuration newConfig) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
         public void RequestPermissions(string[] permissions, int requestCode) { }
-    }
-
-    public class DialogFragment : Fragment
-    {
-        public bool Cancelable { get; set; } = true;
-        public Dialog Dialog { get; private set; }
-
-        public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
-
-        /// <summary>Adds the fragment to the manager and creates its dialog, as showing does on
-        /// Android; nothing is displayed.</summary>
-        public void Show(FragmentManager manager, string tag)
-        {
-            Activity = manager.Activity;
-            Tag = tag;
-            manager.Fragments.Add(this);
-            Dialog = OnCreateDialog(null);
-        }
-
-        public void Dismiss() => Activity?.SupportFragmentManager.Fragments.Remove(this);
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -223,8 +203,8 @@ namespace AndroidX.RecyclerView.Widget
 
     public class ItemTouchHelper : RecyclerView.ItemDecoration
     {
-        public const int Up = 1, Down = 2, Left = 4, Right = 8, Start = 16, End = 32;
-        public const int ActionStateIdle = 0, ActionStateSwipe = 1, ActionStateDrag = 2;
+        public const int Start = 16, End = 32;
+        public const int ActionStateSwipe = 1, ActionStateDrag = 2;
 
         public ItemTouchHelper(Callback callback) { }
         public void AttachToRecyclerView(RecyclerView recyclerView) { }

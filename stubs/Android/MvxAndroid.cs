@@ -232,35 +232,6 @@ namespace MvvmCross.Platforms.Android.Views.Fragments
             set => base.ViewModel = value;
         }
     }
-
-    public class MvxDialogFragment : DialogFragment, Views.IMvxAndroidView, IMvxLayoutInflaterHolder
-    {
-        IMvxViewModel _viewModel;
-
-        public MvxDialogFragment() { BindingContext = new MvxAndroidBindingContext(null, this); }
-
-        public IMvxBindingContext BindingContext { get; set; }
-        public LayoutInflater LayoutInflater => LayoutInflater.From(Context ?? Application.Context);
-
-        public IMvxViewModel ViewModel
-        {
-            get => _viewModel;
-            set
-            {
-                _viewModel = value;
-                BindingContext.DataContext = value;
-            }
-        }
-    }
-
-    public class MvxDialogFragment<TViewModel> : MvxDialogFragment where TViewModel : class, IMvxViewModel
-    {
-        public new TViewModel ViewModel
-        {
-            get => (TViewModel)base.ViewModel;
-            set => base.ViewModel = value;
-        }
-    }
 }
 
 namespace MvvmCross.Platforms.Android.Views.ViewPager

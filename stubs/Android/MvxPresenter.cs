@@ -50,14 +50,14 @@ namespace MvvmCross.Platforms.Android.Presenters
 
     public class MvxAndroidViewPresenter : IMvxViewPresenter, IMvxAndroidCurrentTopActivity
     {
-        static readonly Type[] ViewBases = { typeof(MvxActivity<>), typeof(MvxFragment<>), typeof(MvxDialogFragment<>) };
+        static readonly Type[] ViewBases = { typeof(MvxActivity<>), typeof(MvxFragment<>) };
 
         readonly Instrumentation _instrumentation = new Instrumentation();
         readonly List<MvxAndroidScreen> _screens = new List<MvxAndroidScreen>();
         readonly List<(Type ViewModelType, Type ViewType)> _views;
 
         /// <summary>Views are the non-abstract classes in these assemblies that derive from
-        /// MvxActivity&lt;T&gt;, MvxFragment&lt;T&gt; or MvxDialogFragment&lt;T&gt;.</summary>
+        /// MvxActivity&lt;T&gt; or MvxFragment&lt;T&gt;.</summary>
         public MvxAndroidViewPresenter(IEnumerable<Assembly> androidViewAssemblies)
         {
             _views = androidViewAssemblies.SelectMany(a => a.GetTypes())
@@ -102,8 +102,6 @@ namespace MvvmCross.Platforms.Android.Presenters
 
             if (typeof(Activity).IsAssignableFrom(viewType))
                 StartActivity(viewType, viewModel);
-            else if (typeof(MvxDialogFragment).IsAssignableFrom(viewType))
-                ShowDialogFragment(viewType, viewModel);
             else
                 ShowFragment(viewType, viewModel);
             return Task.FromResult(true);
@@ -179,22 +177,6 @@ namespace MvvmCross.Platforms.Android.Presenters
             Resume(screen);
         }
 
-        /// <summary>Shows the dialog fragment over the top activity, which stays in sight.</summary>
-        void ShowDialogFragment(Type dialogType, IMvxViewModel viewModel)
-        {
-            var host = TopActivityScreen ?? throw new InvalidOperationException($"No activity to show {dialogType.Name} over.");
-            var activity = (FragmentActivity)host.View;
-            var dialog = (MvxDialogFragment)Activator.CreateInstance(dialogType);
-            dialog.ViewModel = viewModel;
-            var screen = new MvxAndroidScreen("dialog", dialog, viewModel, activity);
-            Push(screen);
-
-            dialog.OnCreate(null);
-            dialog.Show(activity.SupportFragmentManager, dialogType.FullName);
-            viewModel?.ViewCreated();
-            Resume(screen);
-        }
-
         void OnDialogShown(Activity activity, DialogFragment dialog, bool shown)
         {
             if (shown)
@@ -205,7 +187,7 @@ namespace MvvmCross.Platforms.Android.Presenters
 
         /// <summary>Pops the view model's screen: a fragment leaves its container (and the fragment
         /// it replaced on the back stack comes back), an activity finishes with its fragments (and the
-        /// activity under it resumes), a dialog is dismissed. ViewDestroy is the caller's.</summary>
+        /// activity under it resumes). ViewDestroy is the caller's.</summary>
         public Task<bool> Close(IMvxViewModel viewModel)
         {
             MvxAndroidScreen screen;
@@ -223,8 +205,6 @@ namespace MvvmCross.Platforms.Android.Presenters
             var container = screen.Kind == "fragment" ? screen.Host.FindViewById<ViewGroup>(screen.ContainerId) : null;
             if (!screen.Hidden)
                 Hide(screen, container);
-            if (screen.Kind == "dialog")
-                ((MvxDialogFragment)screen.View).Dismiss();
             Destroy(screen, false);
             var revealed = container == null ? null
                 : ScreensOf(screen.Host).LastOrDefault(s => s.Kind == "fragment" && s.ContainerId == screen.ContainerId);

@@ -21,7 +21,7 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
 
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     /// <summary>Maps resource ids to entry names and back, e.g. Resource.Layout.dialog_codelock to
     /// "dialog_codelock"; IdOf is asked for the names in android:id="@+id/NAME" (View.NoId if there
@@ -127,8 +127,5 @@ namespace Java.Interop
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
     public sealed class ExportAttribute : Attribute
     {
-        public ExportAttribute() { }
-        public ExportAttribute(string name) { Name = name; }
-        public string Name { get; }
     }
 }

@@ -8,7 +8,6 @@ namespace MvvmCross.Commands
 {
     public interface IMvxCommand : ICommand
     {
-        void RaiseCanExecuteChanged();
         void Execute();
         bool CanExecute();
     }
@@ -21,20 +20,17 @@ namespace MvvmCross.Commands
 
     public interface IMvxAsyncCommand : IMvxCommand
     {
-        Task ExecuteAsync(object parameter = null);
     }
 
     public interface IMvxAsyncCommand<T> : IMvxCommand<T>
     {
-        Task ExecuteAsync(T parameter);
     }
 
     /// <summary>Shared change event. An untyped parameter that is not a T counts as default(T).</summary>
     public abstract class MvxCommandBase
     {
-        public event EventHandler CanExecuteChanged;
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>Nothing in the app raises it, so handlers are not kept.</summary>
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         protected static T Cast<T>(object parameter) => parameter is T value ? value : default;
 
@@ -108,10 +104,8 @@ namespace MvvmCross.Commands
         public bool CanExecute() => _canExecute == null || _canExecute();
         public bool CanExecute(object parameter) => CanExecute();
 
-        public Task ExecuteAsync(object parameter = null) => CanExecute() ? _execute() : Task.CompletedTask;
-
-        public void Execute() => Run(ExecuteAsync());
-        public void Execute(object parameter) => Run(ExecuteAsync(parameter));
+        public void Execute() => Run(CanExecute() ? _execute() : Task.CompletedTask);
+        public void Execute(object parameter) => Execute();
     }
 
     public class MvxAsyncCommand<T> : MvxCommandBase, IMvxAsyncCommand<T>
@@ -127,9 +121,7 @@ namespace MvvmCross.Commands
 
         public bool CanExecute(T parameter) => _canExecute == null || _canExecute(parameter);
 
-        public Task ExecuteAsync(T parameter) => CanExecute(parameter) ? _execute(parameter) : Task.CompletedTask;
-
-        public void Execute(T parameter) => Run(ExecuteAsync(parameter));
+        public void Execute(T parameter) => Run(CanExecute(parameter) ? _execute(parameter) : Task.CompletedTask);
 
         bool IMvxCommand.CanExecute() => CanExecute(default(T));
         void IMvxCommand.Execute() => Execute(default(T));

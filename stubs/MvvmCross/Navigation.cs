@@ -25,28 +25,23 @@ namespace MvvmCross.Navigation
         Task<bool> Navigate<TViewModel, TParameter>(TParameter param, IMvxBundle presentationBundle = null) where TViewModel : IMvxViewModel<TParameter>;
         Task<TResult> Navigate<TViewModel, TResult>(IMvxBundle presentationBundle = null) where TViewModel : IMvxViewModelResult<TResult>;
         Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param, IMvxBundle presentationBundle = null) where TViewModel : IMvxViewModel<TParameter, TResult>;
-        Task<bool> Navigate(Type viewModelType, IMvxBundle presentationBundle = null);
         Task<bool> Close(IMvxViewModel viewModel);
         Task<bool> Close<TResult>(IMvxViewModelResult<TResult> viewModel, TResult result);
     }
 
     /// <summary>
     /// Builds view models through Mvx.IoCProvider, prepares and initializes them, then shows them
-    /// through the IMvxViewPresenter registered at that moment. With no presenter it keeps the
-    /// shown view models in ViewModels (last = top) and plays the view lifecycle calls itself.
+    /// through the IMvxViewPresenter registered at that moment.
     /// A result navigation ends when Close completes the view model's CloseCompletionSource.
     /// </summary>
     public class MvxNavigationService : IMvxNavigationService
     {
-        private readonly List<IMvxViewModel> _viewModels = new List<IMvxViewModel>();
-
-        public IReadOnlyList<IMvxViewModel> ViewModels
-        {
-            get { lock (_viewModels) return _viewModels.ToList(); }
-        }
-
         public Task<bool> Navigate<TViewModel>(IMvxBundle presentationBundle = null) where TViewModel : IMvxViewModel
-            => Navigate(typeof(TViewModel), presentationBundle);
+        {
+            var viewModel = (IMvxViewModel)Mvx.IoCProvider.IoCConstruct(typeof(TViewModel));
+            viewModel.Prepare();
+            return Show(viewModel, presentationBundle);
+        }
 
         public async Task<bool> Navigate<TViewModel, TParameter>(TParameter param, IMvxBundle presentationBundle = null) where TViewModel : IMvxViewModel<TParameter>
         {
@@ -73,73 +68,24 @@ namespace MvvmCross.Navigation
             return await closed.Task is TResult result ? result : default;
         }
 
-        public Task<bool> Navigate(Type viewModelType, IMvxBundle presentationBundle = null)
-        {
-            var viewModel = (IMvxViewModel)Mvx.IoCProvider.IoCConstruct(viewModelType);
-            viewModel.Prepare();
-            return Show(viewModel, presentationBundle);
-        }
-
         /// <summary>A result view model closed this way returns default(TResult) to its caller.</summary>
         public Task<bool> Close(IMvxViewModel viewModel) => Close(viewModel, null);
 
         public Task<bool> Close<TResult>(IMvxViewModelResult<TResult> viewModel, TResult result) => Close(viewModel, (object)result);
 
-        private static IMvxViewPresenter Presenter
-            => Mvx.IoCProvider.CanResolve<IMvxViewPresenter>() ? Mvx.IoCProvider.Resolve<IMvxViewPresenter>() : null;
+        private static IMvxViewPresenter Presenter => Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
 
         private async Task<bool> Show(IMvxViewModel viewModel, IMvxBundle presentationBundle)
         {
             await viewModel.Initialize();
             var request = new MvxViewModelInstanceRequest(viewModel) { PresentationValues = presentationBundle?.Data };
-            IMvxViewPresenter presenter = Presenter;
-            if (presenter != null)
-                return await presenter.Show(request);
-
-            IMvxViewModel previous;
-            lock (_viewModels)
-            {
-                previous = _viewModels.LastOrDefault();
-                _viewModels.Add(viewModel);
-            }
-            if (previous != null)
-            {
-                previous.ViewDisappearing();
-                previous.ViewDisappeared();
-            }
-            viewModel.ViewCreated();
-            viewModel.ViewAppearing();
-            viewModel.ViewAppeared();
-            return true;
+            return await Presenter.Show(request);
         }
 
         /// <summary>The view goes first, then ViewDestroy, then the waiting caller gets the result.</summary>
         private async Task<bool> Close(IMvxViewModel viewModel, object result)
         {
-            bool closed;
-            IMvxViewPresenter presenter = Presenter;
-            if (presenter != null)
-            {
-                closed = await presenter.Close(viewModel);
-            }
-            else
-            {
-                IMvxViewModel revealed = null;
-                lock (_viewModels)
-                {
-                    bool wasTop = _viewModels.LastOrDefault() == viewModel;
-                    closed = _viewModels.Remove(viewModel);
-                    if (closed && wasTop)
-                        revealed = _viewModels.LastOrDefault();
-                }
-                if (closed)
-                {
-                    viewModel.ViewDisappearing();
-                    viewModel.ViewDisappeared();
-                    revealed?.ViewAppearing();
-                    revealed?.ViewAppeared();
-                }
-            }
+            bool closed = await Presenter.Close(viewModel);
             viewModel.ViewDestroy(true);
             foreach (TaskCompletionSource<object> completion in CompletionSources(viewModel))
                 completion.TrySetResult(result);

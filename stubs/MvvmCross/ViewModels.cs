@@ -108,15 +108,12 @@ namespace MvvmCross.ViewModels
 
     public class MvxViewModelRequest
     {
-        public MvxViewModelRequest(Type viewModelType, IMvxBundle parameterBundle = null, IMvxBundle presentationBundle = null)
+        public MvxViewModelRequest(Type viewModelType)
         {
             ViewModelType = viewModelType;
-            ParameterValues = parameterBundle?.Data;
-            PresentationValues = presentationBundle?.Data;
         }
 
         public Type ViewModelType { get; set; }
-        public IDictionary<string, string> ParameterValues { get; set; }
         public IDictionary<string, string> PresentationValues { get; set; }
     }
 

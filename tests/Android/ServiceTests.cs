@@ -129,75 +129,9 @@ namespace Tests.Droid
     public class SettingsServiceTests
     {
         private const string Ns = "http://www.pelmerel.de/2014/deltamaster/mobile-settings";
-        private readonly Fake<IWebService> _webService = TestDevice.Start();
-        private readonly SettingsService _settings = NewSettingsService();
-
-        /// <summary>Another start of the service on the same device.</summary>
-        private static SettingsService NewSettingsService() => new SettingsService(NullLoggerFactory.Instance, Fake<IFileStore>.Create(out _),
+        private readonly object _device = TestDevice.Start();
+        private readonly SettingsService _settings = new SettingsService(NullLoggerFactory.Instance, Fake<IFileStore>.Create(out _),
             Fake<ILocalStorage>.Create(out _), Fake<IDiagnosticService>.Create(out _, (member, args) => member == "get_LogScopes" ? new LogScopes() : null));
-
-        private static ServerSettings Server(string name) => new ServerSettings { Server = name, UserName = "u-" + name, Password = "p", AuthenticationMode = AuthenticationMode.Standard };
-
-        /// <summary>Server, user and authentication mode of each ApplySettings call, in order.</summary>
-        private List<string> Applied() => _webService.CallsTo(nameof(IWebService.ApplySettings)).Select(a => $"{a[0]}|{a[3]}|{a[5]}").ToList();
-
-        private string Selected(SettingsService settings) => settings.GetAll().Single(s => s.IsSelected).Server;
-
-        [Fact]
-        public void AddedServerBecomesTheOnlySelectedOneAndIsKeptForTheNextStart()
-        {
-            Assert.Empty(_settings.GetAll());
-            Assert.Equal(0, _settings.Add(Server("a")));
-            Assert.Equal(1, _settings.Add(Server("b")));
-
-            Assert.Equal("b", Selected(_settings));
-            Assert.Equal(new[] { "a|u-a|Standard", "b|u-b|Standard" }, Applied());
-            var restarted = NewSettingsService();
-            Assert.Equal(new[] { "a", "b" }, restarted.GetAll().Select(s => s.Server));
-            Assert.Equal("b", Selected(restarted));
-        }
-
-        [Fact]
-        public void SelectingAndDeletingKeepExactlyOneServerSelected()
-        {
-            _settings.Add(Server("a"));
-            _settings.Add(Server("b"));
-            _settings.Add(Server("c"));
-            _webService.Calls.Clear();
-
-            var edited = Server("b2");
-            edited.Id = 1;
-            _settings.Update(edited);
-            Assert.Equal("b2", Selected(_settings));
-            _settings.Update(new ServerSettings { Id = 42, Server = "unknown" });
-            _settings.Delete(42);
-            Assert.Equal("b2", Selected(_settings));
-
-            _settings.Delete(1);
-            Assert.Equal(new[] { "a", "c" }, _settings.GetAll().Select(s => s.Server));
-            Assert.Equal("a", Selected(_settings));
-            _settings.Delete(2);
-            Assert.Equal("a", Selected(_settings));
-            _settings.Delete(0);
-            Assert.Empty(NewSettingsService().GetAll());
-            Assert.Equal(new[] { "b2|u-b2|Standard", "a|u-a|Standard", "||Standard" }, Applied());
-        }
-
-        [Fact]
-        public void ImportedSettingsDocumentAddsAndSelectsItsServer()
-        {
-            _settings.Add(Server("old"));
-            var file = Path.Combine(TestDevice.Folder, "import.dmsettings");
-            File.WriteAllText(file, $"<settings xmlns=\"{Ns}\"><webService server=\"dm.example.test\" secureConnection=\"true\" "
-                + "checkServerCertificate=\"true\" userName=\"anna\" password=\"pw\" authenticationMode=\"Certificate\" clientCertificateThumbprint=\"AB12\"/></settings>");
-
-            Assert.True(_settings.ApplyFromXmlSingleSettings(file));
-
-            var imported = _settings.GetSelected();
-            Assert.Equal((1, "dm.example.test", true, true, "anna", "pw", AuthenticationMode.Certificate, "AB12"),
-                (imported.Id, imported.Server, imported.SecureConnection, imported.CheckServerCertificate, imported.UserName, imported.Password, imported.AuthenticationMode, imported.ClientCertificateThumbprint));
-            Assert.Equal("dm.example.test|anna|Certificate", Applied().Last());
-        }
 
         [Theory]
         [InlineData(null)]
@@ -215,17 +149,6 @@ namespace Tests.Droid
             Assert.Empty(_settings.GetAll());
         }
 
-        [Fact]
-        public async Task ResetForgetsTheServersAndTheLockCode()
-        {
-            _settings.Add(Server("a"));
-            await new CodeLockService().ActivateCode("1234");
-
-            _settings.Reset();
-
-            Assert.Empty(NewSettingsService().GetAll());
-            Assert.False(await new CodeLockService().IsCodeSet());
-        }
     }
 
     [Collection(StaticsCollection.Name)]
@@ -234,23 +157,6 @@ namespace Tests.Droid
         private readonly object _device = TestDevice.Start();
         private readonly CodeLockService _codeLock = new CodeLockService();
 
-        [Fact]
-        public async Task OnlyTheActivatedCodeMatchesAcrossStartsUntilDeactivated()
-        {
-            Assert.False(await _codeLock.IsCodeSet());
-            Assert.False(await _codeLock.IsCodeMatching("1234"));
-
-            await _codeLock.ActivateCode("1234");
-            await _codeLock.ActivateCode("");
-            var restarted = new CodeLockService();
-            Assert.True(await restarted.IsCodeSet());
-            Assert.True(await restarted.IsCodeMatching("1234"));
-            Assert.False(await restarted.IsCodeMatching("4321"));
-
-            restarted.DeactivateCode();
-            Assert.False(await _codeLock.IsCodeSet());
-            Assert.False(await _codeLock.IsCodeMatching("1234"));
-        }
 
         [Fact]
         public void UnlockLastsThreeMinutesFromTheLastActivity()

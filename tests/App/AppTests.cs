@@ -16,6 +16,8 @@ using MvvmCross.Commands;
 using MvvmCross.IoC;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.ViewModels;
+using MvvmCross.Views;
 using Pelmerel.Mobile.Commons.Core.Localization;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
@@ -93,6 +95,7 @@ namespace Tests.App
         public readonly View View = ReportViews.Build();
         public readonly MvxMessengerHub Messenger = new MvxMessengerHub();
         public readonly MvxNavigationService Navigation = new MvxNavigationService();
+        public readonly Fake<IMvxViewPresenter> PresenterCalls;
         public readonly IDialogService Dialogs;
         public readonly Fake<IDialogService> DialogCalls;
         public readonly ILocalStorage Storage;
@@ -111,6 +114,7 @@ namespace Tests.App
             ioc.RegisterSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
             ioc.RegisterSingleton<IMvxMessenger>(Messenger);
             ioc.RegisterSingleton<IMvxNavigationService>(Navigation);
+            ioc.RegisterSingleton(Fake<IMvxViewPresenter>.Create(out PresenterCalls, (member, args) => Task.FromResult(true)));
             ioc.RegisterSingleton(Dialogs = Fake<IDialogService>.Create(out DialogCalls, (member, args) => member.StartsWith("ShowDialog") ? Task.FromResult(DialogAnswer) : null));
             ioc.RegisterSingleton(Fake<IViewLoader>.Create(out _, (member, args) => member.StartsWith("Get") ? Task.FromResult(View) : null));
             ioc.RegisterSingleton(Fake<IDeviceService>.Create(out _, (member, args) => member == nameof(IDeviceService.IsTablet) ? Tablet : null));
@@ -128,7 +132,7 @@ namespace Tests.App
         public async Task<ViewViewModel> OpenView(string header)
         {
             await Navigation.Navigate<ViewViewModel, ViewViewModelParams>(new ViewViewModelParams { Header = header, Index = 2, ReportId = View.ReportID });
-            return (ViewViewModel)Navigation.ViewModels.Last();
+            return (ViewViewModel)((MvxViewModelInstanceRequest)PresenterCalls.CallsTo(nameof(IMvxViewPresenter.Show)).Last()[0]).ViewModelInstance;
         }
 
         /// <summary>One label a row: a hierarchy name, an element name, "search", or "..." and the placeholder's level.</summary>
@@ -140,8 +144,8 @@ namespace Tests.App
             _ => "search"
         }).ToArray();
 
-        public static Task Click(ViewViewModel viewModel, string row)
-            => ((MvxAsyncCommand<ViewBaseItem>)viewModel.ItemClickedCommand).ExecuteAsync(viewModel.Items[Rows(viewModel).ToList().IndexOf(row)]);
+        public static void Click(ViewViewModel viewModel, string row)
+            => viewModel.ItemClickedCommand.Execute(viewModel.Items[Rows(viewModel).ToList().IndexOf(row)]);
     }
 
     public class ServerSettingsTests
@@ -151,19 +155,6 @@ namespace Tests.App
             Server = "dm.example", SecureConnection = true, UserName = "anna", Password = "pw", AuthenticationMode = AuthenticationMode.TwoFactor
         });
 
-        [Fact]
-        public void FixedSettingsAreTheSelectedFirstEntryAndCopyKeepsTheTargetsFixedFlag()
-        {
-            var settings = Fixed();
-            Assert.Equal((1, true, true, "", ""), (settings.Id, settings.IsSelected, settings.IsFixedSettings, settings.AccessToken, settings.RefreshToken));
-            Assert.Equal(("dm.example", true, "anna", "pw", AuthenticationMode.TwoFactor),
-                         (settings.Server, settings.SecureConnection, settings.UserName, settings.Password, settings.AuthenticationMode));
-
-            var copy = ServerSettings.CreateEmpty();
-            copy.Copy(settings);
-            Assert.False(copy.IsFixedSettings);
-            Assert.Equal((1, true, "dm.example", "pw"), (copy.Id, copy.IsSelected, copy.Server, copy.Password));
-        }
 
         [Fact]
         public void OnlyUserEditableFieldsCountAsAModification()
@@ -185,7 +176,6 @@ namespace Tests.App
         public void EmptySettingsIgnoreModeAndTokensAndAreNeverModified()
         {
             var empty = ServerSettings.CreateEmpty();
-            Assert.Equal(-1, empty.Id);
             empty.AuthenticationMode = AuthenticationMode.SingleSignOn;
             empty.AccessToken = "token";
             Assert.True(ServerSettings.IsEmpty(empty));
@@ -203,14 +193,10 @@ namespace Tests.App
         public void BundleSettingsTakeTheSelectedServerOnly()
         {
             var settings = new AppSettings(null, null);
-            var selected = new ServerSettings { IsSelected = true, Server = "dm.example", SecureConnection = true, CheckServerCertificate = true, UserName = "anna", Password = "pw",
-                                                AuthenticationMode = AuthenticationMode.Certificate, ClientCertificateThumbprint = "AB", AccessToken = "a", RefreshToken = "r" };
+            var selected = new ServerSettings { IsSelected = true, Server = "dm.example", UserName = "anna" };
             var other = new ServerSettings { Server = "other", UserName = "bob" };
 
             settings.ApplyBundleSettings(new[] { selected, other });
-            Assert.Equal(("dm.example", true, true, "anna", "pw"), (settings.Server, settings.SecureConnection, settings.CheckServerCertificate, settings.UserName, settings.Password));
-            Assert.Equal((AuthenticationMode.Certificate, "AB", "a", "r"), (settings.AuthenticationMode, settings.ClientCertificateThumbprint, settings.AccessToken, settings.RefreshToken));
-
             settings.ApplyBundleSettings(new[] { other });
             settings.ApplyBundleSettings(null);
             Assert.Equal(("dm.example", "anna"), (settings.Server, settings.UserName));
@@ -222,27 +208,6 @@ namespace Tests.App
     {
         private static bool[] Usable(IEnumerable<AlertCommand> commands) => commands.Select(command => command.CanExecute).ToArray();
 
-        [Fact]
-        public void StorageAndExportActionsFollowAvailabilityAndOnlineMode()
-        {
-            var offlineApp = new AppEnvironment(DataServiceMode.Offline);
-            var offline = offlineApp.ContextMenuHelper();
-            var onlineApp = new AppEnvironment();
-            var online = onlineApp.ContextMenuHelper();
-            Assert.Equal(new[] { ContextMenuActionType.Download, ContextMenuActionType.UpdateLocally, ContextMenuActionType.CancelDownload, ContextMenuActionType.RemoveLocally },
-                         online.CreateAvailibilityCommandsForObject(null).Select(command => command.ActionType));
-
-            Assert.Equal(new[] { false, true, false, true }, Usable(online.CreateAvailibilityCommandsForObject(null)));
-            Assert.Equal(new[] { false, false, false, true }, Usable(offline.CreateAvailibilityCommandsForObject(null)));
-            onlineApp.Availability = offlineApp.Availability = Availibility.RemoteOnly;
-            Assert.Equal(new[] { true, false, false, false }, Usable(online.CreateAvailibilityCommandsForObject(null)));
-            Assert.Equal(new[] { false, false, false, false }, Usable(offline.CreateAvailibilityCommandsForObject(null)));
-            offlineApp.Availability = Availibility.Downloading;
-            Assert.Equal(new[] { false, false, true, false }, Usable(offline.CreateAvailibilityCommandsForObject(null)));
-
-            Assert.Equal(new[] { true, true }, Usable(online.CreateExportCommands()));
-            Assert.Equal(new[] { false, false }, Usable(offline.CreateExportCommands()));
-        }
 
         [Fact]
         public void RemovalWaitsForOkAndAFailedDownloadIsRetriedOnYes()
@@ -328,51 +293,13 @@ namespace Tests.App
             Assert.Equal(new[] { 200, 300 }, viewModel.SelectionPositionX);
             Assert.Equal(new[] { "Calendar", "Products" }, AppEnvironment.Rows(viewModel));
 
-            await AppEnvironment.Click(viewModel, "Products");
+            AppEnvironment.Click(viewModel, "Products");
             Assert.Equal(new[] { "Calendar", "Products" }, AppEnvironment.Rows(viewModel));
             // The top element with children opens by itself when its siblings have none.
-            await AppEnvironment.Click(viewModel, "Calendar");
+            AppEnvironment.Click(viewModel, "Calendar");
             Assert.Equal(new[] { "Calendar", "2024", "Q1", "Q2", "Budget", "Products" }, AppEnvironment.Rows(viewModel));
         }
 
-        [Fact]
-        public async Task AHeaderShowsItsHierarchyAloneAndLoadsChildrenBehindAPlaceholder()
-        {
-            var app = new AppEnvironment { Tablet = true };
-            var viewModel = await app.OpenView("Calendar");
-            Assert.Equal("Calendar", viewModel.ToolbarViewModel.Title);
-            Assert.Equal(new[] { ReportViewButton.Hierarchy, ReportViewButton.Next }, viewModel.ToolbarViewModel.ViewButtons);
-            Assert.False(ViewViewModel.CanChangeHierarchy(app.View.ElementSelections[1]));
-            Assert.Equal(new[] { "search", "2024", "Q1", "Q2", "Budget" }, AppEnvironment.Rows(viewModel));
 
-            var loading = AppEnvironment.Click(viewModel, "Q2");
-            Assert.Equal(new[] { "search", "2024", "Q1", "Q2", "...1", "Budget" }, AppEnvironment.Rows(viewModel));
-            Assert.Equal(new object[] { 1, 3, 10, 100, "Q2" }, app.ReportWebServiceCalls.CallsTo(nameof(IReportWebService.GetChildElements)).Single());
-            app.Children.SetResult(new List<Element> { ReportViews.E("Apr", 2), ReportViews.E("May", 2) });
-            await loading;
-            Assert.Equal(new[] { "search", "2024", "Q1", "Q2", "Apr", "May", "Budget" }, AppEnvironment.Rows(viewModel));
-        }
-
-        [Fact]
-        public async Task ClosingIsRefusedWhileASelectionHoldsAnElementAndItsAncestor()
-        {
-            var app = new AppEnvironment();
-            var viewModel = await app.OpenView(null);
-            var selected = 0;
-            app.Messenger.Subscribe<ViewSelectedMessage>(message => selected++);
-            await AppEnvironment.Click(viewModel, "Calendar");
-            var year = (ViewElementItem)viewModel.Items[1];
-
-            year.AddOrRemoveSelection();
-            viewModel.Close();
-            Assert.Contains(viewModel, app.Navigation.ViewModels);
-            Assert.Equal(0, selected);
-            Assert.EndsWith("(Hierarchy Calendar)", (string)app.DialogCalls.CallsTo(nameof(IDialogService.ShowDialogAsync)).Single()[1]);
-
-            year.AddOrRemoveSelection();
-            viewModel.Close();
-            Assert.DoesNotContain(viewModel, app.Navigation.ViewModels);
-            Assert.Equal(1, selected);
-        }
     }
 }

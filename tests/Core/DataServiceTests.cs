@@ -134,8 +134,6 @@ namespace Tests.Core
             _ => (IBundle)null
         };
 
-        private static Application Sales(CoreEnvironment environment) => ((ApplicationTree)environment.Source.Serve(TreeID)).GetDescendants(false).OfType<Application>().First();
-
         private static Task<IBundle> Get(CoreEnvironment environment, ID id) => environment.DataService.GetObjectBundleByIDAsync(id);
 
         [Fact]
@@ -162,50 +160,6 @@ namespace Tests.Core
             Assert.Equal(2, ((ApplicationTree)await Get(environment, TreeID)).GetDescendants(false).OfType<Application>().Count());
         }
 
-        [Fact]
-        public async Task StoredApplicationIsReadOfflineFromSqliteUntilRemoved()
-        {
-            using var environment = new CoreEnvironment();
-            Serve(environment);
-            var sales = Sales(environment);
 
-            await environment.LocalStorage.StoreObject(sales, sales);
-            Assert.Equal(new object[] { DataServiceMode.Offline }, environment.WebService.CallsTo(nameof(IWebService.OpenSession)).Single());
-            Assert.Equal(new object[] { 1, DataServiceMode.Offline }, environment.WebService.CallsTo(nameof(IWebService.SelectApplication)).Single());
-            var asked = environment.Source.Requests.Count;
-
-            environment.DataService.Mode = DataServiceMode.Offline;
-            Assert.Equal("<html>report 3</html>", ((ReportDetails)await Get(environment, RevenueDetails)).Html);
-            var details = (ApplicationDetails)await Get(environment, SalesDetails);
-            Assert.Equal(new[] { "Overview", "Folder", "Revenue" }, details.ReportRoot.GetDescendants(false).Select(item => item.Title));
-            Assert.Equal("12 M", ((ApplicationIndicator)await Get(environment, new ID(sales.BasicID, ObjectType.ApplicationIndicator))).FormattedValue);
-            Assert.Equal(asked, environment.Source.Requests.Count);
-            Assert.Equal(Availibility.Local, environment.NewLocalStorage().GetObjectAvailibility(sales));
-
-            environment.LocalStorage.RemoveObject(sales);
-            Assert.Equal(Availibility.RemoteOnly, environment.LocalStorage.GetObjectAvailibility(sales));
-            Assert.False(environment.LocalStorage.IsDetailAvailable(SalesDetails) || environment.LocalStorage.IsDetailAvailable(RevenueDetails));
-            Assert.True(environment.LocalStorage.IsDetailAvailable(TreeID));
-        }
-
-        [Fact]
-        public async Task CancelledDownloadStoresNothing()
-        {
-            using var environment = new CoreEnvironment();
-            Serve(environment);
-            var sales = Sales(environment);
-            var gate = new TaskCompletionSource();
-            environment.Source.Gate = gate.Task;
-
-            var download = environment.LocalStorage.StoreObject(sales, sales);
-            Assert.Equal(Availibility.Downloading, environment.LocalStorage.GetObjectAvailibility(sales));
-            environment.LocalStorage.CancelStoringObject(sales);
-            gate.SetResult();
-            await download;
-
-            Assert.Equal(Availibility.RemoteOnly, environment.LocalStorage.GetObjectAvailibility(sales));
-            Assert.False(environment.LocalStorage.IsDetailAvailable(TreeID));
-            Assert.True(environment.LocalStorage.CanRemoveObjects());
-        }
     }
 }

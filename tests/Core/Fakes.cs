@@ -60,21 +60,19 @@ namespace Tests.Core
     }
 
     /// <summary>
-    /// The server end of the data-service chain: lists each request, waits for Gate and answers
-    /// from Serve.
+    /// The server end of the data-service chain: lists each request and answers from Serve.
     /// </summary>
     public class BundleSource : IChainableDataService
     {
         public List<ID> Requests { get; } = new List<ID>();
         public Func<ID, IBundle> Serve { get; set; } = id => throw new ObjectException(id);
-        public Task Gate { get; set; } = Task.CompletedTask;
         public IDataService Next { get; set; }
 
-        public async Task<IBundle> GetObjectBundleByIDAsync(ID id, CachePolicy cachePolicy = CachePolicy.CachedAndRemote, DataServiceMode targetMode = DataServiceMode.Online)
+        public Task<IBundle> GetObjectBundleByIDAsync(ID id, CachePolicy cachePolicy = CachePolicy.CachedAndRemote, DataServiceMode targetMode = DataServiceMode.Online)
         {
             Requests.Add(id);
-            await Gate;
-            return Serve(id);
+            try { return Task.FromResult(Serve(id)); }
+            catch (Exception e) { return Task.FromException<IBundle>(e); }
         }
     }
 
@@ -121,17 +119,11 @@ namespace Tests.Core
             ioc.RegisterSingleton(Fake<IReportPreviewCacheCore>.Create(out PreviewCache));
             var webService = Fake<IWebService>.Create(out WebService);
             ioc.RegisterSingleton(webService);
-            LocalStorage = NewLocalStorage();
+            var fileStore = Fake<IFileStore>.Create(out _, (member, args) => member == nameof(IFileStore.GetFullPath) ? Path.Combine(Folder, (string)args[1]) : null);
+            LocalStorage = new Storage(NullLoggerFactory.Instance, fileStore);
             DataService = new CoreDataService(webService, LocalStorage, Source, DataServiceMode.Online, NullLoggerFactory.Instance);
             ioc.RegisterSingleton(DataService);
             ioc.RegisterSingleton(new SessionBasedModel(webService, DataService, NullLoggerFactory.Instance));
-        }
-
-        /// <summary>Another LocalStorage on the same SQLite file.</summary>
-        public Storage NewLocalStorage()
-        {
-            var fileStore = Fake<IFileStore>.Create(out _, (member, args) => member == nameof(IFileStore.GetFullPath) ? Path.Combine(Folder, (string)args[1]) : null);
-            return new Storage(NullLoggerFactory.Instance, fileStore);
         }
 
         public void Dispose() => Directory.Delete(Folder, true);

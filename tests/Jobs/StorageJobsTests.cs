@@ -89,7 +89,7 @@ namespace Tests.Jobs
             var path = export.DocumentLocalFilePath;
             Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Export"), Path.GetDirectoryName(path));
             Assert.True(new FileInfo(path).Length > 0);
-            await (open ? export.DocumentOpenClickedCommand : export.DocumentShareClickedCommand).ExecuteAsync();
+            (open ? export.DocumentOpenClickedCommand : export.DocumentShareClickedCommand).Execute();
             export.CloseCommand.Execute(null);
             await Until(() => !app.Screens.Any(s => s.ViewModel == export), "the export screen to close");
             return path;
