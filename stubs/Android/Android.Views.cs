@@ -192,7 +192,7 @@ namespace Android.Views
                 element = Load(Reference(element.Attribute("layout")?.Value));
             var name = element.Name.LocalName;
             var type = FindViewType(name) ?? (element.HasElements || name.EndsWith("Layout") ? typeof(ViewGroup) : typeof(View));
-            var attrs = new XmlAttributeSet();
+            var attrs = new EmptyAttributeSet();
             var view = (View)(type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) }) is { } withAttrs
                 ? withAttrs.Invoke(BindingFlags.DoNotWrapExceptions, null, new object[] { Context, attrs }, null)
                 : type.GetConstructor(new[] { typeof(Context) }).Invoke(BindingFlags.DoNotWrapExceptions, null, new object[] { Context }, null));
@@ -249,7 +249,7 @@ namespace Android.Views
             catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
-        sealed class XmlAttributeSet : IAttributeSet
+        sealed class EmptyAttributeSet : IAttributeSet
         {
         }
     }

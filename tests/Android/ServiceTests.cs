@@ -148,7 +148,6 @@ namespace Tests.Droid
             Assert.False(_settings.ApplyFromXmlSingleSettings(file));
             Assert.Empty(_settings.GetAll());
         }
-
     }
 
     [Collection(StaticsCollection.Name)]
@@ -156,7 +155,6 @@ namespace Tests.Droid
     {
         private readonly object _device = TestDevice.Start();
         private readonly CodeLockService _codeLock = new CodeLockService();
-
 
         [Fact]
         public void UnlockLastsThreeMinutesFromTheLastActivity()

@@ -87,8 +87,8 @@ namespace Tests.App
     /// <summary>
     /// A fresh container with what the 003 paths resolve: logging, messenger, navigation, a
     /// dialog service answering DialogAnswer, a view loader returning View, a screen placing bar
-    /// item i at 100 * i, a report web service answering child requests from Children, and a
-    /// data service whose local storage reports Availability.
+    /// item i at 100 * i, a report web service, and an online data service with a recording local
+    /// storage.
     /// </summary>
     public sealed class AppEnvironment
     {
@@ -98,15 +98,11 @@ namespace Tests.App
         public readonly Fake<IMvxViewPresenter> PresenterCalls;
         public readonly IDialogService Dialogs;
         public readonly Fake<IDialogService> DialogCalls;
-        public readonly ILocalStorage Storage;
         public readonly Fake<ILocalStorage> StorageCalls;
-        public readonly Fake<IReportWebService> ReportWebServiceCalls;
         public DialogResult? DialogAnswer = DialogResult.Positive;
-        public Availibility Availability = Availibility.Local;
         public bool Tablet;
-        public TaskCompletionSource<List<Element>> Children = new TaskCompletionSource<List<Element>>();
 
-        public AppEnvironment(DataServiceMode mode = DataServiceMode.Online)
+        public AppEnvironment()
         {
             Strings.Initialize(new StringManagerCore(new[] { new CultureInfo("en") }));
             var ioc = new MvxIoCContainer();
@@ -119,11 +115,12 @@ namespace Tests.App
             ioc.RegisterSingleton(Fake<IViewLoader>.Create(out _, (member, args) => member.StartsWith("Get") ? Task.FromResult(View) : null));
             ioc.RegisterSingleton(Fake<IDeviceService>.Create(out _, (member, args) => member == nameof(IDeviceService.IsTablet) ? Tablet : null));
             ioc.RegisterSingleton(Fake<IScreenService>.Create(out _, (member, args) => 100 * (int)args[0]));
-            ioc.RegisterSingleton(Fake<IReportWebService>.Create(out ReportWebServiceCalls, (member, args) => member == nameof(IReportWebService.GetChildElements) ? Children.Task : null));
+            ioc.RegisterSingleton(Fake<IReportWebService>.Create(out _));
             ioc.RegisterSingleton(Fake<IReportPreviewCacheCore>.Create(out _));
-            ioc.RegisterSingleton(Storage = Fake<ILocalStorage>.Create(out StorageCalls, (member, args) => member == nameof(ILocalStorage.GetObjectAvailibility) ? Availability : null));
+            var storage = Fake<ILocalStorage>.Create(out StorageCalls);
+            ioc.RegisterSingleton(storage);
             ServicesCore.Settings = new AppSettings(Fake<IPersisterService>.Create(out _), null);
-            ioc.RegisterSingleton(new CoreDataService(Fake<IWebService>.Create(out _), Storage, null, mode, NullLoggerFactory.Instance));
+            ioc.RegisterSingleton(new CoreDataService(Fake<IWebService>.Create(out _), storage, null, DataServiceMode.Online, NullLoggerFactory.Instance));
         }
 
         public ContextMenuHelper ContextMenuHelper() => Mvx.IoCProvider.IoCConstruct<ContextMenuHelper>();
@@ -154,7 +151,6 @@ namespace Tests.App
         {
             Server = "dm.example", SecureConnection = true, UserName = "anna", Password = "pw", AuthenticationMode = AuthenticationMode.TwoFactor
         });
-
 
         [Fact]
         public void OnlyUserEditableFieldsCountAsAModification()
@@ -206,9 +202,6 @@ namespace Tests.App
     [Collection(StaticsCollection.Name)]
     public class ContextMenuHelperTests
     {
-        private static bool[] Usable(IEnumerable<AlertCommand> commands) => commands.Select(command => command.CanExecute).ToArray();
-
-
         [Fact]
         public void RemovalWaitsForOkAndAFailedDownloadIsRetriedOnYes()
         {
@@ -299,7 +292,5 @@ namespace Tests.App
             AppEnvironment.Click(viewModel, "Calendar");
             Assert.Equal(new[] { "Calendar", "2024", "Q1", "Q2", "Budget", "Products" }, AppEnvironment.Rows(viewModel));
         }
-
-
     }
 }

@@ -159,7 +159,5 @@ namespace Tests.Core
             Assert.Equal(new object[] { false }, environment.WebService.CallsTo(nameof(IWebService.SetDisabled)).Last());
             Assert.Equal(2, ((ApplicationTree)await Get(environment, TreeID)).GetDescendants(false).OfType<Application>().Count());
         }
-
-
     }
 }
