@@ -23,9 +23,11 @@ namespace Tests.Jobs
 
         public static Task<HostedApp> BootFresh(HostOptions options = null)
         {
-            if (Directory.Exists(DeviceStorage.DataDir))
+            // The app of the test before may still be writing its log while the folder goes.
+            for (var tries = 1; Directory.Exists(DeviceStorage.DataDir); tries++)
             {
-                Directory.Delete(DeviceStorage.DataDir, true);
+                try { Directory.Delete(DeviceStorage.DataDir, true); }
+                catch (IOException) when (tries < 20) { System.Threading.Thread.Sleep(50); }
             }
             return AndroidHost.Boot(options);
         }
