@@ -95,6 +95,9 @@ namespace Tests.Droid
 
             Assert.Equal("hello world", await _store.ReadAllTextAsync(file));
             Assert.Equal(11, _store.GetSizeInBytes(file));
+            using (var writer = new StreamWriter(_store.TryOpenCreateFileStream(file, true)))
+                writer.Write("hello");
+            Assert.Equal("hello", await _store.ReadAllTextAsync(file));
             Assert.Equal(new[] { file }, _store.GetFiles(folder, "*.txt"));
             Assert.Null(await _store.ReadAllTextAsync(Path.Combine(folder, "missing.txt")));
             Assert.Equal(0, _store.GetSizeInBytes(Path.Combine(folder, "missing.txt")));

@@ -53,14 +53,14 @@ namespace DeltaMaster.Android.CoreServices
         {
             try
             {
-                // OpenOrCreate does not truncate, so writing a shorter content leaves the old tail
-                // in the file.
-                return toWriteOnly ? new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write) : new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                // Writing only truncates an existing file, so a shorter content leaves no old tail;
+                // read-write access keeps the content.
+                return toWriteOnly ? new FileStream(path, FileMode.Create, FileAccess.Write) : new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             }
             catch (Exception ex)
             {
                 // Failures are logged and reported as null rather than thrown.
-                _logger.LogError("Error while creating file stream for " + path + ".", ex);
+                _logger.LogError(ex, "Error while creating file stream for " + path + ".");
             }
             return null;
         }
@@ -83,7 +83,7 @@ namespace DeltaMaster.Android.CoreServices
             }
             catch (Exception ex)
             {
-                _logger.LogError("Error while creating directory " + path + ". Could not create it.", ex);
+                _logger.LogError(ex, "Error while creating directory " + path + ". Could not create it.");
                 return false;
             }
         }
@@ -118,7 +118,7 @@ namespace DeltaMaster.Android.CoreServices
             {
                 // Also reached when the copy itself fails, e.g. the target exists and overwrite is
                 // false.
-                _logger.LogError("Error during file copy " + from + " : " + to + ". File does not exist!", ex);
+                _logger.LogError(ex, "Error during file copy " + from + " : " + to + ". File does not exist!");
                 return false;
             }
         }
@@ -145,7 +145,7 @@ namespace DeltaMaster.Android.CoreServices
             }
             catch (Exception ex)
             {
-                _logger.LogError("Error while deleting file " + path + ". Could not delete it.", ex);
+                _logger.LogError(ex, "Error while deleting file " + path + ". Could not delete it.");
                 return false;
             }
         }
@@ -173,7 +173,7 @@ namespace DeltaMaster.Android.CoreServices
             }
             catch (Exception ex)
             {
-                _logger.LogError("Error while deleting directory " + path + ". Could not delete it.", ex);
+                _logger.LogError(ex, "Error while deleting directory " + path + ". Could not delete it.");
                 return false;
             }
         }
@@ -197,7 +197,7 @@ namespace DeltaMaster.Android.CoreServices
             }
             catch (Exception ex)
             {
-                _logger.LogError("Error while enumerating files of folder " + path + " with search pattern " + searchPattern + ".", ex);
+                _logger.LogError(ex, "Error while enumerating files of folder " + path + " with search pattern " + searchPattern + ".");
                 return Enumerable.Empty<string>();
             }
         }
@@ -302,7 +302,7 @@ namespace DeltaMaster.Android.CoreServices
             }
             catch (Exception ex)
             {
-                _logger.LogError("Error while getting last access time " + path + "!", ex);
+                _logger.LogError(ex, "Error while getting last access time " + path + "!");
                 return false;
             }
         }
@@ -323,7 +323,7 @@ namespace DeltaMaster.Android.CoreServices
             }
             catch (Exception ex)
             {
-                _logger.LogError("Error while setting last access time " + path + "!", ex);
+                _logger.LogError(ex, "Error while setting last access time " + path + "!");
                 return false;
             }
         }
