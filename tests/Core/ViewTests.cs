@@ -116,6 +116,11 @@ namespace Tests.Core
             Assert.Equal("Month Jan, Product All", view.Description);
             // As the server sent it the selection is unchanged, so applying the view sends nothing.
             Assert.False(month.Changed);
+
+            // A search result that finds nothing may come without a context tree.
+            var nothing = new ViewSerializer().DeserializeSearchResult(Xml.Stream($"<search-result {Xml.Ns}/>"));
+            Assert.Empty(nothing.FoundElementIDs);
+            Assert.Empty(nothing.ContextTreeRoot.Children);
         }
     }
 

@@ -32,7 +32,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Common
           if (!enabled) return;
 
            // The logger is resolved at dispose time, so the IoC container must be ready by then.
-           var logger = Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger(actionName);
+           var logger = Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger(actionName ?? typeof(StopwatchScope).FullName);
             stopwatch.Stop();
             logger?.LogDebug((actionName ?? "Action") + $" took {stopwatch.ElapsedMilliseconds} ms");
         }

@@ -104,9 +104,10 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage
 
         public bool AreReportsStoredForApplication(ID id)
         {
-            // Reads through the shared connection without taking ReadLock, unlike ExistsFavorite
-            // and ExistsBundle.
-            return GetReadConnection().ExecuteScalar<int>("select count(*) from ApplicationReference where ApplicationObjectID = ?", id.AsNumber()) > 0;
+            lock (ReadLock)
+            {
+                return GetReadConnection().ExecuteScalar<int>("select count(*) from ApplicationReference where ApplicationObjectID = ?", id.AsNumber()) > 0;
+            }
         }
 
         public IEnumerable<NumericID> GetDanglingFavorites(Transaction transaction)

@@ -571,7 +571,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage
             }
             else
             {
-                bundle = await Next.GetObjectBundleByIDAsync(bundleID, cachePolicy);
+                bundle = await Next.GetObjectBundleByIDAsync(bundleID, cachePolicy, mode);
             }
 
             return bundle;

@@ -202,8 +202,9 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization
         private RootElement CreateTree(XElement xmlRootElement, Hierarchy hierarchy)
         {
             var rootElement = new RootElement();
-            // The root is created first so its direct children can use it as their Parent.
-            rootElement.Children = (from xmlElement in xmlRootElement.Elements(XName.Get("element", XmlNamespace))
+            // The root is created first so its direct children can use it as their Parent; a missing
+            // node, as a search result without a context tree, gives a root without children.
+            rootElement.Children = (from xmlElement in xmlRootElement?.Elements(XName.Get("element", XmlNamespace)) ?? Enumerable.Empty<XElement>()
                                     select CreateElementRec(xmlElement, rootElement, hierarchy)).ToList();
 
             return rootElement;
