@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
@@ -40,9 +41,20 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model.Application
             ApplicationTree = new ApplicationTree();
         }
 
+        private readonly SemaphoreSlim _reloadLock = new SemaphoreSlim(1, 1);
+
         public async Task ReloadAsync(bool invalidateCache)
         {
-            await ReloadAsyncSerialized(invalidateCache);
+            // One reload at a time, so an earlier one cannot overwrite the tree of a later one.
+            await _reloadLock.WaitAsync();
+            try
+            {
+                await ReloadAsyncSerialized(invalidateCache);
+            }
+            finally
+            {
+                _reloadLock.Release();
+            }
         }
 
         private async Task ReloadAsyncSerialized(bool invalidateCache)

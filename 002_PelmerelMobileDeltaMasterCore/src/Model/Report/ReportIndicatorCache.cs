@@ -5,6 +5,7 @@ using Pelmerel.Mobile.DeltaMaster.Core.DataService;
 using DeltaMasterApp.Core.Pgk.Extensions;
 using Microsoft.Extensions.Logging;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace Pelmerel.Mobile.DeltaMaster.Core.Model.Report
@@ -21,7 +22,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model.Report
 
         private readonly object _lock;
 
-        private readonly Dictionary<ReportID, ReportIndicator> _indicatorByReport;
+        private readonly ConcurrentDictionary<ReportID, ReportIndicator> _indicatorByReport;
 
         private int _applicationId;
 
@@ -32,7 +33,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model.Report
             _webService = webService;
             _dataService = dataService;
             _logger = loggerFactory.CreateLogger<ReportIndicatorCache>();
-            _indicatorByReport = new Dictionary<ReportID, ReportIndicator>();
+            _indicatorByReport = new ConcurrentDictionary<ReportID, ReportIndicator>();
             _lock = new object();
         }
 
