@@ -132,8 +132,8 @@ namespace Pelmerel.Mobile.Commons.Core.Localization
 
         public string GetDiagnosticsString()
         {
-            // Aggregate without a seed throws when the preferred language list is empty.
-            return "System languages: " + _preferredLanguages.Select(c => c.Name).Aggregate((current, next) => current + "," + next) + ", Used localization: " + ResourceCulture;
+            // An empty preferred language list gives an empty list of system languages.
+            return "System languages: " + string.Join(",", _preferredLanguages.Select(c => c.Name)) + ", Used localization: " + ResourceCulture;
         }
 
         private static readonly CultureInfo De = new CultureInfo("de");
