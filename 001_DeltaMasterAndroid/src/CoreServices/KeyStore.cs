@@ -10,8 +10,8 @@ namespace DeltaMaster.Android.CoreServices
     {
         public void AddKey(string keyName, string value)
         {
-            // The write is not awaited, so a read right after may not see the value yet.
-            _ = SecureStorage.SetAsync(keyName, value);
+            // Blocks the calling thread until the write is done, so a read right after sees the value.
+            SecureStorage.SetAsync(keyName, value).GetAwaiter().GetResult();
         }
 
         public string GetValue(string keyName)

@@ -140,15 +140,15 @@ namespace DeltaMaster.Android.CoreServices
         }
 
         /// <summary>
-        /// The SetAsync task is not awaited, so only synchronous serialisation errors reach the
-        /// catch; write failures are not logged here.
+        /// The write is waited for, so the next read sees the list and write failures reach the
+        /// catch as serialisation errors do.
         /// </summary>
         protected override void StoreItems(IList<ServerSettings> servers)
         {
             try
             {
                 string json = JsonConvert.SerializeObject(servers);
-                SecureStorage.SetAsync(ServersKey, json);
+                SecureStorage.SetAsync(ServersKey, json).Wait();
             }
             catch (Exception ex)
             {
@@ -185,7 +185,7 @@ namespace DeltaMaster.Android.CoreServices
         /// </summary>
         public override void SetDiagnosticsEnabled(bool enabled)
         {
-            SecureStorage.SetAsync(DiagnosticsModeKey, enabled.ToString());
+            SecureStorage.SetAsync(DiagnosticsModeKey, enabled.ToString()).Wait();
             if (!enabled)
             {
                 DiagnosticService.ClearLog();
@@ -209,7 +209,7 @@ namespace DeltaMaster.Android.CoreServices
                 logScopes = string.Empty;
             }
 
-            SecureStorage.SetAsync(LogScopesKey, logScopes);
+            SecureStorage.SetAsync(LogScopesKey, logScopes).Wait();
             ApplyLogScopes();
         }
 
