@@ -2,8 +2,8 @@
 // Android.Media, Android.Preferences and Android.Util. One shared "device": assets are read from
 // DeviceStorage.AssetsDir, default shared preferences are kept under DeviceStorage.DataDir, network
 // state is the machine's, bool resources come from the app's values(-sw600dp)/bools.xml as the
-// device is a phone or a tablet (Configuration.SmallestScreenWidthDp), and everything else answers
-// with defaults.
+// device is a phone or a tablet (Configuration.SmallestScreenWidthDp), a context that is no activity
+// starts an activity only in a new task, and everything else answers with defaults.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -62,7 +62,15 @@ namespace Android.Content
             _ => null,
         };
 
-        public virtual void StartActivity(Intent intent) { }
+        /// <summary>The intent last started; as on Android, a context that is no activity starts one only in a new task.</summary>
+        public static Intent LastStartedIntent { get; private set; }
+
+        public virtual void StartActivity(Intent intent)
+        {
+            if (this is not Activity && !intent.Flags.HasFlag(ActivityFlags.NewTask))
+                throw new Util.AndroidRuntimeException("Calling startActivity() from outside of an Activity context requires the FLAG_ACTIVITY_NEW_TASK flag.");
+            LastStartedIntent = intent;
+        }
         public virtual void GrantUriPermission(string toPackage, Uri uri, ActivityFlags modeFlags) { }
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray();
         public string GetString(int resId) => string.Empty;
@@ -87,8 +95,9 @@ namespace Android.Content
 
         public Uri Data { get; private set; }
         public Bundle Extras { get; set; }
+        public ActivityFlags Flags { get; private set; }
 
-        public Intent AddFlags(ActivityFlags flags) => this;
+        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetData(Uri data) { Data = data; return this; }
         public Intent SetDataAndType(Uri data, string type) { Data = data; return this; }
 
@@ -299,6 +308,11 @@ namespace Android.Media
 
 namespace Android.Util
 {
+    public class AndroidRuntimeException : Java.Lang.Exception
+    {
+        public AndroidRuntimeException(string message) : base(message) { }
+    }
+
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; set; }

@@ -213,6 +213,14 @@ namespace Tests.Jobs
             Assert.StartsWith("setProxiedWebRequestResponse(\"req2\", true, ", answer);
             Assert.Contains("Feb 2024", answer);
             await Requested(server, r => r.StartsWith("GET /MVC/Report/Rows?") && r.Contains("parentElementID=2024-Q1") && r.EndsWith("-> 200"), "the MVC request");
+            // A GET whose data is no JSON object is answered as failed.
+            page.Connector.InvokeMvcRequest("req5", "Report", "Rows", "", false, "GET");
+            Assert.Equal("setProxiedWebRequestResponse(\"req5\", false, null);", await page.Next("setProxiedWebRequestResponse(\"req5\""));
+
+            // A link the page opens outside goes to another app.
+            var opened = Android.Content.Context.LastStartedIntent;
+            page.Connector.OpenExternalLink("https://www.example.com/help");
+            Assert.NotSame(opened, Android.Content.Context.LastStartedIntent);
 
             // The page shows a linked report: the view now is that report's.
             page.Connector.ChangedToLinkedReport(3);

@@ -186,10 +186,10 @@ namespace DeltaMaster.Android.ReportView
                     GetActvity()?.SetProxiedWebRequestResponse(requestId, true, message);
                 }
             }
-            catch (WebException webException)
+            catch (WebException webException) when (webException.Response != null)
             {
-                // For a WebException the server's error body is passed to the page as a failed
-                // response.
+                // For a WebException with a response the server's error body is passed to the page
+                // as a failed response; one without a response is handled below.
                 using (var reader = new StreamReader(webException.Response.GetResponseStream()))
                 {
                     var response = reader.ReadToEnd();
@@ -226,26 +226,26 @@ namespace DeltaMaster.Android.ReportView
             var methodUrl = "/MVC/" + controller + "/" + action;
             NameValueCollectionCore getVariables = new NameValueCollectionCore();
             byte[] data = null;
-            // Exact, case-sensitive match: only "GET" sends the JSON properties as query
-            // variables; any other value sends the JSON as the body.
-            if (string.Equals("GET", httpMethod))
-            {
-                //push the dataJson to get variables.
-                JObject record = JObject.Parse(dataJson);
-                foreach (JProperty property in record.Properties())
-                {
-                    getVariables.Add(property.Name, record[property.Name].ToString());
-                }
-            }
-            else
-            {
-                data = Encoding.UTF8.GetBytes(dataJson);
-            }
-
-            if (cache)
-                getVariables.Add("_t", DateTime.Now.Ticks.ToString());
             try
             {
+                // Exact, case-sensitive match: only "GET" sends the JSON properties as query
+                // variables; any other value sends the JSON as the body.
+                if (string.Equals("GET", httpMethod))
+                {
+                    //push the dataJson to get variables.
+                    JObject record = JObject.Parse(dataJson);
+                    foreach (JProperty property in record.Properties())
+                    {
+                        getVariables.Add(property.Name, record[property.Name].ToString());
+                    }
+                }
+                else
+                {
+                    data = Encoding.UTF8.GetBytes(dataJson);
+                }
+
+                if (cache)
+                    getVariables.Add("_t", DateTime.Now.Ticks.ToString());
                 var response = await Mvx.IoCProvider.Resolve<IProxiedAjaxRequestsService>()
                     .GenericAjaxCallBase(methodUrl, httpMethod, data, getVariables);
                 if (!response.IsSuccessStatusCode)
@@ -270,7 +270,7 @@ namespace DeltaMaster.Android.ReportView
                     GetActvity()?.SetProxiedWebRequestResponse(requestId, true, message);
                 }
             }
-            catch (WebException webException)
+            catch (WebException webException) when (webException.Response != null)
             {
                 using (var reader = new StreamReader(webException.Response.GetResponseStream()))
                 {
@@ -314,7 +314,8 @@ namespace DeltaMaster.Android.ReportView
                 intent.SetData(uri);
                 var title = Pelmerel.Mobile.DeltaMaster.Core.Utils.Strings.OpenWith;
                 var chooser = Intent.CreateChooser(intent, title);
-                // Started from the application context, not the activity.
+                // Started from the application context, not the activity, so in a new task.
+                chooser.AddFlags(ActivityFlags.NewTask);
                 Application.Context.StartActivity(chooser);
             }
             catch (Exception e)
