@@ -8,11 +8,13 @@ using System.IO;
 
 namespace Java.Lang
 {
-    public class Object
+    public class Object : IDisposable
     {
         public Object() { }
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
         public Class Class => new Class(GetType().FullName);
+        /// <summary>There is no Java peer to release.</summary>
+        public void Dispose() { }
     }
 
     public class Exception : System.Exception

@@ -105,11 +105,10 @@ namespace DeltaMaster.Android.Common
         private static void InitLocalization(Context context)
         {
             Locale systemLocale = context.Resources.Configuration.Locale;
-            // Only the system's two-letter language is registered; Substring throws if the
-            // language code is shorter than two characters.
+            // Only the system's language is registered, by its two- or three-letter code.
             var registeredCultures = new[]
             {
-                new CultureInfo(systemLocale.Language.Substring(0, 2)),
+                new CultureInfo(systemLocale.Language),
             };
 
             Strings.Initialize(new StringManagerCore(registeredCultures));

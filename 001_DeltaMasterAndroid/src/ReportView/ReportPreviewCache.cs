@@ -75,8 +75,8 @@ namespace DeltaMaster.Android.ReportView
                     if (sourceView.Width < 1 || sourceView.Height < 1)
                         return;
 
-                    var png = DMBitmap.CreateBitmap(sourceView.Width, sourceView.Height, DMBitmap.Config.Argb8888);
-                    var canvas = new Canvas(png);
+                    using var png = DMBitmap.CreateBitmap(sourceView.Width, sourceView.Height, DMBitmap.Config.Argb8888);
+                    using var canvas = new Canvas(png);
                     sourceView.Draw(canvas);
 
                     // CreateNew throws if a file (for example an expired one) already exists, so

@@ -55,7 +55,7 @@ namespace DeltaMaster.Android.Test
 
         public TestDataService()
         {
-            random = new Random();
+            random = Random.Shared;
             pseudoLocalizer = new PseudoLocalizer();
             ManyApplications = false;
             Use1146ApplicationDetails = false;
@@ -211,13 +211,12 @@ namespace DeltaMaster.Android.Test
                     }
                 }
 
-                // Fixed ID 234 can collide with a generated one: in Many mode folder report 234
-                // also exists.
+                // The last root report takes the next ID after the folder reports.
                 applicationDetails.ReportRoot.Children.Add(AddReportDetails(
                     new Report("", "", "")
                     {
-                        Title = TestTexts("Report 234"),
-                        BasicID = new ReportID(applicationID.ID, 234),
+                        Title = TestTexts($"Report {index}"),
+                        BasicID = new ReportID(applicationID.ID, index),
                         Parent = applicationDetails.ReportRoot
                     })
                 );
@@ -273,11 +272,13 @@ namespace DeltaMaster.Android.Test
 
         private static ReportDetails ReportDetailsFromUrl(string url)
         {
-            var webClient = new WebClient();
-            // Synchronous download on the task thread; a network failure surfaces as the
-            // WebClient's exception.
-            var htmlText = webClient.DownloadString(url);
-            return new ReportDetails(htmlText);
+            using (var webClient = new WebClient())
+            {
+                // Synchronous download on the task thread; a network failure surfaces as the
+                // WebClient's exception.
+                var htmlText = webClient.DownloadString(url);
+                return new ReportDetails(htmlText);
+            }
         }
 
         private ReportDetails ReportDetailsFromFile(string file)

@@ -55,14 +55,13 @@ namespace DeltaMaster.Android.Export.Print
                 // whole file is copied.
                 callback.OnWriteFinished(new PageRange[] { PageRange.AllPages });
             }
-            catch (FileNotFoundException)
+            catch (FileNotFoundException e)
             {
-                
-                //Catch exception
+                callback.OnWriteFailed(e.Message);
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
-                //Catch exception
+                callback.OnWriteFailed(e.Message);
             }
             finally
             {
