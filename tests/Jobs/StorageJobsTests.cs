@@ -263,6 +263,12 @@ namespace Tests.Jobs
             await Until(() => dataService.IsOnline && again.Requests.Any(r => r.Contains("/GetApplications") && r.EndsWith("200")), "the applications from the server");
             await Until(() => apps.Items?.Count == 3 && App("Marketing").DetailsAvailable, "the applications online");
             Assert.DoesNotContain(app.Screens, s => s.ViewModel == view);
+
+            // Offline again: the closed application view no longer follows the mode.
+            dashboards.ToolbarViewModel.Right1ToolbarButtonClickedCommand.Execute(null);
+            (await Shown<ChangeModeViewModel>(app)).ChangeModeCommand.Execute(null);
+            await Until(() => dataService.IsOffline && dashboards.ToolbarViewModel.DataServiceMode == DataServiceMode.Offline, "offline mode again");
+            Assert.Equal(DataServiceMode.Online, view.ToolbarViewModel.DataServiceMode);
         }
 
         [Fact]

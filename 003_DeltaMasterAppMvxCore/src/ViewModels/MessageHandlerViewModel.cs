@@ -51,6 +51,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels
         /// </summary>
         private MvxSubscriptionToken _dataServiceModeChangedToken;
 
+        /// <summary>
+        /// Attached to DataService.ModeChanged in the constructor and detached when the screen is
+        /// destroyed for good.
+        /// </summary>
+        private readonly EventHandler<DataServiceModeChangedEventArgs> _dataServiceModeChangedHandler;
 
         private ToolbarViewModel _toolbarViewModel;
         private NavigationbarViewModel _navigationbarViewModel;
@@ -73,7 +78,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels
 
         /// <summary>
         /// Every subclass instance subscribes to all toolbar and navigation-bar messages and
-        /// attaches a ModeChanged handler; none of these are unsubscribed in this class.
+        /// attaches a ModeChanged handler; only the ModeChanged handler is detached in this class,
+        /// in ViewDestroy.
         /// </summary>
         protected MessageHandlerViewModel(
             IMvxMessenger messenger,
@@ -104,12 +110,25 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels
 
             // The handler runs inside Util.LogExceptions, and the toolbar is refreshed before
             // subclasses see the new mode in OnDataServiceModeChanged.
-            DataService.ModeChanged += (sender, args) =>
+            _dataServiceModeChangedHandler = (sender, args) =>
                                        Util.LogExceptions(() =>
                                        {
                                            RefreshToolbar();
                                            OnDataServiceModeChanged(DataService.Mode);
                                        });
+            DataService.ModeChanged += _dataServiceModeChangedHandler;
+        }
+
+        /// <summary>
+        /// A screen closed for good no longer follows the data service mode.
+        /// </summary>
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            base.ViewDestroy(viewFinishing);
+            if (viewFinishing)
+            {
+                DataService.ModeChanged -= _dataServiceModeChangedHandler;
+            }
         }
 
         /// <summary>
