@@ -161,6 +161,27 @@ namespace Tests.Jobs
             Assert.NotEqual(true, report.ErrorViewModel?.ErrorVisible);
         }
 
+        [Fact]
+        public async Task Refresh_AfterTheSessionEnded_ShowsWhyTheLastApplicationCannotBeSelected()
+        {
+            using var server = await TestServer.Start("--compute-ms", "100");
+            var (app, dash) = await Start(server);
+            await OpenApplication(dash, "Sales Dashboard");
+            var apps = (ApplicationDashboardViewModel)dash.DashboardViewModels[0];
+
+            // The server starts again (the session has ended) and has published the application under another id.
+            server.Dispose();
+            var sample = Path.Combine(Path.GetTempPath(), $"dm-sample-moved-{Environment.ProcessId}.json");
+            File.WriteAllText(sample, File.ReadAllText(TestServer.Sample).Replace("\"id\": 1, \"title\": \"Sales Dashboard\"", "\"id\": 4, \"title\": \"Sales Dashboard\""));
+            using var again = await TestServer.Start("--compute-ms", "100", "--port", server.Port.ToString(), "--data", sample);
+            dash.ToolbarViewModel.LeftToolbarButtonClickedCommand.Execute();
+            var expired = await Dialog(app);
+            Assert.Equal(Strings.SessionExpiredTitle, expired.Title);
+            expired.PerformClick(-1);
+            await Until(() => again.Requests.Any(r => r.Contains("/SelectApplication") && r.EndsWith("-> 500")), "the application selected again");
+            await Until(() => apps.ErrorViewModel?.ErrorVisible == true && apps.ErrorViewModel.Title != Strings.SessionExpiredTitle, "the error");
+        }
+
         /// <summary>Starts the app with a .dmsettings file for the server, as the README's start command does,
         /// and waits for the sample's applications.</summary>
         internal static async Task<(HostedApp, DashboardsViewModel)> Start(TestServer server)

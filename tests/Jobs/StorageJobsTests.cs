@@ -27,6 +27,7 @@ using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
 using Pelmerel.Mobile.DeltaMaster.Core.Model;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Settings;
+using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using Xamarin.Essentials;
 using Xunit;
 using static Tests.Jobs.JobHost;
@@ -269,6 +270,33 @@ namespace Tests.Jobs
             (await Shown<ChangeModeViewModel>(app)).ChangeModeCommand.Execute(null);
             await Until(() => dataService.IsOffline && dashboards.ToolbarViewModel.DataServiceMode == DataServiceMode.Offline, "offline mode again");
             Assert.Equal(DataServiceMode.Online, view.ToolbarViewModel.DataServiceMode);
+        }
+
+        [Fact]
+        public async Task RefreshOffline_AndOnlineWhileTheServerIsAway()
+        {
+            using var server = await TestServer.Start("--compute-ms", "100");
+            var (app, dashboards, apps) = await Start(server);
+            var dataService = Mvx.IoCProvider.Resolve<DataService>();
+            apps.ItemClickedCommand.Execute(apps.Items.Select(i => i.Application).First(a => a.Title == "Sales Dashboard"));
+            await Until(() => dashboards.DashboardViewModels.Count > 1 && dashboards.CurrentPage == 1 && !dashboards.ActivityIndicator, "the report tiles");
+
+            // Offline, the tiles of an application that is not stored go, also when refreshed.
+            dashboards.ToolbarViewModel.Right1ToolbarButtonClickedCommand.Execute(null);
+            (await Shown<ChangeModeViewModel>(app)).ChangeModeCommand.Execute(null);
+            await Until(() => dataService.IsOffline && dashboards.DashboardViewModels.Count == 1, "offline mode");
+            dashboards.ToolbarViewModel.LeftToolbarButtonClickedCommand.Execute(null);
+            await Until(() => !dashboards.ActivityIndicator && dashboards.DashboardViewModels.Count == 1, "the refresh offline");
+
+            // Online while the server is away: the application's details cannot be had; the error is shown and the
+            // dashboards are not left busy, also after a refresh.
+            server.Dispose();
+            dashboards.ToolbarViewModel.Right1ToolbarButtonClickedCommand.Execute(null);
+            (await Shown<ChangeModeViewModel>(app)).ChangeModeCommand.Execute(null);
+            await Until(() => dataService.IsOnline && apps.ErrorViewModel?.ErrorVisible == true && !dashboards.ActivityIndicator, "the error online");
+            dashboards.ToolbarViewModel.LeftToolbarButtonClickedCommand.Execute(null);
+            await Until(() => dashboards.ErrorViewModel?.ErrorVisible == true && !dashboards.ActivityIndicator, "the error after the refresh");
+            Assert.Equal(Strings.NotReachedTitle, dashboards.ErrorViewModel.Title);
         }
 
         [Fact]

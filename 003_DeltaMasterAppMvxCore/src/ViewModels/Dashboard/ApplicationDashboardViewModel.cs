@@ -215,7 +215,15 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
             if (isSessionExpired && ParentViewModel.LastApplication != null)
             {
                 //reload dashboards from li... they may have new indicators
-                await SelectAppAndUpdateReportKpis(ParentViewModel.LastApplication.BasicID.ID, true);
+                try
+                {
+                    await SelectAppAndUpdateReportKpis(ParentViewModel.LastApplication.BasicID.ID, true);
+                }
+                catch (WebServiceException ex)
+                {
+                    ShowException(ex);
+                    Logger.LogError(ex, "Error while reloading application dashboard data.");
+                }
             }
         }
 

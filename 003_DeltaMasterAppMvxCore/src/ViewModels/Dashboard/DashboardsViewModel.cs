@@ -298,9 +298,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                         }
                     }
 
-                    // With only the application page left, the view is moved back to page 0.
-                    // PageChanged does nothing if that page is already current.
-                    if (DashboardViewModels.Count == 1)
+                    // With only the application page left, or the report pages about to be dropped,
+                    // the view is moved back to page 0. PageChanged does nothing if that page is
+                    // already current.
+                    if (cleanReports || DashboardViewModels.Count == 1)
                     {
                         PageChanged(0);
                     }
@@ -391,8 +392,16 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
 
                 if (reloadLastUsedApplication && LastApplication != null)
                 {
-                    var details = await LastApplication.GetDetails();
-                    RefreshReportDashboards(LastApplication, details);
+                    try
+                    {
+                        var details = await LastApplication.GetDetails();
+                        RefreshReportDashboards(LastApplication, details);
+                    }
+                    catch (ObjectException ex)
+                    {
+                        _logger.LogError(ex, "Error while reloading the last application.");
+                        ShowError(ex);
+                    }
                 }
 
                 try
@@ -464,12 +473,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
             var pageNumber = 1;
             for (var i = 1; i < DashboardViewModels.Count; i++)
             {
-                // Each report dashboard is identified by its folder, else by the parent of its
-                // first report (a tile shown in other folders has its own folder as parent). This
-                // assumes every report dashboard holds at least one report, which holds for pages
-                // built in RefreshReportDashboards, since FolderReports entries are only created
-                // with at least one report. The IDs are compared as strings.
-                if ((((ReportDashboardViewModel)DashboardViewModels[i]).Folder?.ID ?? ((ReportDashboardViewModel)DashboardViewModels[i]).Reports[0].Parent.ID).ToString() == (folder.ID).ToString())
+                // Each report dashboard is identified by its own folder; a page without one (its
+                // tiles are shown in a folder not in the tree) matches no folder, as the parent of
+                // its first report is another folder. The IDs are compared as strings.
+                if (((ReportDashboardViewModel)DashboardViewModels[i]).Folder?.ID.ToString() == (folder.ID).ToString())
                     pageNumber = i;
             }
 
@@ -482,9 +489,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
 
             // No report pages means the application has to be opened on its own screen instead. A
             // start folder with no tiles still falls through to the empty-list check below and
-            // returns false, but it does not remove the existing report pages.
-            if ((details.StartReport != null && !reportList.Any()) ||
-                (details.StartReport == null && details.StartFolder == null && !reportList.Any()))
+            // returns false, but it does not remove the existing report pages. Without details
+            // (offline, for an application not stored) the report pages are removed.
+            if ((details?.StartReport != null && !reportList.Any()) ||
+                (details?.StartReport == null && details?.StartFolder == null && !reportList.Any()))
             {
                 RemoveReportDashboards();
                 return false;
@@ -702,7 +710,14 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
 
                 if (appDashboard != null)
                 {
-                    await appDashboard.SelectAppAndUpdateReportKpis(LastApplication.BasicID.ID, true);
+                    try
+                    {
+                        await appDashboard.SelectAppAndUpdateReportKpis(LastApplication.BasicID.ID, true);
+                    }
+                    catch (WebServiceException exception)
+                    {
+                        appDashboard.ShowException(exception);
+                    }
                 }
             }
         }
@@ -880,7 +895,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 MvxNavigationService.Navigate<ReportDashboardViewViewModel, ViewViewModelParams>(new ViewViewModelParams { Header = null, Index = 0, IsFolderSelected = true });
             }
 
-            // This is a one-shot subscription, removed when the first ViewSelectedMessage arrives.
+            // This is a one-shot subscription, removed when the first ViewSelectedMessage arrives
+            // or when the selection is shown again before that.
+            if (_viewSelectedToken != null)
+            {
+                Messenger.Unsubscribe<ViewSelectedMessage>(_viewSelectedToken);
+            }
+
             _viewSelectedToken = Messenger.Subscribe<ViewSelectedMessage>(OnViewSelectedMessageArrived);
         }
 
