@@ -100,7 +100,10 @@ namespace DeltaMasterApp.Mvx.Core.Services
 			XDocument document;
 			try
 			{
-				document = XDocument.Load(new StreamReader(filePath));
+				using (var reader = new StreamReader(filePath))
+				{
+					document = XDocument.Load(reader);
+				}
 			}
 			catch (Exception)
 			{

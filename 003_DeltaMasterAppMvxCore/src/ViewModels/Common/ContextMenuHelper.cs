@@ -112,7 +112,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
             }
             catch (Exception e)
             {
-                _logger.LogInformation("LoadDocument failed", e);
+                _logger.LogInformation(e, "LoadDocument failed");
                 // Web-service errors use their own title and message when FromWebServiceException
                 // yields one. Every other failure gets a generic title with an empty message.
                 var error = e is WebServiceException ? ErrorViewModel.FromWebServiceException((WebServiceException)e) ??

@@ -188,6 +188,9 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
             // A screen left without choosing a format still answers, so its opener stops waiting.
             if (!DocumentLoadVisible && !DocumentDoneVisible)
                 _messenger.Publish(new ExportActionMessage(this, null));
+            // A screen left before its document arrived no longer waits for it.
+            if (viewFinishing && _documentDoneToken != null)
+                _messenger.Unsubscribe<DocumentDoneMessage>(_documentDoneToken);
         }
 
         private MvxCommand _pdfCommand;
@@ -236,10 +239,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Export
         
         private void DoExport(DocumentType documentType)
         {
-            // Each export adds a new subscription and overwrites the stored token. A second call
-            // before the reply arrives leaves the first subscription without a reference to
-            // unsubscribe it. The subscription is made before publishing so that a reply sent
-            // synchronously is not missed.
+            // Each export replaces the subscription of an earlier one whose reply has not arrived,
+            // so one reply is handled once. The subscription is made before publishing so that a
+            // reply sent synchronously is not missed.
+            if (_documentDoneToken != null)
+                _messenger.Unsubscribe<DocumentDoneMessage>(_documentDoneToken);
             _documentDoneToken = _messenger.Subscribe<DocumentDoneMessage>(OnDocumentDoneMessageArrived);
             _messenger.Publish(new ExportActionMessage(this, documentType));
             DocumentLoadVisible = true;
