@@ -5,13 +5,14 @@
 //
 // Command line:
 //   dotnet run --project stubs/Server -- --port 5099 [--idle-seconds 1200] [--compute-ms 1000]
-//       [--basic] [--sso] [--token-seconds 300] [--data path/to/sample.json]
+//       [--basic] [--sso] [--token-seconds 300] [--cookieless] [--data path/to/sample.json]
 //   --idle-seconds  a session unused this long has ended; later requests on it answer error 103
 //   --compute-ms    how long an indicator computation runs; polls before that answer has-result="false"
 //   --basic         require HTTP Basic authentication (a user of the sample) on every request;
 //                   without it a Basic header is still checked when one is sent, and no header is fine
 //   --sso           require a Bearer access token (see below) instead
 //   --token-seconds lifetime of an access token issued in --sso mode
+//   --cookieless    keep the session in the URL instead of a cookie (see Sessions below)
 //
 // Endpoints (paths relative to http://127.0.0.1:PORT/; "//" in a path is read as "/"):
 //   Services/MobileService.asmx/<Method>  GetApiVersion, Ping, OpenSession, GetApplications, GetPortalText,
@@ -30,7 +31,10 @@
 //                                             parentElementID, any other action echoes its arguments
 // Sessions: cookie ASP.NET_SessionId, begun on the first request without one. After Disconnect, idle
 // time or a server restart, every request on that cookie answers HTTP 500 <error error-no="103"/>, except
-// GetApiVersion, Ping, OpenSession and the export, which begin a new session. force-exc=<n> in any
+// GetApiVersion, Ping, OpenSession and the export, which begin a new session. With --cookieless no cookie
+// is set: the session is the "(S(id))" segment in front of the path, and a request that would begin a
+// session answers 302 with the relative Location "/(S(id))/path?query", as ASP.NET's cookieless sessions
+// do. force-exc=<n> in any
 // query answers error n. Database login: the wrapped calls (GetApplicationDetails, SelectReport,
 // Session.aspx, StartReportIndicatorsUpdate, export) of an application with a "database" in the sample
 // answer 200 with a databaseLoginError header until ConnectApplication or the username/password query
@@ -69,6 +73,7 @@ namespace Server
     {
         static readonly XNamespace NS = "http://www.vendor.example/2014/deltamaster/mobile-service";
         const string SessionCookie = "ASP.NET_SessionId";
+        const string CookielessId = "CookielessId";
         static readonly string[] SessionFreePaths =
         {
             "/Services/MobileService.asmx/GetApiVersion", "/Services/MobileService.asmx/Ping",
@@ -113,6 +118,12 @@ namespace Server
         {
             // The app's MVC calls arrive as "//MVC/...".
             ctx.Request.Path = Regex.Replace(ctx.Request.Path.Value ?? "", "/{2,}", "/");
+            var cookieless = Regex.Match(ctx.Request.Path.Value, @"^/\(S\(([^)]+)\)\)(/.*)$");
+            if (Opt.Cookieless && cookieless.Success)
+            {
+                ctx.Items[CookielessId] = cookieless.Groups[1].Value;
+                ctx.Request.Path = cookieless.Groups[2].Value;
+            }
             try
             {
                 if (!ctx.Request.Path.StartsWithSegments("/sso"))
@@ -121,7 +132,11 @@ namespace Server
                     {
                         return;
                     }
-                    BindSession(ctx);
+                    if (!BindSession(ctx))
+                    {
+                        await ctx.Response.WriteAsync($"<html><head><title>Object moved</title></head><body><h2>Object moved to <a href=\"{ctx.Response.Headers.Location}\">here</a>.</h2></body></html>");
+                        return;
+                    }
                     string forced = ctx.Request.Query["force-exc"];
                     if (!string.IsNullOrEmpty(forced))
                     {
@@ -184,9 +199,12 @@ namespace Server
 
         static string Authority(HttpContext ctx) => $"{ctx.Request.Scheme}://{ctx.Request.Host}/sso";
 
-        static void BindSession(HttpContext ctx)
+        /// <summary>
+        /// False when the request is answered with the redirect to a new cookieless session.
+        /// </summary>
+        static bool BindSession(HttpContext ctx)
         {
-            string id = ctx.Request.Cookies[SessionCookie];
+            string id = Opt.Cookieless ? (string)ctx.Items[CookielessId] : ctx.Request.Cookies[SessionCookie];
 
             lock (Gate)
             {
@@ -210,12 +228,20 @@ namespace Server
                 {
                     session = new Session { Id = NewId(24) };
                     Sessions[session.Id] = session;
+                    if (Opt.Cookieless)
+                    {
+                        session.LastUse = DateTime.UtcNow;
+                        ctx.Response.StatusCode = 302;
+                        ctx.Response.Headers.Location = $"/(S({session.Id})){ctx.Request.Path}{ctx.Request.QueryString}";
+                        return false;
+                    }
                     ctx.Response.Cookies.Append(SessionCookie, session.Id, new CookieOptions { Path = "/", HttpOnly = true });
                 }
 
                 session.LastUse = DateTime.UtcNow;
                 ctx.Items[SessionCookie] = session;
             }
+            return true;
         }
 
         static Session S(HttpContext ctx) => (Session)ctx.Items[SessionCookie];
@@ -1064,7 +1090,7 @@ namespace Server
     class Options
     {
         public int Port, IdleSeconds = 1200, TokenSeconds = 300, ComputeMs = 1000;
-        public bool Sso, Basic;
+        public bool Sso, Basic, Cookieless;
         public string DataFile = Path.Combine(AppContext.BaseDirectory, "sample.json");
 
         public static Options Parse(string[] args)
@@ -1082,6 +1108,7 @@ namespace Server
                     case "--data": o.DataFile = Next(); break;
                     case "--sso": o.Sso = true; break;
                     case "--basic": o.Basic = true; break;
+                    case "--cookieless": o.Cookieless = true; break;
                     default: throw new ArgumentException($"Unknown argument {args[i]}");
                 }
             }

@@ -31,6 +31,14 @@ namespace Tests.Jobs
             settings.TestConnectionCommand.Execute(null);
             dialog = await Dialog(app);
             Assert.Equal((Strings.NotReachedTitle, Strings.NotReachedMessage), (dialog.Title, dialog.Message));
+            dialog.PerformClick(-1);
+
+            // A server without session cookies redirects to a URL that carries the session.
+            using var cookieless = await TestServer.Start("--cookieless");
+            settings.Server = cookieless.Address;
+            settings.TestConnectionCommand.Execute(null);
+            dialog = await Dialog(app);
+            Assert.Equal((Strings.ConnectionTestCaption, Strings.ConnectionOK), (dialog.Title, dialog.Message));
         }
 
         [Fact]

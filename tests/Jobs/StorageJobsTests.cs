@@ -166,6 +166,15 @@ namespace Tests.Jobs
             {
                 Assert.EndsWith(extension, await ExportFrom(app, () => messenger.Publish(new OpenContextMenuMessage(this, ObjectType.Folder, folder, 0)), ContextMenuActionType.Export, format));
             }
+
+            // An error of the server is shown with its own title and message.
+            apps.ItemLongClickedCommand.Execute(marketing);
+            await Choose(app, ContextMenuActionType.Export);
+            var failing = await app.WaitFor<ExportViewModel>();
+            ((WebServiceBase)Mvx.IoCProvider.Resolve<IWebService>()).ThrowServerTestExceptionOnNextCall(7);
+            failing.PdfCommand.Execute(null);
+            var failed = await DashboardJobsTests.Dialog(app);
+            Assert.Equal(("Test exception", "Error 7 requested by force-exc."), (failed.Title, failed.Message));
         }
 
         [Fact]

@@ -353,6 +353,11 @@ namespace DeltaMaster.Android.DataService
                     response = await CallExportImpl(session, url, postData, true);
                 }
             }
+            var webException = await CreateWebServiceExceptionAsync(response);
+            if (webException != null)
+            {
+                throw webException;
+            }
             return response;
         }
 
@@ -570,7 +575,8 @@ namespace DeltaMaster.Android.DataService
 
         private async Task<WebServiceException> CreateWebServiceExceptionAsync(HttpResponseMessage response)
         {
-            if (response.StatusCode == HttpStatusCode.OK)
+            // A redirect is no failure: HandleRedirect takes the cookieless session from it and repeats the call.
+            if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Redirect)
             {
                 return null;
             }

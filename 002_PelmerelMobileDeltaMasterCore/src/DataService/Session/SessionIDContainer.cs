@@ -48,7 +48,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Session
         /// </summary>
         public void SetCookielessSessionID(HttpResponseMessage response)
         {
-            var url = response.Headers.Location?.AbsoluteUri;
+            var url = response.Headers.Location?.OriginalString;
             if (url == null)
                 throw new System.ApplicationException("No session ID found");
 
