@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -43,11 +44,12 @@ namespace Tests.Core
     {
         /// <summary>
         /// A web service whose server answers GetApiVersion with Version and every other call with
-        /// an empty body, checking prerequisites first as the platform service does.
+        /// an empty body (the method LoginRequired with a request for database credentials),
+        /// checking prerequisites first as the platform service does.
         /// </summary>
         private class VersionServer : WebServiceBase
         {
-            public string Version;
+            public string Version, LoginRequired;
             public readonly List<(string Path, NameValueCollectionCore Arguments)> Requests = new List<(string, NameValueCollectionCore)>();
 
             public VersionServer(string version) : base(NullLoggerFactory.Instance)
@@ -66,7 +68,8 @@ namespace Tests.Core
                 await CheckPrerequisites(checkApi);
                 Requests.Add((path.Split('/').Last(), arguments));
                 var body = path.EndsWith("/GetApiVersion") ? $"<api-version version=\"{Version}\"/>" : "";
-                return Tuple.Create(RequestResult.Ok, (Stream)new MemoryStream(Encoding.UTF8.GetBytes(body)));
+                var result = path.EndsWith("/" + LoginRequired) ? RequestResult.DatabaseCredentialsRequired : RequestResult.Ok;
+                return Tuple.Create(result, (Stream)new MemoryStream(Encoding.UTF8.GetBytes(body)));
             }
 
             protected override void CreateClients() { }
@@ -88,10 +91,31 @@ namespace Tests.Core
             Assert.Equal(ApiIncompatibleException.Direction.Downwards, (await Assert.ThrowsAsync<ApiIncompatibleException>(() => service.OpenSession())).AppIncompatibilityDirection);
             service.Version = "5.0";
             Assert.Equal(ApiIncompatibleException.Direction.Upwards, (await Assert.ThrowsAsync<ApiIncompatibleException>(() => service.OpenSession())).AppIncompatibilityDirection);
+            service.LoginRequired = "GetApiVersion";
+            await Assert.ThrowsAsync<NoDatabaseCredentialException>(() => service.OpenSession());
+            service.LoginRequired = null;
             // 2.10 is above the minimum 2.4 but below 4.0, where OpenSession starts to be sent.
             service.Version = "2.10";
             await service.OpenSession();
-            Assert.Equal(new[] { "GetApiVersion", "GetApiVersion", "GetApiVersion" }, service.Requests.Select(request => request.Path));
+            Assert.Equal(new[] { "GetApiVersion", "GetApiVersion", "GetApiVersion", "GetApiVersion" }, service.Requests.Select(request => request.Path));
+        }
+
+        [Fact]
+        public async Task IndicatorPollsAskedForDatabaseCredentialsFail_AndQuickReEnablingKeepsTheSession()
+        {
+            var service = new VersionServer("4.1");
+            await service.OpenSession();
+            service.LoginRequired = "FinishGetApplicationIndicator";
+            var applicationIndicator = typeof(WebServiceBase).GetMethod("GetApplicationIndicatorAsync", BindingFlags.NonPublic | BindingFlags.Instance);
+            await Assert.ThrowsAsync<NoDatabaseCredentialException>(() => (Task<ApplicationIndicator>)applicationIndicator.Invoke(service, new object[] { new ApplicationID(1) }));
+            service.LoginRequired = "GetReportIndicatorsUpdate";
+            await Assert.ThrowsAsync<NoDatabaseCredentialException>(() => service.GetReportIndicators(1));
+
+            // Enabled again within the three seconds before the Disconnect, the service keeps its session.
+            var disabling = service.SetDisabled(true);
+            await service.SetDisabled(false);
+            await disabling;
+            Assert.DoesNotContain("Disconnect", service.Requests.Select(request => request.Path));
         }
 
         [Fact]

@@ -234,8 +234,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
 
             (RequestResult result, Stream stream) = await CallMobileWebServiceBaseAsync(SessionType.Common, ApiVersionRequestPath, true, null, null, false, contentType: "application/xml");
 
-            // A non-Ok result returns null, and CheckApiVersion passes it on to the version
-            // comparison without a null check.
+            // A non-Ok result returns null, and CheckApiVersion turns it into an error.
             if (result != RequestResult.Ok)
             {
                 Log(Logger, LogLevel.Debug, LogScopes.WebService, $"{ApiVersionRequestPath} request result {result}");
@@ -525,6 +524,8 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                     arguments.Add("elements", element.ID);
                 }
 
+                // Only the last response is read, so the one before it is disposed.
+                result?.Item2?.Dispose();
                 result = await CallMobileWebServiceBaseAsync(SessionType.Common, SetSelectionPath, expectResponseContent: true, arguments: arguments, postContent: null);
 
                 if (result.Item1 != RequestResult.Ok)
@@ -874,8 +875,12 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                     break;
                 }
                 var result = await GetApplicationIndicator(applicationID);
-                // A failed request makes GetApplicationIndicator return null, so a non-Ok result
-                // throws here rather than being polled again.
+                // A failed request makes GetApplicationIndicator return null; the only non-Ok
+                // result asks for database credentials, which polling again cannot give.
+                if (result == null)
+                {
+                    throw new NoDatabaseCredentialException();
+                }
                 if (result.HasResult)
                 {
                     return result;
@@ -999,8 +1004,12 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                     break;
                 }
                 var result = await GetReportIndicatorsUpdate();
-                // GetReportIndicatorsUpdate returns null on a non-Ok result, so a failed poll
-                // throws here instead of being retried.
+                // GetReportIndicatorsUpdate returns null on a non-Ok result, which asks for
+                // database credentials, so a failed poll throws here instead of being retried.
+                if (result == null)
+                {
+                    throw new NoDatabaseCredentialException();
+                }
                 if (result.HasResult)
                 {
                     return result;
@@ -1082,9 +1091,12 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                 }
 
                 // The wait comes before cancelling, so requests already in flight get a short
-                // chance to finish; re-enabling during the wait does not stop the Disconnect that
-                // follows.
+                // chance to finish; re-enabling during the wait skips the Disconnect.
                 await Task.Delay(3000);
+                if (!_isDisabled)
+                {
+                    return;
+                }
                 await Disconnect();
             }
         }
@@ -1418,6 +1430,12 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                 return;
             }
             var clientApiVersion = await GetApiVersion();
+
+            // GetApiVersion gives null only when the server asks for database credentials.
+            if (clientApiVersion == null)
+            {
+                throw new NoDatabaseCredentialException();
+            }
 
             // The value is the server's version even though the variable is named for the client.
             // A version below the minimum the subclass declares means the server is too old for
