@@ -1,9 +1,9 @@
 // Stands in for Mono.Android's Android (Manifest), Android.Content (+ .PM, .Res), Android.Net,
 // Android.Media, Android.Preferences and Android.Util. One shared "device": assets are read from
 // DeviceStorage.AssetsDir, default shared preferences are kept under DeviceStorage.DataDir, network
-// state is the machine's, bool resources come from the app's values(-sw600dp)/bools.xml as the
-// device is a phone or a tablet (Configuration.SmallestScreenWidthDp), a context that is no activity
-// starts an activity only in a new task, and everything else answers with defaults.
+// state is the machine's, bool and dimension resources come from the app's values(-sw600dp)/bools.xml
+// and dimens.xml as the device is a phone or a tablet (Configuration.SmallestScreenWidthDp), a context
+// that is no activity starts an activity only in a new task, and everything else answers with defaults.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -212,19 +212,24 @@ namespace Android.Content.Res
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
         /// <summary>The app's bool resource, from values-sw600dp/bools.xml on a tablet (else or if not
         /// there, values/bools.xml); false if neither declares it.</summary>
-        public bool GetBoolean(int id)
+        public bool GetBoolean(int id) => Value("bools.xml", "bool", id) is { } value && bool.Parse(value);
+        /// <summary>The app's dimension, found as a bool is, in pixels of a screen of density 1 (1dp =
+        /// 1sp = 1px); 0 if it is not declared.</summary>
+        public int GetDimensionPixelSize(int id) => Value("dimens.xml", "dimen", id) is { } value
+            ? (int)double.Parse(new string(value.TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()), System.Globalization.CultureInfo.InvariantCulture) : 0;
+
+        string Value(string fileName, string element, int id)
         {
             var name = ResourceIdMap.Resolve(id);
             foreach (var folder in Configuration.SmallestScreenWidthDp >= 600 ? new[] { "values-sw600dp", "values" } : new[] { "values" })
             {
-                var file = Path.Combine(DeviceStorage.ResourcesDir, folder, "bools.xml");
-                var value = File.Exists(file) ? System.Xml.Linq.XDocument.Load(file).Root.Elements("bool").FirstOrDefault(b => (string)b.Attribute("name") == name)?.Value : null;
+                var file = Path.Combine(DeviceStorage.ResourcesDir, folder, fileName);
+                var value = File.Exists(file) ? System.Xml.Linq.XDocument.Load(file).Root.Elements(element).FirstOrDefault(b => (string)b.Attribute("name") == name)?.Value : null;
                 if (value != null)
-                    return bool.Parse(value.Trim());
+                    return value.Trim();
             }
-            return false;
+            return null;
         }
-        public int GetDimensionPixelSize(int id) => 0;
         public int GetIdentifier(string name, string defType, string defPackage) => 0;
     }
 

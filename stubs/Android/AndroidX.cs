@@ -100,6 +100,7 @@ namespace AndroidX.Fragment.App
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnResume() { }
         public virtual void OnPause() { }
+        public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnSaveInstanceState(Bundle outState) { }
         public virtual void OnConfigurationChanged(Configuration newConfig) { }

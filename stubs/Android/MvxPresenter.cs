@@ -297,6 +297,7 @@ namespace MvvmCross.Platforms.Android.Presenters
         {
             if (fragment.View is SupportFragment view)
             {
+                view.OnDestroyView();
                 view.OnDestroy();
                 ((FragmentActivity)fragment.Host).SupportFragmentManager.Fragments.Remove(view);
             }
