@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Webkit;
 using DeltaMaster.Android.ReportView;
 using DeltaMaster.Android.UI.Common;
+using DeltaMaster.Android.Widgets;
 using DeltaMasterApp.Mvx.Core.Utils;
 using DeltaMasterApp.Mvx.Core.ViewModels.App;
 using DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView;
 using DeltaMasterApp.Mvx.Core.ViewModels.Dashboard;
 using Host;
+using MvvmCross.Commands;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService;
+using Pelmerel.Mobile.DeltaMaster.Core.Model.View;
 using Pelmerel.Mobile.DeltaMaster.Core.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using Xunit;
@@ -61,7 +65,9 @@ namespace Tests.Jobs
             readonly WebView _web;
             int _seen;
 
-            public Page(ReportViewModel report) { _web = (WebView)report.WebView; }
+            public Page(ReportViewModel report) : this((WebView)report.WebView) { }
+
+            public Page(WebView web) { _web = web; }
 
             public AppConnector Connector => (AppConnector)_web.JavascriptInterfaces["AppConnector"];
 
@@ -101,9 +107,14 @@ namespace Tests.Jobs
             Assert.Equal("Online 2024", report.CurrentReport.Report.Title);
             Assert.Equal("Time 2024, Region All regions", report.ToolbarViewModel.Title);
 
-            // On a phone the title opens every selection of the view.
+            // On a phone the title opens every selection of the view, in a list as high as its rows.
+            var resources = Android.App.Application.Context.Resources;
+            resources.DisplayMetrics.HeightPixels = 1920;
             report.ToolbarViewModel.TitleClickedCommand.Execute(null);
             var view = await app.WaitFor<ViewViewModel>();
+            await Until(() => app.Presenter.Activity.FindViewById<Android.Views.View>(R.Id.recyclerView) != null && view.Items != null, "the view's list");
+            Assert.InRange(app.Presenter.Activity.FindViewById<Android.Views.View>(R.Id.recyclerView).LayoutParameters.Height,
+                view.Items.Count * resources.GetDimensionPixelSize(R.Dimension.view_item_height), 1920);
             ViewSelectionItem Selection(string header) => view.Items.OfType<ViewSelectionItem>().First(i => i.ElementSelection.Header == header);
             ViewElementItem Element(string name) => view.Items.OfType<ViewElementItem>().FirstOrDefault(i => i.SelectableElement.Element.DisplayName == name);
             view.ItemClickedCommand.Execute(Selection("Time"));
@@ -157,6 +168,20 @@ namespace Tests.Jobs
             {
                 report.ToolbarViewModel.TitleClickedCommand.Execute(null);
                 await Until(() => report.Selections != null, "the view bar");
+
+                // The view bar as its layout binds it: a view for each selection, also after none and
+                // after more, and a tap on one goes to its selection.
+                var bar = app.Presenter.Activity.FindViewById<HorizontalListView>(R.Id.viewbar);
+                var tapped = new List<ElementSelection>();
+                bar.ItemClick = new MvxCommand<ElementSelection>(tapped.Add);
+                foreach (var shown in new[] { new ObservableCollection<ElementSelection>(), report.Selections, new ObservableCollection<ElementSelection>(report.Selections.Skip(1)) })
+                {
+                    bar.Selections = shown;
+                    tapped.Clear();
+                    for (var i = 0; bar.FindViewForLayoutPosition(i) != null; i++)
+                        bar.FindViewForLayoutPosition(i).PerformClick();
+                    Assert.Equal(shown, tapped);
+                }
                 foreach (var (button, expected) in new[] { (ReportViewButton.Next, "FY 2024/25"), (ReportViewButton.Prev, "FY 2023/24") })
                 {
                     report.SelectionClickedCommand.Execute(report.Selections[0]);
@@ -171,6 +196,7 @@ namespace Tests.Jobs
             finally
             {
                 configuration.SmallestScreenWidthDp = 360;
+                resources.DisplayMetrics.HeightPixels = 0;
             }
         }
 
@@ -243,6 +269,20 @@ namespace Tests.Jobs
             await page.Next("isReportScaled");
             await Until(() => report.ToolbarViewModel.Title == "Time 2024, Region All regions", "the report's own view");
             Assert.Equal(ReportScaling.Overview, report.CurrentReport.Scaling);
+
+            // Loaded again, the page may be slow to get ready: after each load the app asks up to 11 times more.
+            foreach (var notReady in new[] { 5, 11 })
+            {
+                var left = notReady;
+                report.ToolbarViewModel.Right1ToolbarButtonClickedCommand.Execute(null);
+                await Until(() => page.Scripts(s => s.Contains("isReportInitialized") && left-- > 0 ? "false" : null).Contains("enableInteractions();")
+                    || report.CurrentReport.ErrorViewModel?.ErrorVisible == true, "the page ready");
+                Assert.NotEqual(true, report.CurrentReport.ErrorViewModel?.ErrorVisible);
+            }
+
+            // A report page in a host that takes no calls from it gets ready as well.
+            var hostless = new ExtendedWebView(app.Application) { Html = "<html><head></head><body></body></html>" };
+            Assert.Equal(new[] { "isReportInitialized();", "enableInteractions();", "canNavigate();", "canZoomSemantically();", "get_fullReportSupported();" }, new Page(hostless).Scripts());
         }
 
         [Fact]
@@ -257,7 +297,9 @@ namespace Tests.Jobs
                 var login = (DatabaseCredentialsDialogFragment)(await app.WaitForScreen(s => s.View is DatabaseCredentialsDialogFragment)).View;
                 login.View.FindViewById<Android.Widget.EditText>(R.Id.edUsername).Text = "analyst";
                 login.View.FindViewById<Android.Widget.EditText>(R.Id.edPassword).Text = "wrong";
-                _ = Task.Run(() => login.View.FindViewById(R.Id.btnOK).PerformClick());
+                // The tap returns while the login is checked, as the UI thread must.
+                login.View.FindViewById(R.Id.btnOK).PerformClick();
+                Assert.DoesNotContain(app.Screens, s => s.View is AlertDialogFragment);
                 var refused = Alert(await AlertShown(app));
                 Assert.Equal("Login failed for user 'analyst'.", refused.Message);
                 refused.PerformClick(-1);

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
@@ -35,6 +36,8 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
     Animation _slideOutLeftRight;
     Animation _slideOutRightLeft;
     View _selectionArea;
+    PropertyChangedEventHandler _itemsChangedHandler;
+    PropertyChangedEventHandler _hierarchyVisibleChangedHandler;
 
     public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
     {
@@ -60,7 +63,7 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
             _recyclerView.LayoutParameters.Height = CalculateRecyclerViewHeight();
             _recyclerView.ScrollToPosition(1);
 
-            ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged += (sender, args) =>
+            ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged += _itemsChangedHandler = (sender, args) =>
             {
                 // Only a new Items list changes the row count, so the height is recalculated just
                 // then; while searching the list wraps its content.
@@ -81,7 +84,7 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
             SetPosition();
         }
 
-        ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged += (sender, args) =>
+        ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged += _hierarchyVisibleChangedHandler = (sender, args) =>
         {
             if (args.PropertyName == "HierarchyVisible")
             {
@@ -92,6 +95,15 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
         };
 
         return view;
+    }
+
+    public override void OnDestroyView()
+    {
+        // The view model may outlive this view, so its handlers, which hold the views, go with it;
+        // OnCreateView adds them again for a new view.
+        ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged -= _itemsChangedHandler;
+        ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged -= _hierarchyVisibleChangedHandler;
+        base.OnDestroyView();
     }
 
     /// <summary>
@@ -107,9 +119,10 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
         int availableHeight = detailsFabHeight + fabMargin + variationsBadgeHeight;
         int highlightsIndicatorMargin = Resources.GetDimensionPixelSize(Resource.Dimension.fab_margin);
         int dividerHeight = Resources.GetDimensionPixelSize(Resource.Dimension.divider_list_thickness);
-        // Counts only the dividers between rows, so 11 items with a 2 px divider give 20 px; with
-        // no items this is negative.
-        int itemHeight = ((ViewModel.Items.Count - 1) * dividerHeight);
+        int rowHeight = Resources.GetDimensionPixelSize(Resource.Dimension.view_item_height);
+        // Counts the rows and the dividers between them, so 11 items of 48 px with a 2 px divider
+        // give 548 px; with no items this is negative.
+        int itemHeight = ViewModel.Items.Count * rowHeight + (ViewModel.Items.Count - 1) * dividerHeight;
         if (itemHeight > displayHeight - availableHeight - highlightsIndicatorMargin)
         {
             itemHeight = ViewGroup.LayoutParams.WrapContent;

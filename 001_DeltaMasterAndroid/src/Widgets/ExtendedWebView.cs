@@ -69,8 +69,8 @@ namespace DeltaMaster.Android.Widgets
             SetWebChromeClient(new WebChromeClient());
             // Page scripts reach the app through the global name "AppConnector".
             AddJavascriptInterface(new AppConnector(Context), "AppConnector");
-            // _webCallback stays null when the hosting context is not an IWebCallback. The pinch
-            // handlers use ?. for that case.
+            // _webCallback stays null when the hosting context is not an IWebCallback. Its callers
+            // use ?. for that case.
             if (_context is IWebCallback)
                 _webCallback = _context as IWebCallback;
         }
@@ -115,7 +115,7 @@ namespace DeltaMaster.Android.Widgets
                 InitReport();
             }
 
-            _webCallback.Attached();
+            _webCallback?.Attached();
         }
 
         public bool UserInteractionEnabled { get; set; }
@@ -199,12 +199,14 @@ namespace DeltaMaster.Android.Widgets
         /// <summary>
         /// Polling handshake. While the page reports false, the check is repeated every 50 ms. The
         /// counter allows retries at counts 0 to 10 (11 retries). The next false then resets the
-        /// counter and throws, which InitializeCallback turns into an error display.
+        /// counter and throws, which InitializeCallback turns into an error display. A true also
+        /// resets it, so each load of a page gets all retries.
         /// </summary>
         public async Task IsInitialized(bool initialized)
         {
             if (initialized)
             {
+                _waitCycles = 0;
                 EnableInteractions();
                 UpdateControls();
                 UpdateFullReportSupported();
@@ -280,7 +282,7 @@ namespace DeltaMaster.Android.Widgets
 
             public void OnReceiveValue(String value)
             {
-                WebCallback.IsNavigable(value == "true");
+                WebCallback?.IsNavigable(value == "true");
             }
         }
 
@@ -290,7 +292,7 @@ namespace DeltaMaster.Android.Widgets
 
             public void OnReceiveValue(String value)
             {
-                WebCallback.IsZoomable(value == "true");
+                WebCallback?.IsZoomable(value == "true");
             }
         }
 
@@ -300,7 +302,7 @@ namespace DeltaMaster.Android.Widgets
 
             public void OnReceiveValue(String value)
             {
-                WebCallback.FullReportSupported(value == "true");
+                WebCallback?.FullReportSupported(value == "true");
             }
         }
 

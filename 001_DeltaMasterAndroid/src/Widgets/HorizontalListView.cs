@@ -95,9 +95,13 @@ namespace DeltaMaster.Android.Widgets
 
         void UpdateItems()
         {
-            // A full build happens only when the layout is empty. Afterwards views are only
-            // rebound: the child count never changes, so selections beyond the existing views get
-            // none, and views past the end of Selections keep their old content.
+            // Views are only rebound while there is one per selection plus the clear item; for
+            // another number of selections they are dropped and built afresh below.
+            if (Selections != null && _listLayout.ChildCount != Selections.Count + 1)
+            {
+                _listLayout.RemoveAllViews();
+            }
+
             if (_listLayout.ChildCount == 0)
             {
                 if (Selections != null)

@@ -86,9 +86,9 @@ namespace DeltaMaster.Android.UI.Common
                     return;
                 }
 
-                // Waits for the connection result before going on; a non-empty string is an error
-                // message to show.
-                var isConnected = AsyncHelper.RunSync(() => Mvx.IoCProvider.Resolve<IWebService>().ConnectApplication(_usernameCtrl.Text, _passwordCtrl.Text));
+                // Awaits the connection result before going on, leaving the UI thread free; a
+                // non-empty string is an error message to show.
+                var isConnected = await Mvx.IoCProvider.Resolve<IWebService>().ConnectApplication(_usernameCtrl.Text, _passwordCtrl.Text);
 
                 if (!string.IsNullOrEmpty(isConnected))
                 {
