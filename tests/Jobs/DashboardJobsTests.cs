@@ -4,16 +4,20 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
+using AndroidX.RecyclerView.Widget;
 using DeltaMaster.Android.UI.Common;
+using DeltaMaster.Android.Views.Dashboard;
 using DeltaMasterApp.Mvx.Core.ViewModels.App;
 using DeltaMasterApp.Mvx.Core.ViewModels.App.ReportTree;
 using DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView;
 using DeltaMasterApp.Mvx.Core.ViewModels.Dashboard;
 using Host;
+using MvvmCross.Platforms.Android.Views.Fragments;
 using Pelmerel.Mobile.DeltaMaster.Core.Model.Report;
 using Pelmerel.Mobile.DeltaMaster.Core.Utils;
 using Xunit;
 using static Tests.Jobs.JobHost;
+using R = DeltaMaster.Android.Resource;
 using WebView = Android.Webkit.WebView;
 
 namespace Tests.Jobs
@@ -44,6 +48,22 @@ namespace Tests.Jobs
             Assert.All(pages.SelectMany(p => p.Reports), r => Assert.Contains("Time 2024", r.KPIFilter));
             Assert.Equal(1, pages[0].Reports[0].IndicatorValueClass.ValueClass);
             Assert.Equal(1, dash.CurrentPage); // the start folder's page
+
+            // On a tablet a folder page shows its tiles in columns, one in a window narrower than a column.
+            var resources = Application.Context.Resources;
+            resources.Configuration.SmallestScreenWidthDp = 600;
+            resources.DisplayMetrics.WidthPixels = resources.GetDimensionPixelSize(R.Dimension.report_column_width) / 2;
+            try
+            {
+                var (folderPage, tiles) = PageFragment<ReportDashboardFragment>(app, pages[0], R.Id.report_dashboard_recyclerview);
+                Assert.Equal(1, ((GridLayoutManager)tiles.GetLayoutManager()).SpanCount);
+                Assert.Null(folderPage.GetClickedView(0)); // no tile is laid out here
+            }
+            finally
+            {
+                resources.Configuration.SmallestScreenWidthDp = 360;
+                resources.DisplayMetrics.WidthPixels = 0;
+            }
 
             // Opened again, it is read afresh from the server (and noticed again).
             dash.PageChangedCommand.Execute(0);
@@ -146,10 +166,26 @@ namespace Tests.Jobs
             var page = (ReportDashboardViewModel)dash.DashboardViewModels[1];
             int Calls(string path) => server.Requests.Count(r => r.Contains(path));
 
+            // The application page, made by the pager while its list is empty (as after new settings), sets
+            // its list up when the applications are back, once; a page whose view is gone does not.
+            var appsPage = (ApplicationDashboardViewModel)dash.DashboardViewModels[0];
+            appsPage.ClearApplications();
+            var (gone, goneList) = PageFragment<ApplicationDashboardFragment>(app, appsPage, R.Id.rv_applications);
+            gone.OnDestroyView();
+            gone.OnDestroy();
+            var (shown, list) = PageFragment<ApplicationDashboardFragment>(app, appsPage, R.Id.rv_applications);
+
             var applications = Calls("/GetApplications");
             dash.ToolbarViewModel.LeftToolbarButtonClickedCommand.Execute();
             await Until(() => Calls("/GetApplications") > applications && dash.DashboardViewModels.Count == 3 && dash.DashboardViewModels[1] != page, "the refreshed dashboard");
             Assert.Equal(3, ((ApplicationDashboardViewModel)dash.DashboardViewModels[0]).Items.Count);
+            var adapter = list.GetAdapter();
+            Assert.NotNull(adapter);
+            Assert.Null(goneList.GetAdapter());
+            Assert.Null(shown.GetClickedView(0)); // no application is laid out here
+            dash.ToolbarViewModel.LeftToolbarButtonClickedCommand.Execute();
+            await Until(() => Calls("/GetApplications") > applications + 1 && dash.DashboardViewModels.Count == 3 && !dash.ActivityIndicator, "the dashboard refreshed again");
+            Assert.Same(adapter, list.GetAdapter());
 
             var application = await OpenTile(app, (ReportDashboardViewModel)dash.DashboardViewModels[1], "Revenue 2024");
             var report = application.CurrentReport;
@@ -190,6 +226,13 @@ namespace Tests.Jobs
             var dash = await app.WaitFor<DashboardsViewModel>();
             await Until(() => Applications(dash)?.Count == 3, "the sample's applications");
             return (app, dash);
+        }
+
+        /// <summary>A page's fragment as the dashboards' pager makes it, and the list in its view.</summary>
+        static (T, RecyclerView) PageFragment<T>(HostedApp app, DashboardBaseViewModel viewModel, int listId) where T : MvxFragment, new()
+        {
+            var fragment = new T { ViewModel = viewModel, Activity = (AndroidX.Fragment.App.FragmentActivity)app.Presenter.Activity };
+            return (fragment, fragment.OnCreateView(fragment.Activity.LayoutInflater, null, null).FindViewById<RecyclerView>(listId));
         }
 
         internal static IList<ApplicationAndGroup> Applications(DashboardsViewModel dash) =>

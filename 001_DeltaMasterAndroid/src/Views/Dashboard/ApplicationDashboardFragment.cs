@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Android.OS;
 using Android.Runtime;
@@ -25,6 +26,10 @@ namespace DeltaMaster.Android.Views.Dashboard
         /// This is the bundle key that stores the first visible item across recreation.
         /// </summary>
         private readonly string POSITION = "position";
+        /// <summary>
+        /// Waits for the first applications; removed once they are set up, or when the view goes.
+        /// </summary>
+        private PropertyChangedEventHandler _applicationsChangedHandler;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -35,14 +40,17 @@ namespace DeltaMaster.Android.Views.Dashboard
 
             if (_recyclerView != null)
             {
-                // With no data yet, this waits for the collection property to change and builds
-                // the layout then. Otherwise it sets up at once.
+                // With no data yet, this waits for the collection property to be set to applications
+                // and builds the layout then, once. Otherwise it sets up at once.
                 if (ViewModel.ApplicationsAndGroups == null || ViewModel.ApplicationsAndGroups.Count == 0)
                 {
-                    ViewModel.PropertyChanged += (sender, args) =>
+                    ViewModel.PropertyChanged += _applicationsChangedHandler = (sender, args) =>
                     {
-                        if (args.PropertyName == nameof(ViewModel.ApplicationsAndGroups))
+                        if (args.PropertyName == nameof(ViewModel.ApplicationsAndGroups) && ViewModel.ApplicationsAndGroups?.Count > 0)
+                        {
+                            ViewModel.PropertyChanged -= _applicationsChangedHandler;
                             Setup();
+                        }
                     };
                 }
                 else
@@ -125,6 +133,12 @@ namespace DeltaMaster.Android.Views.Dashboard
             base.OnSaveInstanceState(outState);
         }
 
+        public override void OnDestroyView()
+        {
+            ViewModel.PropertyChanged -= _applicationsChangedHandler;
+            base.OnDestroyView();
+        }
+
         private int GetHeadersTillPosition(int pos, bool headersIncludedInList)
         {
             if (headersIncludedInList)
@@ -161,13 +175,13 @@ namespace DeltaMaster.Android.Views.Dashboard
 
         /// <summary>
         /// This returns the card view of the item at the given layout position. It returns null
-        /// only when the recycler view is missing.
+        /// when the recycler view is missing or the item is not laid out, e.g. off screen.
         /// </summary>
         public View GetClickedView(int position)
         {
             return _recyclerView
                 ?.FindViewHolderForLayoutPosition(position)
-                .ItemView
+                ?.ItemView
                 .FindViewById(Resource.Id.cv_main_view);
         }
 

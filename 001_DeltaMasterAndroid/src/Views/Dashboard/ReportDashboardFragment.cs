@@ -24,8 +24,8 @@ namespace DeltaMaster.Android.Views.Dashboard
     {
 
         /// <summary>
-        /// The map is static, so one entry per application and folder key outlives fragment
-        /// instances. Recreating a page overwrites its entry.
+        /// The map is static, with one entry per application and folder key. Recreating a page
+        /// overwrites its entry, and destroying the page's view removes it.
         /// </summary>
         private static readonly Dictionary<string, DeltaMvxRecyclerView> RecyclerViews =
             new Dictionary<string, DeltaMvxRecyclerView>();
@@ -58,13 +58,19 @@ namespace DeltaMaster.Android.Views.Dashboard
             return view;
         }
 
+        public override void OnDestroyView()
+        {
+            RecyclerViews.Remove(RecyclerViewKey);
+            base.OnDestroyView();
+        }
+
         public View GetClickedView(int position)
         {
             if (RecyclerViews.ContainsKey(RecyclerViewKey))
             {
-                // Position must be a laid-out item; FindViewHolderForLayoutPosition returns null
-                // for items off screen.
-                return RecyclerViews[RecyclerViewKey].FindViewHolderForLayoutPosition(position).ItemView.FindViewById(Resource.Id.report_dashboard_view);
+                // FindViewHolderForLayoutPosition returns null for items not laid out, e.g. off
+                // screen, and so does this then.
+                return RecyclerViews[RecyclerViewKey].FindViewHolderForLayoutPosition(position)?.ItemView.FindViewById(Resource.Id.report_dashboard_view);
             }
 
             return null;

@@ -36,8 +36,8 @@ namespace DeltaMaster.Android.Views.Dashboard.Common
             var reportThumbnailWidth = context.Resources.GetDimensionPixelSize(Resource.Dimension.report_column_width);
 
             // Integer division floors the count. For example, a width of 1080 and a column width
-            // of 320 give 3 columns. A screen narrower than one column gives 0.
-            return screenWidth / reportThumbnailWidth;
+            // of 320 give 3 columns. A screen narrower than one column still gets 1.
+            return Math.Max(1, screenWidth / reportThumbnailWidth);
         }
 
         public static int CalculateGridSidePadding(Context context)
