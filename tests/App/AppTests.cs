@@ -291,6 +291,14 @@ namespace Tests.App
             // The top element with children opens by itself when its siblings have none.
             AppEnvironment.Click(viewModel, "Calendar");
             Assert.Equal(new[] { "Calendar", "2024", "Q1", "Q2", "Budget", "Products" }, AppEnvironment.Rows(viewModel));
+
+            // An empty header, or one naming no hierarchy of the view, shows every selection too.
+            foreach (var header in new[] { "", "Region" })
+            {
+                var unmatched = await app.OpenView(header);
+                Assert.False(unmatched.SingleElementSelection);
+                Assert.Equal(new[] { "Calendar", "Products" }, AppEnvironment.Rows(unmatched));
+            }
         }
     }
 }

@@ -126,6 +126,10 @@ namespace Tests.Jobs
             await Requested(server, r => r.Contains("GetChildElements") && r.Contains("parentElementID=2024-Q1"), "the months asked for");
             Element("Feb 2024").IsSelected = true;
             Assert.Equal("Feb 2024", Selection("Time").ElementSelection.CurrentElementDisplay);
+            // The hierarchy picker, left by back, leaves nothing behind when the screen closes.
+            view.HierarchyClickedCommand.Execute(Selection("Time"));
+            view.ToolbarViewModel.LeftToolbarButtonClickedCommand.Execute(null);
+            Assert.False(view.HierarchyVisible);
 
             // A region with its own area is refused with its message, and the view stays open.
             view.ItemClickedCommand.Execute(Selection("Region"));
@@ -148,14 +152,24 @@ namespace Tests.Jobs
             await Until(() => app.TopViewModel is ViewViewModel shown && shown != view, "the view");
             view = (ViewViewModel)app.TopViewModel;
             view.HierarchyClickedCommand.Execute(Selection("Time"));
+            view.ToolbarViewModel.LeftToolbarButtonClickedCommand.Execute(null);
+            view.HierarchyClickedCommand.Execute(Selection("Time"));
             Assert.Equal(new[] { "Calendar", "Fiscal year" }, view.HierarchyViewModel.Items.Select(h => h.Hierarchy.Name));
+            var hierarchies = server.Requests.Length;
             view.HierarchyViewModel.ItemClickedCommand.Execute(view.HierarchyViewModel.Items[1]);
             await Until(() => !view.HierarchyVisible, "the hierarchy switch");
             Assert.Equal("FY 2023/24", Selection("Time").ElementSelection.CurrentElementDisplay);
             view.SearchClickedCommand.Execute(Selection("Region"));
+            // A search the server fails asks for a new search.
+            ((WebServiceBase)MvvmCross.Mvx.IoCProvider.Resolve<IWebService>()).ThrowServerTestExceptionOnNextCall(7);
+            view.SearchSubmitClickedCommand.Execute("ital");
+            await Until(() => view.Items.OfType<ViewSearchProxyItem>().SingleOrDefault() is { HintVisible: true, ActivityIndicatorVisible: false } proxy && proxy.Hint == Strings.StartSearchingHint, "the failed search");
+            Assert.Contains(server.Requests, r => r.Contains("/FindElements?") && r.Contains("force-exc=7"));
             view.SearchSubmitClickedCommand.Execute("ital");
             await Until(() => view.Items.OfType<ViewSearchResultItem>().Any(), "the search results");
             Assert.Equal("Italy", view.Items.OfType<ViewSearchResultItem>().Single().SelectableElement.Element.DisplayName);
+            // The hierarchy pick was handled once, though the picker was opened twice here and once on the screen before.
+            Assert.Single(server.Requests.Skip(hierarchies), r => r.Contains("/GetHierarchy?"));
             view.Items.OfType<ViewSearchResultItem>().Single().IsSelected = true;
             view.SearchCancelClickedCommand.Execute(null);
             view.CloseClickedCommand.Execute(null);

@@ -187,8 +187,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
 
         public async override Task Initialize()
         {
-            // A non-null but empty header still counts as single selection, but it keeps the
-            // default title.
+            // A non-null header asks for single selection, which holds only if the header names a
+            // hierarchy of the view (below). An empty header keeps the default title.
             SingleElementSelection = _header != null;
             ToolbarViewModel.Title = Strings.View;
 
@@ -215,12 +215,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
             View = view;
             var viewButtons = new List<ReportViewButton>();
             // Matches by hierarchy name, so ElementSelection is null when nothing matches or no
-            // header was given. The single-selection paths below then rely on a match.
+            // header was given. Without a match every selection of the view is shown.
             ElementSelection = View.ElementSelections.FirstOrDefault(s => s.Hierarchy.Name == _header);
+            SingleElementSelection &= ElementSelection != null;
             if (SingleElementSelection)
             {
-                // CanChangeHierarchy dereferences its argument, so this needs ElementSelection to
-                // be non-null.
                 if (CanChangeHierarchy(ElementSelection))
                 {
                     viewButtons.Add(ReportViewButton.Hierarchy);
@@ -538,13 +537,21 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
         }
 
         /// <summary>
-        /// async void because it is bound as a command handler. Errors from the search are not
-        /// caught here.
+        /// async void because it is bound as a command handler, so errors from the search are
+        /// caught here; the search row then asks for a new search.
         /// </summary>
         public async void OnSearchSubmit(string text)
         {
             SearchFocused = false;
-            await SearchFor(text);
+            try
+            {
+                await SearchFor(text);
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e, "Error while searching.");
+                UpdateSearchProxy(Strings.StartSearchingHint, true, false);
+            }
         }
 
         private async Task SearchFor(string searchTerm)
@@ -621,9 +628,23 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
             HierarchyViewModel = new HierarchyViewModel(Messenger);
             HierarchyViewModel.Init(ElementSelection);
             HierarchyVisible = true;
-            // Subscribes on every opening of the picker. The token is released only when a
-            // different hierarchy is picked.
+            // Subscribes on every opening of the picker, after dropping the subscription of an
+            // earlier opening. The token is also released when a different hierarchy is picked
+            // and when the screen is destroyed.
+            if (_hierarchySelectedToken != null)
+            {
+                Messenger.Unsubscribe<HierarchySelectedMessage>(_hierarchySelectedToken);
+            }
             _hierarchySelectedToken = Messenger.Subscribe<HierarchySelectedMessage>(OnHierarchySelectedMessageArrived);
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            base.ViewDestroy(viewFinishing);
+            if (_hierarchySelectedToken != null)
+            {
+                Messenger.Unsubscribe<HierarchySelectedMessage>(_hierarchySelectedToken);
+            }
         }
 
         private async void OnHierarchySelectedMessageArrived(HierarchySelectedMessage message)
