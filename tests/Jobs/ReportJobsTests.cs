@@ -304,7 +304,13 @@ namespace Tests.Jobs
         {
             using var server = await TestServer.Start("--compute-ms", "100", "--idle-seconds", "6");
             var credentialDialogs = 0;
-            var options = new HostOptions { ScreenShown = s => credentialDialogs += s.View is DatabaseCredentialsDialogFragment ? 1 : 0 };
+            Action alertShown = null;
+            var options = new HostOptions { ScreenShown = s =>
+            {
+                credentialDialogs += s.View is DatabaseCredentialsDialogFragment ? 1 : 0;
+                if (s.View is AlertDialogFragment)
+                    alertShown?.Invoke();
+            } };
             var (app, report) = await OpenApplication(server, "Controlling", options: options, tapped: async app =>
             {
                 // "Controlling" needs a database login: a wrong password is refused, the right one taken.
@@ -353,6 +359,18 @@ namespace Tests.Jobs
             await Requested(server, r => r.StartsWith("GET /Session.aspx?application=3&report=1") && r.EndsWith("-> 200"), "the page in the new session", reopened);
             Assert.False(report.CurrentReport.ErrorViewModel.ErrorVisible);
             Assert.Equal(1, credentialDialogs);
+
+            // The session ends again, and the server is gone by the time the report tree is fetched anew:
+            // the report says so and is not left blocked or busy.
+            var web = (DeltaMaster.Android.Widgets.ExtendedWebView)report.CurrentReport.WebView;
+            Assert.True(web.UserInteractionEnabled);
+            await Task.Delay(TimeSpan.FromSeconds(7));
+            alertShown = () => { alertShown = null; server.Dispose(); };
+            report.ToolbarViewModel.Right1ToolbarButtonClickedCommand.Execute(null);
+            Assert.Equal(Strings.SessionExpiredTitle, Alert(await AlertShown(app)).Title);
+            await Until(() => report.CurrentReport.ErrorViewModel?.ErrorVisible == true && web.UserInteractionEnabled && !report.CurrentReport.ActivityIndicator, "the error on the unblocked report");
+            Assert.Equal(Strings.NotReachedTitle, report.CurrentReport.ErrorViewModel.Title);
+            Alert(await AlertShown(app)).PerformClick(-1);
 
             // Two alerts open at once (as two failing calls show them): each answer goes to its own caller.
             var dialogs = MvvmCross.Mvx.IoCProvider.Resolve<DeltaMasterApp.Core.Services.IDialogService>();

@@ -116,8 +116,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         private void ShowError(ErrorViewModel errorViewModel)
         {
             ErrorViewModel = errorViewModel;
-            // Each shown error adds a subscription, and only the token of the latest one is kept,
-            // so a second error before a reload replaces the token that gets unsubscribed.
+            // Only one reload subscription is kept, so a second error before a reload does not
+            // add another.
+            if (_reloadDataToken != null)
+            {
+                _messenger.Unsubscribe<ReloadDataMessage>(_reloadDataToken);
+            }
             _reloadDataToken = _messenger.Subscribe<ReloadDataMessage>(OnReloadDataMessageArrived);
             ErrorViewModel.Show();
         }

@@ -311,8 +311,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
 
             if (isSessionExpired && _dataService.IsOnline)
             {
-                // The parent stays blocked if the tree update fails, because the catch blocks
-                // return before unblocking, and ActivityIndicator also stays true.
+                // The parent is unblocked also when the tree update fails; the catch blocks then
+                // stop the activity indicator and return without reloading.
                 ParentViewModel.SetBlocked(true);
                 try
                 {
@@ -322,15 +322,20 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
                 {
                     _logger.LogInformation(e, "Error while reloading report.");
                     ShowException(e);
+                    ActivityIndicator = false;
                     return;
                 }
                 catch (WebServiceException e)
                 {
                     _logger.LogInformation(e, "Error while reloading report");
                     ShowException(e);
+                    ActivityIndicator = false;
                     return;
                 }
-                ParentViewModel.SetBlocked(false);
+                finally
+                {
+                    ParentViewModel.SetBlocked(false);
+                }
             }
 
             ActivityIndicator = true;
@@ -381,8 +386,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         private void ShowError(ErrorViewModel errorViewModel)
         {
             ErrorViewModel = errorViewModel;
-            // Only the latest token is kept; an error shown before the previous one has been
-            // dismissed overwrites it.
+            // Only one reload subscription is kept, so an error shown before the previous one has
+            // been dismissed does not add another.
+            if (_reloadDataToken != null)
+            {
+                _messenger.Unsubscribe<ReloadDataMessage>(_reloadDataToken);
+            }
             _reloadDataToken = _messenger.Subscribe<ReloadDataMessage>(OnReloadDataMessageArrived);
             ErrorViewModel.Show();
         }
