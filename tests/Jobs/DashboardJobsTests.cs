@@ -136,7 +136,7 @@ namespace Tests.Jobs
         [Fact]
         public async Task ReportTree_OpensReportsAndFolders_ThenBackToDashboards()
         {
-            using var server = await TestServer.Start("--compute-ms", "100");
+            using var server = await TestServer.Start("--compute-ms", "100", "--idle-seconds", "6");
             var (app, dash) = await Start(server);
             await OpenApplication(dash, "Sales Dashboard");
             var application = await OpenTile(app, (ReportDashboardViewModel)dash.DashboardViewModels[1], "Revenue 2024");
@@ -155,6 +155,41 @@ namespace Tests.Jobs
 
             application.NavigationbarViewModel.NavigateBackClickedCommand.Execute();
             await Until(() => app.TopViewModel == dash, "the dashboards");
+
+            // Marketing, left on a folder, opens there again by back, with no report made current.
+            dash.PageChangedCommand.Execute(0);
+            await OpenApplication(dash, "Marketing", pages: false);
+            application = await app.WaitFor<ApplicationViewModel>();
+            await Until(() => Page(application.CurrentReport) != null, "the start report's page");
+            tree = await OpenTree(app, application);
+            tree.FolderSelectedCommand.Execute(tree.Items.Single(i => Title(i) == "Channels"));
+            await Until(() => application.IsFolderSelected && application.CurrentView != null, "the folder");
+            application.NavigationbarViewModel.NavigateBackClickedCommand.Execute();
+            await Until(() => app.TopViewModel == dash && !dash.ActivityIndicator, "the dashboards");
+            dash.NavigationbarViewModel.NavigateBackClickedCommand.Execute();
+            await Until(() => app.TopViewModel is ApplicationViewModel { IsFolderSelected: true, CurrentView: not null }, "the folder again");
+            application = (ApplicationViewModel)app.TopViewModel;
+            Assert.Null(application.CurrentReport);
+
+            // The session ends there: the folder's view is fetched again in a new session.
+            await Task.Delay(TimeSpan.FromSeconds(7));
+            var before = server.Requests.Length;
+            application.ToolbarViewModel.TitleClickedCommand.Execute();
+            (await Dialog(app)).PerformClick(-1);
+            await Until(() => Array.FindIndex(server.Requests, before, r => r.StartsWith("POST /Services/MobileService.asmx/OpenSession")) is var reopened and >= 0
+                && server.Requests.Skip(reopened).Any(r => r.Contains("/GetFolderView?") && r.EndsWith("-> 200"))
+                && server.Requests.Skip(reopened).Any(r => r.Contains("/GetReportIndicatorsUpdate?")), "the folder in the new session");
+
+            // Opened again once its cached details are gone, the server fails them: that is shown, and nothing stays busy.
+            application.NavigationbarViewModel.NavigateBackClickedCommand.Execute();
+            await Until(() => app.TopViewModel == dash, "the dashboards");
+            MvvmCross.Mvx.IoCProvider.Resolve<Pelmerel.Mobile.DeltaMaster.Core.DataService.DataService>().MemoryCache.Clear();
+            ((Pelmerel.Mobile.DeltaMaster.Core.DataService.WebServiceBase)MvvmCross.Mvx.IoCProvider.Resolve<Pelmerel.Mobile.DeltaMaster.Core.DataService.IWebService>()).ThrowServerTestExceptionOnNextCall(7);
+            dash.NavigationbarViewModel.NavigateBackClickedCommand.Execute();
+            var failure = await Dialog(app);
+            Assert.Equal(("Test exception", "Error 7 requested by force-exc."), (failure.Title, failure.Message));
+            failure.PerformClick(-1);
+            await Until(() => app.TopViewModel is ApplicationViewModel { ActivityIndicator: false } shown && shown != application, "the application screen");
         }
 
         [Fact]

@@ -373,10 +373,15 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             }
             catch (ObjectException e)
             {
-                // Only session expiry wrapped in an ObjectException is handled. Any other
-                // ObjectException is swallowed and leaves the activity indicator on.
+                // Session expiry wrapped in an ObjectException is handled as such. Any other
+                // ObjectException stops the activity indicator and is shown in a dialog.
                 if (e.InnerException is SessionExpiredException)
                     await HandleInitSessionException();
+                else
+                {
+                    ActivityIndicator = false;
+                    ErrorViewModel.ShowMessageForException(e, (title, message) => DialogService.ShowDialogAsync(title, message, Strings.OK));
+                }
             }
             catch (SessionExpiredException)
             {
@@ -448,6 +453,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         public void UnsubscribeOnFinish()
         {
             Messenger.Unsubscribe<OpenContextMenuMessage>(_contextMenuOpenToken);
+            _reportSelectedToken?.Dispose();
+            _folderSelectedToken?.Dispose();
+            _viewSelectedToken?.Dispose();
+            _contextMenuActionToken?.Dispose();
+            _exportActionToken?.Dispose();
         }
 
         protected override async void ToolbarLeftButtonClicked()
@@ -749,15 +759,17 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             else
             {
                 // If the description is not there yet, the title is set once the report publishes
-                // it. A handler is added on each visit to a page that is still waiting and is
-                // never removed.
-                toPage.PropertyChanged += (sender, args) =>
-                {
-                    if (args.PropertyName == nameof(toPage.ViewDescription))
-                    {
-                        UpdateTitle();
-                    }
-                };
+                // it. The handler is removed first, so a page keeps at most one.
+                toPage.PropertyChanged -= OnReportViewDescriptionChanged;
+                toPage.PropertyChanged += OnReportViewDescriptionChanged;
+            }
+        }
+
+        private void OnReportViewDescriptionChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == nameof(ReportViewModel.ViewDescription))
+            {
+                UpdateTitle();
             }
         }
 
@@ -1322,8 +1334,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             await _webService.OpenSession(mode);
             await _webService.SelectApplication(_applicationId, mode);
 
-            // Dereferences CurrentReport even when a folder is shown, so it must not be null here.
-            CurrentReport.ActivityIndicator = true;
+            // No report is current yet when the screen was opened on a folder.
+            if (CurrentReport != null)
+            {
+                CurrentReport.ActivityIndicator = true;
+            }
 
             // Changing the strategy from refetching the reportIndicators to deleting them. This is the most secure way to sync with the current server state when the session got expired.
             _sessionBasedModel.ReportIndicatorCache.Clear();
