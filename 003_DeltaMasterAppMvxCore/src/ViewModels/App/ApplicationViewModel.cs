@@ -1251,6 +1251,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             catch (Exception e)
             {
                 _logger.LogError(e, "Error while applying view.");
+                ShowError(Strings.ObjectExceptionTitle, string.Empty);
             }
             finally
             {
