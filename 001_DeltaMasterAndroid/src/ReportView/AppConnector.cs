@@ -320,7 +320,7 @@ namespace DeltaMaster.Android.ReportView
             }
             catch (Exception e)
             {
-                _logger.LogError("Error while opening " + url + " in external browser.", e);
+                _logger.LogError(e, "Error while opening " + url + " in external browser.");
             }
         }
 

@@ -182,7 +182,7 @@ namespace DeltaMaster.Android.ReportView
 
             catch (Exception ex)
             {
-                _logger.LogWarning("Purge failed", ex);
+                _logger.LogWarning(ex, "Purge failed");
             }
         }
     }

@@ -54,7 +54,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Certificates
             }
             catch (XmlException ex)
             {
-                _logger.LogError("Error while loading certificate store file.", ex);
+                _logger.LogError(ex, "Error while loading certificate store file.");
                 return;
             }
             // A root element with another name is ignored and gives an empty store.

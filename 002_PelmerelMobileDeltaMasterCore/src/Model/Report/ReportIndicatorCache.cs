@@ -129,11 +129,11 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model.Report
             }
             catch (WebServiceException ex)
             {
-                _logger.LogWarning("Report indicator update failed", ex);
+                _logger.LogWarning(ex, "Report indicator update failed");
             }
             catch (Exception ex)
             {
-                _logger.LogError("Report indicator update failed", ex);
+                _logger.LogError(ex, "Report indicator update failed");
             }
         }
 
