@@ -40,6 +40,8 @@ namespace DeltaMaster.Android.Views.Export
         /// through it during the animation.
         /// </summary>
         private ColorDrawable _exitingBackground;
+        private System.ComponentModel.PropertyChangedEventHandler _documentLoadVisibleChangedHandler;
+        private System.ComponentModel.PropertyChangedEventHandler _documentDoneVisibleChangedHandler;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -71,7 +73,7 @@ namespace DeltaMaster.Android.Views.Export
             {
                 // The slide only runs on a change to true that happens after creation. A state
                 // that is already true is handled above without animation.
-                ViewModel.PropertyChanged += (object sender, System.ComponentModel.PropertyChangedEventArgs args) =>
+                ViewModel.PropertyChanged += _documentLoadVisibleChangedHandler = (object sender, System.ComponentModel.PropertyChangedEventArgs args) =>
                     {
                         if (args.PropertyName == "DocumentLoadVisible" && ViewModel.DocumentLoadVisible)
                             ChangeViewsAnimatedSlide(_documentLoadView, _chooseDocumentView);
@@ -87,7 +89,7 @@ namespace DeltaMaster.Android.Views.Export
             }
             else
             {
-                ViewModel.PropertyChanged += (object sender, System.ComponentModel.PropertyChangedEventArgs args) =>
+                ViewModel.PropertyChanged += _documentDoneVisibleChangedHandler = (object sender, System.ComponentModel.PropertyChangedEventArgs args) =>
                     {
                         if (args.PropertyName == "DocumentDoneVisible" && ViewModel.DocumentDoneVisible)
                             ChangeViewsAnimatedFade(_documentActionLayout, _creatingDocumentLayout);
@@ -95,6 +97,15 @@ namespace DeltaMaster.Android.Views.Export
             }
 
             return view;
+        }
+
+        public override void OnDestroyView()
+        {
+            // The view model may outlive this view, so its handlers, which hold the views, go with it;
+            // OnCreateView adds them again for a new view.
+            ViewModel.PropertyChanged -= _documentLoadVisibleChangedHandler;
+            ViewModel.PropertyChanged -= _documentDoneVisibleChangedHandler;
+            base.OnDestroyView();
         }
 
         private void ChangeViewsAnimatedSlide(View enteringView, View exitingView)
