@@ -117,25 +117,22 @@ namespace Pelmerel.Mobile.Commons.Core
 		public static Color Interpolate(Color start, Color end, double fraction)
         {
             // normalized value of color components
-            double firstA = start.R / (double)255;
-            // Variable names do not match the channels: firstA holds R, firstR holds G, firstG
-            // holds B and firstB holds A. The FromArgb call below passes them back in A, R, G, B
-            // order.
-            double firstR = start.G / (double)255;
-            double firstG = start.B / (double)255;
-            double firstB = start.A / (double)255;
+            double firstR = start.R / (double)255;
+            double firstG = start.G / (double)255;
+            double firstB = start.B / (double)255;
+            double firstA = start.A / (double)255;
 
-            double secondA = end.R / (double)255;
-            double secondR = end.G / (double)255;
-            double secondG = end.B / (double)255;
-            double secondB = end.A / (double)255;
+            double secondR = end.R / (double)255;
+            double secondG = end.G / (double)255;
+            double secondB = end.B / (double)255;
+            double secondA = end.A / (double)255;
 
             // Fraction is not clamped; beyond 0..1 the channels can leave 0 to 255 and FromArgb
             // throws. Truncation means 0.5 between 0 and 255 gives 127.
-            return Color.FromArgb((int)(Interpolate(firstB, secondB, fraction) * 255),
-                                  (int)(Interpolate(firstA, secondA, fraction) * 255),
+            return Color.FromArgb((int)(Interpolate(firstA, secondA, fraction) * 255),
                                   (int)(Interpolate(firstR, secondR, fraction) * 255),
-                                  (int)(Interpolate(firstG, secondG, fraction) * 255));
+                                  (int)(Interpolate(firstG, secondG, fraction) * 255),
+                                  (int)(Interpolate(firstB, secondB, fraction) * 255));
         }
 
         /// <summary>
