@@ -802,9 +802,9 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             {
                 using (var reader = new StreamReader(stream))
                 {
-                    var applicationDetailsSerializer = new ReportDetailsSerializer();
+                    var reportDetailsSerializer = new ReportDetailsSerializer();
                     string responseString = await reader.ReadToEndAsync();
-                    var reportDetails = (ReportDetails)applicationDetailsSerializer.DeserializeTyped(responseString);
+                    var reportDetails = (ReportDetails)reportDetailsSerializer.DeserializeTyped(responseString);
 
                     return reportDetails;
                 }
