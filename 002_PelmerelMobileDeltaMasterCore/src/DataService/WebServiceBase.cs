@@ -1429,24 +1429,23 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             {
                 return;
             }
-            var clientApiVersion = await GetApiVersion();
+            var serverApiVersion = await GetApiVersion();
 
             // GetApiVersion gives null only when the server asks for database credentials.
-            if (clientApiVersion == null)
+            if (serverApiVersion == null)
             {
                 throw new NoDatabaseCredentialException();
             }
 
-            // The value is the server's version even though the variable is named for the client.
             // A version below the minimum the subclass declares means the server is too old for
             // this client.
-            if (clientApiVersion < MinSupportedServiceVersion)
+            if (serverApiVersion < MinSupportedServiceVersion)
             {
                 throw new ApiIncompatibleException(ApiIncompatibleException.Direction.Downwards);
             }
 
             // Any server major version above 4 is treated as newer than this client understands.
-            if (clientApiVersion.Major > 4)
+            if (serverApiVersion.Major > 4)
             {
                 throw new ApiIncompatibleException(ApiIncompatibleException.Direction.Upwards);
             }
@@ -1454,7 +1453,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             // Features are replaced only after both checks pass; until then they stay at the 1.0
             // default set in the field initializer, so feature checks made before the first
             // successful version check see the 1.0 feature set.
-            features = new WebServiceFeatures(clientApiVersion);
+            features = new WebServiceFeatures(serverApiVersion);
         }
 
         protected Stream LogServiceResponse(Stream responseStream, string requestUrl)
