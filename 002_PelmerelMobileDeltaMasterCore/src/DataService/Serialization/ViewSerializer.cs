@@ -67,7 +67,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Serialization
                 var hierarchyID = GetIntAttribute(xmlElementSelection, "hierarchy-id");
                 // A hierarchy matches only when both the hierarchy ID and its dimension ID agree,
                 // so equal hierarchy IDs in different dimensions stay distinct.
-                var hierarchy = dimensions.FirstOrEmptyHierarchy(c => c.ID == hierarchyID && c.Dimension.ID == dimensionID);
+                var hierarchy = dimensions.FirstHierarchyOrDefault(c => c.ID == hierarchyID && c.Dimension.ID == dimensionID);
 
                 // A selection whose hierarchy is not in the view is logged and skipped rather than
                 // failing the whole view.

@@ -13,7 +13,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model.View
 		/// <summary>
 		/// Searches the hierarchies of all dimensions; null when none matches.
 		/// </summary>
-		public Hierarchy FirstOrEmptyHierarchy(Func<Hierarchy, bool> predicate)
+		public Hierarchy FirstHierarchyOrDefault(Func<Hierarchy, bool> predicate)
 		{
 			return this.SelectMany(dimension => dimension.Hierarchies).FirstOrDefault(predicate);
 		}
