@@ -51,13 +51,13 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Diagnostics
         /// </summary>
         private static LogScope Scope(string name, params LogScope[] children)
         {
-            var o = new LogScope(name);
+            var scope = new LogScope(name);
             foreach (var child in children)
             {
-                o.Add(child);
+                scope.Add(child);
             }
 
-            return o;
+            return scope;
         }
     }
 }
