@@ -353,7 +353,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             using (var stream = responseStream)
             using (var reader = new StreamReader(stream))
             {
-                var applicationDetails = (ApplicationDetails)new ApplicationDetailsSerializer().DeserializeTyped(reader);
+                var applicationDetails = new ApplicationDetailsSerializer().DeserializeTyped(reader);
 
                 // An application without any report anywhere in its tree is treated as an error,
                 // not as an empty result.
@@ -804,7 +804,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                 {
                     var reportDetailsSerializer = new ReportDetailsSerializer();
                     string responseString = await reader.ReadToEndAsync();
-                    var reportDetails = (ReportDetails)reportDetailsSerializer.DeserializeTyped(responseString);
+                    var reportDetails = reportDetailsSerializer.DeserializeTyped(responseString);
 
                     return reportDetails;
                 }
@@ -909,7 +909,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             using (var reader = new StreamReader(responseStream))
             {
                 var serializer = new ApplicationIndicatorSerializer();
-                return (ApplicationIndicator)serializer.DeserializeTyped(reader);
+                return serializer.DeserializeTyped(reader);
             }
         }
 
@@ -934,7 +934,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
             using (var reader = new StreamReader(responseStream))
             {
                 var serializer = new RequirementsSerializer();
-                return (Requirements)serializer.DeserializeTyped(reader);
+                return serializer.DeserializeTyped(reader);
             }
         }
 
