@@ -95,8 +95,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.Model.Report
 		{
 		    get
 		    {
-		        var detailsAvailable = this._dataService.Mode == DataServiceMode.Online || LocalStorage.IsDetailAvailable(new ID(this.BasicID, ObjectType.ReportDetails));
-		        return detailsAvailable;
+		        return this._dataService.Mode == DataServiceMode.Online || LocalStorage.IsDetailAvailable(new ID(this.BasicID, ObjectType.ReportDetails));
 		    }
 		}
 
