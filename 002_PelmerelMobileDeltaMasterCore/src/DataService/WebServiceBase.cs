@@ -804,9 +804,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService
                 {
                     var reportDetailsSerializer = new ReportDetailsSerializer();
                     string responseString = await reader.ReadToEndAsync();
-                    var reportDetails = reportDetailsSerializer.DeserializeTyped(responseString);
-
-                    return reportDetails;
+                    return reportDetailsSerializer.DeserializeTyped(responseString);
                 }
             }
         }
