@@ -21,7 +21,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Session
         public void TrySetCookieBasedSessionID(CookieCollection cookies)
         {
             // Without this cookie the current session stays as it is and no event is raised.
-            var cookie = cookies["ASP.NET_SessionId"];
+            var cookie = cookies[SessionID.SessionCookieName];
 
             if (cookie != null)
                 SetSessionID(SessionID.FromCookie(cookie));
