@@ -55,7 +55,7 @@ namespace Pelmerel.Mobile.DeltaMaster.Core.DataService.Session
         {
             // Produces "(S(abc123))/" for value "abc123", the same shape the regex reads, so the
             // part can be put back into a URL path. Cookie-based sessions add nothing.
-            return IsCookieBased ? "" : $"({"S"}({Value}))/";
+            return IsCookieBased ? "" : $"(S({Value}))/";
         }
 
         public CookieContainer CreateSessionCookieContainer()
