@@ -294,9 +294,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels
 
             // An ApplicationViewModel has its interactions disabled before it is closed, so it
             // receives no input while the close is in progress.
-            if (this is ApplicationViewModel && this != null)
+            if (this is ApplicationViewModel applicationViewModel)
             {
-                var applicationViewModel = this as ApplicationViewModel;
                 applicationViewModel.DisableInteractions();
                 MvxNavigationService.Close(this);
             }

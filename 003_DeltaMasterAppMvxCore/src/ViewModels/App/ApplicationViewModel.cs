@@ -695,7 +695,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         {
             // Paging to the report already shown does nothing, unless a folder is showing, because
             // leaving the folder still has to reset state and reload the page.
-            if (CurrentReport != null && ((object)CurrentReport.Report.BasicID).Equals(toPage.Report.BasicID) && !IsFolderSelected)
+            if (CurrentReport != null && CurrentReport.Report.BasicID.Equals(toPage.Report.BasicID) && !IsFolderSelected)
             {
                 return;
             }
@@ -1353,7 +1353,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             // state replaces the cached one.
             DataService.MemoryCache?.Invalidate(applicationId);
             var details = (ApplicationDetails)await DataService.GetObjectBundleByIDAsync(applicationId, CachePolicy.CachedAndRemote, mode);
-            var newReportTreeItems = ((ReportTreeItem)details.ReportRoot).GetDescendantReportItems(false).ToList();
+            var newReportTreeItems = details.ReportRoot.GetDescendantReportItems(false).ToList();
 
 
             // When one clicks on a report a reportView is opened with the currentReport property. It comes from the ReportHub on the webside, so it has up to date reportIndicators aswell as an integrated title.

@@ -142,7 +142,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
 
                 // Only group children of the tree root are read; applications placed directly
                 // under the root are not listed.
-                List<ApplicationGroup> groups = ((ApplicationGroup)(await _applicationLoader.LoadApplications(invalidateCache)).ApplicationTree).Children.OfType<ApplicationGroup>().ToList();
+                List<ApplicationGroup> groups = (await _applicationLoader.LoadApplications(invalidateCache)).ApplicationTree.Children.OfType<ApplicationGroup>().ToList();
 
                 ObservableCollection<ApplicationAndGroup> items = new ObservableCollection<ApplicationAndGroup>();
                 ObservableCollection<ApplicationTreeItem> appsAndGroups = new ObservableCollection<ApplicationTreeItem>();

@@ -59,9 +59,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
             get
             {
                 // Falls back to the title of the first report's parent when no folder is given.
-                // The cast assumes that parent is a ReportTreeItem. An empty list yields an empty
-                // string.
-                return Folder?.ViewDescription ?? (Reports.Count > 0 ? ((ReportTreeItem)Reports[0].Parent).Title : string.Empty);
+                // An empty list yields an empty string.
+                return Folder?.ViewDescription ?? (Reports.Count > 0 ? Reports[0].Parent.Title : string.Empty);
             }
         }
 

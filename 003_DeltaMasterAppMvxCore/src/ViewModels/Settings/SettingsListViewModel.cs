@@ -212,11 +212,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
         /// </summary>
         private async Task OnItemSelected(SettingsBaseItem item)
         {
-            if (item is SettingsServerItem)
+            if (item is SettingsServerItem serverItem)
             {
-                var settings = (item as SettingsServerItem).ServerSettings;
+                var settings = serverItem.ServerSettings;
                 var refreshServerSettings =
-                    await MvxNavigationService.Navigate<ServerSettingsViewModel, ServerSettings, BoolParam>(settings) as BoolParam;
+                    await MvxNavigationService.Navigate<ServerSettingsViewModel, ServerSettings, BoolParam>(settings);
                 if (refreshServerSettings != null && refreshServerSettings.Param)
                 {
                     await Refresh();
@@ -226,9 +226,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                 // server marks the dashboard for reload.
                 _shouldRefreshDashboard = true;
             }
-            else if (item is SettingsActionItem)
+            else if (item is SettingsActionItem actionItem)
             {
-                var actionItem = (item as SettingsActionItem);
                 if (actionItem.Enabled)
                 {
                     if (item.Text == Strings.About)
@@ -339,7 +338,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                     {
                         var refreshDiagnostics =
                             await MvxNavigationService.Navigate<DiagnosticsSettingsViewModel, BoolParam, BoolParam>(
-                                new BoolParam()) as BoolParam;
+                                new BoolParam());
                         if (refreshDiagnostics != null && refreshDiagnostics.Param)
                         {
                             await Refresh();
@@ -350,7 +349,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                     {
                         // This navigation does not touch _shouldRefreshDashboard. A certificate
                         // change only rebuilds this list.
-                        var refreshSettings = await MvxNavigationService.Navigate<ClientCertificateStoreViewModel, BoolParam>() as BoolParam;
+                        var refreshSettings = await MvxNavigationService.Navigate<ClientCertificateStoreViewModel, BoolParam>();
                         if (refreshSettings != null && refreshSettings.Param)
                         {
                             await Refresh();

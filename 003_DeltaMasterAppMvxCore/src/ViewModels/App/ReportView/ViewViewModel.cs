@@ -333,16 +333,16 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
             var currentLevel = 0;
             foreach (var treeItem in _tree.VisibleItems)
             {
-                if (treeItem.ModelObject is ElementSelection es)
+                if (treeItem.ModelObject is ElementSelection elementSelection)
                 {
-                    views.Add(new ViewSelectionItem { TreeItem = treeItem, ElementSelection = treeItem.ModelObject as ElementSelection });
+                    views.Add(new ViewSelectionItem { TreeItem = treeItem, ElementSelection = elementSelection });
                 }
-                else if (treeItem.ModelObject is SelectableElement se)
+                else if (treeItem.ModelObject is SelectableElement selectableElement)
                 {
-                    views.Add(new ViewElementItem { TreeItem = treeItem, SelectableElement = treeItem.ModelObject as SelectableElement, ViewViewModel = this });
+                    views.Add(new ViewElementItem { TreeItem = treeItem, SelectableElement = selectableElement, ViewViewModel = this });
                     // Remembers the level of the last element row, so a following placeholder row
                     // is drawn at that depth.
-                    currentLevel = (treeItem.ModelObject as SelectableElement).Element.Level.Index;
+                    currentLevel = selectableElement.Element.Level.Index;
                 }
                 else
                 {
