@@ -118,8 +118,7 @@ namespace DeltaMasterApp.Mvx.Core.Services
 				return null;
 			}
 
-			var folderUpdates = await _reportWebService.SetSelectionForFolder(id, elementSelections);
-			return folderUpdates;
+			return await _reportWebService.SetSelectionForFolder(id, elementSelections);
 		}
 	}
 }

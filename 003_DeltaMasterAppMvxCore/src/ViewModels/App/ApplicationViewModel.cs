@@ -827,8 +827,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             {
                 // The view is reloaded, not read from cache, because the linked report may have
                 // changed the server-side view.
-                var view = await _viewLoader.ReloadAndGetCurrentViewAsync(_linkedReportID ?? CurrentReport.Report.BasicID);
-                CurrentView = view;
+                CurrentView = await _viewLoader.ReloadAndGetCurrentViewAsync(_linkedReportID ?? CurrentReport.Report.BasicID);
                 if (ViewBarVisible)
                 {
                     SetupViewBarSelections();

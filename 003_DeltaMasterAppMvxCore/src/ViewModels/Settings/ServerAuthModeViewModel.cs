@@ -109,8 +109,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                     return true;
                 case AuthenticationMode.Certificate:
                 case AuthenticationMode.TwoFactor:
-                    var certificates = _certificateService.GetCertificates();
-                    return certificates.Any();
+                    return _certificateService.GetCertificates().Any();
                 default:
                     throw new ArgumentOutOfRangeException(nameof(authMode), authMode, null);
             }

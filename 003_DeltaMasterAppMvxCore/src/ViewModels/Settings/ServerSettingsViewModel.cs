@@ -519,10 +519,9 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
         /// </summary>
         private async Task CertificateClicked()
         {
-            var thumbprint =
+            ClientCertificateThumbprint =
                 await MvxNavigationService.Navigate<ClientCertificateSelectionViewModel, string, string
                 >(ClientCertificateThumbprint);
-            ClientCertificateThumbprint = thumbprint;
         }
 
         /// <summary>

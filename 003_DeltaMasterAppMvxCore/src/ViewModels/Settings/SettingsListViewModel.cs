@@ -268,13 +268,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                                     Strings.OK, Strings.Cancel);
                             }
 
-                            var result = lockDialogResult;
-                            if (result.Result != DialogResult.Positive)
+                            if (lockDialogResult.Result != DialogResult.Positive)
                             {
                                 break;
                             }
 
-                            var codeIsMatching = await _codeLockService.IsCodeMatching(result.Password);
+                            var codeIsMatching = await _codeLockService.IsCodeMatching(lockDialogResult.Password);
                             if (codeIsMatching)
                             {
                                 passwordsMatched = true;
@@ -310,14 +309,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                                     Strings.OK, Strings.Cancel);
                             }
 
-                            var changePasswordDialogResult = lockDialogResult;
-                            if (changePasswordDialogResult.Result != DialogResult.Positive)
+                            if (lockDialogResult.Result != DialogResult.Positive)
                             {
                                 break;
                             }
 
                             var isOldPasswordCorrect =
-                                await _codeLockService.IsCodeMatching(changePasswordDialogResult.Password);
+                                await _codeLockService.IsCodeMatching(lockDialogResult.Password);
                             if (isOldPasswordCorrect)
                             {
                                 // The loop ends once the old password is correct, even if the user
@@ -387,13 +385,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
                     lockDialogResult = await DialogService.ShowCodeLockDialogAsync(caption, enterText,
                         Strings.OK, Strings.Cancel);
                 }
-                var result = lockDialogResult;
-                if (result.Result != DialogResult.Positive)
+                if (lockDialogResult.Result != DialogResult.Positive)
                 {
                     break;
                 }
 
-                var validPassword = IsPasswordValid(result.Password);
+                var validPassword = IsPasswordValid(lockDialogResult.Password);
                 if (validPassword)
                 {
                     var repeatDialogResult = await DialogService.ShowCodeLockDialogAsync(caption, repeatText,
@@ -405,10 +402,10 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Settings
 
                     // The comparison is exact and case-sensitive. For example, "1234" followed by
                     // "1234 " does not match.
-                    passwordsMatched = result.Password == repeatDialogResult.Password;
+                    passwordsMatched = lockDialogResult.Password == repeatDialogResult.Password;
                     if (passwordsMatched)
                     {
-                        await _codeLockService.ActivateCode(result.Password);
+                        await _codeLockService.ActivateCode(lockDialogResult.Password);
                         await Refresh();
                         break;
                     }

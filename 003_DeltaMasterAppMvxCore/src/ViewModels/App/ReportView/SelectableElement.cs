@@ -35,8 +35,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
 
 		public bool CanSingleSelect()
 		{
-			var canSingleSelect = Element.Level.Enabled ?? false;
-			return canSingleSelect;
+			return Element.Level.Enabled ?? false;
 		}
 
 		public void SingleSelect()
