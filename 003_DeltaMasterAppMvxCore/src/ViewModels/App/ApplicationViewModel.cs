@@ -507,7 +507,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
 
                     // If the application lost its details while the tree was open, this screen is
                     // left.
-                    if (this?.Application.DetailsAvailable == false)
+                    if (Application.DetailsAvailable == false)
                     {
                         NavigationbarViewModel.NavigateBackClickedCommand.Execute();
                     }
@@ -1358,7 +1358,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             // When one clicks on a report a reportView is opened with the currentReport property. It comes from the ReportHub on the webside, so it has up to date reportIndicators aswell as an integrated title.
             foreach (var reportItem in (CurrentReport?.Report.Root ?? SelectedFolder.Folder.Root).GetDescendantReportItems(false))
             {
-                var item = newReportTreeItems.FirstOrDefault(n => n.ID == reportItem.ID); ;
+                var item = newReportTreeItems.FirstOrDefault(n => n.ID == reportItem.ID);
 
                 reportItem.UpdateTitle(item);
                 reportItem.View = null;
