@@ -455,12 +455,12 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App.ReportView
 
         private async Task<IEnumerable<TreeItem>> LoadChildren(TreeItem item)
         {
-            var elementSelection = (SelectableElement)item.ModelObject;
+            var selectableElement = (SelectableElement)item.ModelObject;
             // Loads this element's children for the current report before the subtree is built
             // from them.
-            await elementSelection.Element.EnsureChildrenAvailable(View.ReportID);
+            await selectableElement.Element.EnsureChildrenAvailable(View.ReportID);
 
-            return CreateElementChildrenRec(elementSelection.Element, item.OwnerTree, elementSelection.Selection);
+            return CreateElementChildrenRec(selectableElement.Element, item.OwnerTree, selectableElement.Selection);
         }
 
         public bool ShouldClose()
