@@ -59,11 +59,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
         {
             try
             {
-                ApplicationIndicator newIndicator = this.StaticIndicator;
+                ApplicationIndicator staticIndicator = this.StaticIndicator;
                 ApplicationIndicator dynamicIndicator = await GetDynamicIndicatorAsync();
                 // The merged result is assigned only on success, so a failure keeps the static
                 // indicator.
-                Indicator = newIndicator.MergeWith(dynamicIndicator);
+                Indicator = staticIndicator.MergeWith(dynamicIndicator);
             }
             catch (ObjectException ex)
             {
