@@ -250,9 +250,9 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 return;
             }
 
-            foreach (ApplicationAndGroup application in Items)
+            foreach (ApplicationAndGroup item in Items)
             {
-                application.Application.UpdateAvailability(state);
+                item.Application.UpdateAvailability(state);
             }
         }
 
