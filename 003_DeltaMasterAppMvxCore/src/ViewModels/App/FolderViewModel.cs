@@ -126,7 +126,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             ErrorViewModel.Show();
         }
 
-        private async void OnReloadDataMessageArrived(ReloadDataMessage obj)
+        private async void OnReloadDataMessageArrived(ReloadDataMessage message)
         {
             // Unsubscribes first so that one reload message triggers at most one tree update from
             // this subscription.
