@@ -25,15 +25,15 @@ namespace DeltaMasterApp.Mvx.Core.Utils
 		/// are ignored. An empty instance never counts as modified, whatever the other settings
 		/// hold.
 		/// </summary>
-		public bool ModifiedByUser(ServerSettings formalSettings)
+		public bool ModifiedByUser(ServerSettings formerSettings)
 		{
-			return !IsEmpty(this) && (Server != formalSettings.Server ||
-									  SecureConnection != formalSettings.SecureConnection ||
-									  CheckServerCertificate != formalSettings.CheckServerCertificate ||
-									  UserName != formalSettings.UserName ||
-									  Password != formalSettings.Password ||
-									  AuthenticationMode != formalSettings.AuthenticationMode ||
-									  ClientCertificateThumbprint != formalSettings.ClientCertificateThumbprint
+			return !IsEmpty(this) && (Server != formerSettings.Server ||
+									  SecureConnection != formerSettings.SecureConnection ||
+									  CheckServerCertificate != formerSettings.CheckServerCertificate ||
+									  UserName != formerSettings.UserName ||
+									  Password != formerSettings.Password ||
+									  AuthenticationMode != formerSettings.AuthenticationMode ||
+									  ClientCertificateThumbprint != formerSettings.ClientCertificateThumbprint
 									  );
 		}
 
