@@ -1,3 +1,0 @@
-namespace DeltaMasterApp.Mvx.Core.ViewModels.Common
-{
-}
