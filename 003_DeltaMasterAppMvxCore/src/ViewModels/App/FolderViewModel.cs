@@ -77,14 +77,13 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         #endregion
 
         /// <summary>
-        /// Clears the indicator of every report item below this folder by giving each a fresh class
-        /// built from 0.
+        /// Clears the indicator of every report item below this folder by setting each to Neutral.
         /// </summary>
         public void ResetChildReportIndicatorValueClasses()
         {
             foreach (ReportTreeItem reportTreeItem in Folder.GetDescendants(false))
             {
-                reportTreeItem.SetCalculatedIndicatorValueClass(new IndicatorValueClass(0));
+                reportTreeItem.SetCalculatedIndicatorValueClass(IndicatorValueClass.Neutral);
             }
         }
 
