@@ -66,11 +66,11 @@ namespace DeltaMasterApp.Mvx.Core.Settings
 		public string Current { get => ""; set { } }
 
 		/// <summary>
-		/// Persisted as an int; when nothing is stored, the mode with value 0 is returned.
+		/// Persisted as an int; when nothing is stored, Online is returned.
 		/// </summary>
 		public DataServiceMode CurrentDataServiceMode
 		{
-			get => (DataServiceMode)_persisterService.IntDataRead(KeyCurrentDataServiceMode, 0);
+			get => (DataServiceMode)_persisterService.IntDataRead(KeyCurrentDataServiceMode, (int)DataServiceMode.Online);
 			set => _persisterService.IntDataStore(KeyCurrentDataServiceMode, (int)value);
 		}
 
