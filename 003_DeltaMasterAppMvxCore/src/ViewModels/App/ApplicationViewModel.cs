@@ -486,8 +486,8 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
         {
             if (Application != null)
             {
-                var msg = await MvxNavigationService.Navigate<ReportTreeModel, ReportTreeModelParams, BoolParam>(new ReportTreeModelParams { ApplicationId = Application.BasicID.AsNumber(), CurrentTreeItemId = CurrentTreeItemId, CurrentFolderId = SelectedFolder?.Folder.BasicID.AsNumber() ?? -1, OpenNodes = _openNodes, CurrentReportIndex = CurrentReport?.Report.Index ?? -1, IsFolderSelected = IsFolderSelected });
-                if (msg.Param)
+                var result = await MvxNavigationService.Navigate<ReportTreeModel, ReportTreeModelParams, BoolParam>(new ReportTreeModelParams { ApplicationId = Application.BasicID.AsNumber(), CurrentTreeItemId = CurrentTreeItemId, CurrentFolderId = SelectedFolder?.Folder.BasicID.AsNumber() ?? -1, OpenNodes = _openNodes, CurrentReportIndex = CurrentReport?.Report.Index ?? -1, IsFolderSelected = IsFolderSelected });
+                if (result.Param)
                 {
                     // unsubscribe on Navigate back, because internal order of calls
                     if (_reportSelectedToken != null)
@@ -1347,11 +1347,11 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.App
             _sessionBasedModel.ReportIndicatorCache.UpdateInitialReportIndicatorsAsync(_applicationId, null);
 
             // Invalidating the cached application reportTree and updating it. 
-            var applicationId = new ID(new ApplicationID(_applicationId), ObjectType.ApplicationDetails);
+            var detailsId = new ID(new ApplicationID(_applicationId), ObjectType.ApplicationDetails);
             // The tree is dropped from memory and refetched with CachedAndRemote, so the new server
             // state replaces the cached one.
-            DataService.MemoryCache?.Invalidate(applicationId);
-            var details = (ApplicationDetails)await DataService.GetObjectBundleByIDAsync(applicationId, CachePolicy.CachedAndRemote, mode);
+            DataService.MemoryCache?.Invalidate(detailsId);
+            var details = (ApplicationDetails)await DataService.GetObjectBundleByIDAsync(detailsId, CachePolicy.CachedAndRemote, mode);
             var newReportTreeItems = details.ReportRoot.GetDescendantReportItems(false).ToList();
 
 
