@@ -143,14 +143,14 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 // The returned parameters can differ from those passed in if the user switched
                 // application or report inside the view. Null means nothing came back, so the
                 // originally opened IDs are kept.
-                var reportViewModelParams = await MvxNavigationService.Navigate<ApplicationViewModel, ApplicationViewModelParams, ApplicationViewModelParams>(new ApplicationViewModelParams
+                var result = await MvxNavigationService.Navigate<ApplicationViewModel, ApplicationViewModelParams, ApplicationViewModelParams>(new ApplicationViewModelParams
                 {
                     ApplicationId = Application.BasicID.AsNumber(),
                     ReportId = report.BasicID.AsNumber()
                 }, null);
 
-                ParentViewModel.NavigationbarViewModel.LastApplicationId = reportViewModelParams == null ? Application.BasicID.AsNumber() : reportViewModelParams.ApplicationId;
-                ParentViewModel.NavigationbarViewModel.LastReportId = reportViewModelParams == null ? report.BasicID.AsNumber() : reportViewModelParams.ReportId;
+                ParentViewModel.NavigationbarViewModel.LastApplicationId = result == null ? Application.BasicID.AsNumber() : result.ApplicationId;
+                ParentViewModel.NavigationbarViewModel.LastReportId = result == null ? report.BasicID.AsNumber() : result.ReportId;
             }
         }
 
