@@ -530,9 +530,9 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
             // screen instead.
             if (DataService.IsOffline)
             {
-                foreach (var fr in reportList)
+                foreach (var folderReports in reportList)
                 {
-                    foreach (var report in fr.Reports)
+                    foreach (var report in folderReports.Reports)
                     {
                         if (report.DetailsAvailable)
                         {
@@ -615,15 +615,15 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
             var folderReportDictionary = new Dictionary<int, List<Report>>();
             foreach (var report in tileReports)
             {
-                foreach (var i in report.ShowInFolders)
+                foreach (var folderId in report.ShowInFolders)
                 {
-                    if (folderReportDictionary.ContainsKey(i))
+                    if (folderReportDictionary.ContainsKey(folderId))
                     {
-                        folderReportDictionary[i].Add(report);
+                        folderReportDictionary[folderId].Add(report);
                     }
                     else
                     {
-                        folderReportDictionary[i] = new List<Report> { report };
+                        folderReportDictionary[folderId] = new List<Report> { report };
                     }
                 }
             }
