@@ -68,7 +68,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels
 
         public NavigationbarViewModel NavigationbarViewModel
         {
-            get => (_navigationbarViewModel);
+            get => _navigationbarViewModel;
             set { _navigationbarViewModel = value; RaisePropertyChanged(() => this.NavigationbarViewModel); }
         }
 

@@ -476,7 +476,7 @@ namespace DeltaMasterApp.Mvx.Core.ViewModels.Dashboard
                 // Each report dashboard is identified by its own folder; a page without one (its
                 // tiles are shown in a folder not in the tree) matches no folder, as the parent of
                 // its first report is another folder. The IDs are compared as strings.
-                if (((ReportDashboardViewModel)DashboardViewModels[i]).Folder?.ID.ToString() == (folder.ID).ToString())
+                if (((ReportDashboardViewModel)DashboardViewModels[i]).Folder?.ID.ToString() == folder.ID.ToString())
                     pageNumber = i;
             }
 
