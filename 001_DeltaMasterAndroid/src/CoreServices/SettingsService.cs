@@ -45,16 +45,16 @@ namespace DeltaMaster.Android.CoreServices
         /// </summary>
         public override int Add(ServerSettings server)
         {
-            IList<ServerSettings> array = ReadItems();
+            IList<ServerSettings> servers = ReadItems();
 
-            DeselectAll(array);
+            DeselectAll(servers);
 
             // Ids are max existing id plus one, so a deleted highest id can be reused; an empty
             // list starts at 0.
             int newServerId = 0;
-            if (array.Count > 0)
+            if (servers.Count > 0)
             {
-                ServerSettings last = array.OrderByDescending(x => x.Id).First();
+                ServerSettings last = servers.OrderByDescending(x => x.Id).First();
                 if (last != null)
                 {
                     newServerId = last.Id + 1;
@@ -65,9 +65,9 @@ namespace DeltaMaster.Android.CoreServices
             server.Id = newServerId;
             server.IsSelected = true;
 
-            array.Add(server);
+            servers.Add(server);
 
-            StoreItems(array);
+            StoreItems(servers);
 
             ApplyServerSettings(server);
             return server.Id;
@@ -78,25 +78,25 @@ namespace DeltaMaster.Android.CoreServices
         /// </summary>
         public override void Delete(int id)
         {
-            IList<ServerSettings> array = ReadItems();
+            IList<ServerSettings> servers = ReadItems();
 
-            ServerSettings server = array.FirstOrDefault(x => x.Id == id);
+            ServerSettings server = servers.FirstOrDefault(x => x.Id == id);
 
             if (server == null)
             {
                 return;
             }
 
-            array = array.Where(x => x.Id != id).ToList();
+            servers = servers.Where(x => x.Id != id).ToList();
 
             // Keeps exactly one selected server: the first remaining one takes over, or empty
             // settings are applied when none remain.
             if (server.IsSelected)
             {
-                if (array.Count > 0)
+                if (servers.Count > 0)
                 {
-                    array[0].IsSelected = true;
-                    ApplyServerSettings(array[0]);
+                    servers[0].IsSelected = true;
+                    ApplyServerSettings(servers[0]);
                 }
                 else
                 {
@@ -104,7 +104,7 @@ namespace DeltaMaster.Android.CoreServices
                 }
             }
 
-            StoreItems(array);
+            StoreItems(servers);
         }
 
         /// <summary>
