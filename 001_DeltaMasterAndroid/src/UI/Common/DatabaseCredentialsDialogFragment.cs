@@ -88,11 +88,11 @@ namespace DeltaMaster.Android.UI.Common
 
                 // Awaits the connection result before going on, leaving the UI thread free; a
                 // non-empty string is an error message to show.
-                var isConnected = await Mvx.IoCProvider.Resolve<IWebService>().ConnectApplication(_usernameCtrl.Text, _passwordCtrl.Text);
+                var connectionError = await Mvx.IoCProvider.Resolve<IWebService>().ConnectApplication(_usernameCtrl.Text, _passwordCtrl.Text);
 
-                if (!string.IsNullOrEmpty(isConnected))
+                if (!string.IsNullOrEmpty(connectionError))
                 {
-                    await dialogService.ShowDialogAsync("", isConnected, Strings.OK);
+                    await dialogService.ShowDialogAsync("", connectionError, Strings.OK);
                     return;
                 }
 
