@@ -297,19 +297,19 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
         public override int GetMovementFlags(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder)
         {
             var item = GetItemFromHolder(viewHolder);
-            int dragFlags = 0;
-            var element = item as ViewSelectionItem;
-            if (element != null)
+            int swipeFlags = 0;
+            var selection = item as ViewSelectionItem;
+            if (selection != null)
             {
-                if (ViewViewModel.CanChangeHierarchy(element.ElementSelection))
+                if (ViewViewModel.CanChangeHierarchy(selection.ElementSelection))
                 {
                     // Start opens search, End changes hierarchy; End is only offered where the
                     // hierarchy may change.
-                    dragFlags = ItemTouchHelper.Start | ItemTouchHelper.End;
+                    swipeFlags = ItemTouchHelper.Start | ItemTouchHelper.End;
                 }
                 else
                 {
-                    dragFlags = ItemTouchHelper.Start;
+                    swipeFlags = ItemTouchHelper.Start;
                 }
             }
             else
@@ -318,9 +318,9 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
                 if (viewElementItem != null)
                 {
                     if (viewElementItem.SelectableElement.CanAddToSelection)
-                        dragFlags = ItemTouchHelper.Start;
+                        swipeFlags = ItemTouchHelper.Start;
                     else if (viewElementItem.SelectableElement.CanRemoveFromSelection)
-                        dragFlags = ItemTouchHelper.Start;
+                        swipeFlags = ItemTouchHelper.Start;
                 }
                 else
                 {
@@ -328,13 +328,13 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
                     if (searchResultItem != null)
                     {
                         if (searchResultItem.SelectableElement.CanAddToSelection || searchResultItem.SelectableElement.CanRemoveFromSelection)
-                            dragFlags = ItemTouchHelper.Start;
+                            swipeFlags = ItemTouchHelper.Start;
                     }
                 }
             }
 
             // No drag flags, so rows can only be swiped, never reordered.
-            return MakeMovementFlags(0, dragFlags);
+            return MakeMovementFlags(0, swipeFlags);
         }
 
         public override bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target)
