@@ -116,14 +116,14 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
         int detailsFabHeight = Resources.GetDimensionPixelSize(Resource.Dimension.fab_height);
         int fabMargin = Resources.GetDimensionPixelSize(Resource.Dimension.fab_margin);
         int variationsBadgeHeight = Resources.GetDimensionPixelSize(Resource.Dimension.variation_badge_height);
-        int availableHeight = detailsFabHeight + fabMargin + variationsBadgeHeight;
+        int reservedHeight = detailsFabHeight + fabMargin + variationsBadgeHeight;
         int highlightsIndicatorMargin = Resources.GetDimensionPixelSize(Resource.Dimension.fab_margin);
         int dividerHeight = Resources.GetDimensionPixelSize(Resource.Dimension.divider_list_thickness);
         int rowHeight = Resources.GetDimensionPixelSize(Resource.Dimension.view_item_height);
         // Counts the rows and the dividers between them, so 11 items of 56 px with a 2 px divider
         // give 636 px; with no items this is negative.
         int itemHeight = ViewModel.Items.Count * rowHeight + (ViewModel.Items.Count - 1) * dividerHeight;
-        if (itemHeight > displayHeight - availableHeight - highlightsIndicatorMargin)
+        if (itemHeight > displayHeight - reservedHeight - highlightsIndicatorMargin)
         {
             itemHeight = ViewGroup.LayoutParams.WrapContent;
         }
