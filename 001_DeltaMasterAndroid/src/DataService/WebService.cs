@@ -39,7 +39,7 @@ namespace DeltaMaster.Android.DataService
         private NativeMessageHandler _exportHandler;
         private readonly Context _context;
 
-        public WebService(Context context, string localization, ILoggerFactory loggerFactor): base(loggerFactor)
+        public WebService(Context context, string localization, ILoggerFactory loggerFactory): base(loggerFactory)
         {
             if (string.IsNullOrWhiteSpace(localization))
             {
