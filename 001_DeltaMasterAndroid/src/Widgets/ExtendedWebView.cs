@@ -357,8 +357,8 @@ namespace DeltaMaster.Android.Widgets
         {
             _logger.LogDebug("LoadHtmlString start");
             // The id 1 is written into window.Web2App.id by the injected script.
-            string html2 = InjectAppProxyJavaScript(html, 1);
-            LoadDataWithBaseURL("http://" + Host, html2, "text/html", "UTF-8", null);
+            string injectedHtml = InjectAppProxyJavaScript(html, 1);
+            LoadDataWithBaseURL("http://" + Host, injectedHtml, "text/html", "UTF-8", null);
             _logger.LogDebug("LoadHtmlString finished");
         }
 
@@ -372,9 +372,8 @@ namespace DeltaMaster.Android.Widgets
             // The Web2App script comes before the id assignment so that window.Web2App exists
             // first. The style is then inserted directly after <head> as well, so it ends up ahead
             // of both scripts.
-            var html2 = InjectIntoHeader(html, WrapScriptWithElement(script) + WrapScriptWithElement("window.Web2App.id = " + appConnectorID + ";\n"));
-            var html3 = InjectIntoHeader(html2, WrapStyleWithElement(style));
-            return html3;
+            var htmlWithScripts = InjectIntoHeader(html, WrapScriptWithElement(script) + WrapScriptWithElement("window.Web2App.id = " + appConnectorID + ";\n"));
+            return InjectIntoHeader(htmlWithScripts, WrapStyleWithElement(style));
         }
 
         private static string InjectIntoHeader(string html, string headerHtml)

@@ -117,8 +117,8 @@ namespace DeltaMaster.Android.Widgets
                     }
 
                     // Adds a transparent item at the end so that we can click on the last item.
-                    var tmp = inflater.Inflate(Resource.Layout.view_horizontal_list_item_clear, _listLayout, false);
-                    _listLayout.AddView(tmp);
+                    var clearItem = inflater.Inflate(Resource.Layout.view_horizontal_list_item_clear, _listLayout, false);
+                    _listLayout.AddView(clearItem);
                 }
             }
             else
