@@ -79,7 +79,7 @@ namespace DeltaMaster.Android.CoreServices
             newFragment.Cancelable = false;
 
             // Show the dialog
-            newFragment.Show((activity as MvxActivity).FragmentManager, "alert");
+            newFragment.Show(act.FragmentManager, "alert");
 
             // Completes only when the fragment sets a result on this source.
             return await completionSource.Task;
@@ -137,7 +137,7 @@ namespace DeltaMaster.Android.CoreServices
             // in the meanwhile. If so, we just don't signal the completion source.
             newFragment.Cancelable = false;
             // Show the dialog
-            newFragment.Show((activity as MvxActivity).FragmentManager, "codelock");
+            newFragment.Show(act.FragmentManager, "codelock");
 
             return CodeLockTaskCompletionSource.Task;
         }

@@ -18,7 +18,6 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.DroidX.RecyclerView.ItemTemplates;
 using MvvmCross.Platforms.Android.Views.Fragments;
-using MvvmCross.ViewModels;
 using static System.Math;
 
 namespace DeltaMaster.Android.Views;
@@ -63,7 +62,7 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
             _recyclerView.LayoutParameters.Height = CalculateRecyclerViewHeight();
             _recyclerView.ScrollToPosition(1);
 
-            ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged += _itemsChangedHandler = (sender, args) =>
+            ViewModel.PropertyChanged += _itemsChangedHandler = (sender, args) =>
             {
                 // Only a new Items list changes the row count, so the height is recalculated just
                 // then; while searching the list wraps its content.
@@ -84,7 +83,7 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
             SetPosition();
         }
 
-        ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged += _hierarchyVisibleChangedHandler = (sender, args) =>
+        ViewModel.PropertyChanged += _hierarchyVisibleChangedHandler = (sender, args) =>
         {
             if (args.PropertyName == "HierarchyVisible")
             {
@@ -101,8 +100,8 @@ public class BaseViewFragment<TViewModel> : MvxFragment<TViewModel> where TViewM
     {
         // The view model may outlive this view, so its handlers, which hold the views, go with it;
         // OnCreateView adds them again for a new view.
-        ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged -= _itemsChangedHandler;
-        ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged -= _hierarchyVisibleChangedHandler;
+        ViewModel.PropertyChanged -= _itemsChangedHandler;
+        ViewModel.PropertyChanged -= _hierarchyVisibleChangedHandler;
         base.OnDestroyView();
     }
 

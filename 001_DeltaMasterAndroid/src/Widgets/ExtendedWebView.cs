@@ -181,7 +181,7 @@ namespace DeltaMaster.Android.Widgets
             var x = e.GetX(0) - e.GetX(1);
             var y = e.GetY(0) - e.GetY(1);
 
-            return (float)Java.Lang.Math.Sqrt((double)(x * x + y * y));
+            return (float)Java.Lang.Math.Sqrt(x * x + y * y);
         }
 
         public void ShowInitError(Exception ex)
