@@ -61,7 +61,7 @@ namespace DeltaMaster.Android.UI.Common
 
             // The manager is captured once here and used again by the button callbacks.
             var imm = (InputMethodManager)Activity.GetSystemService(Context.InputMethodService);
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 System.Action showSoftKeyboard = () => imm.ToggleSoftInput(ShowFlags.Forced, HideSoftInputFlags.ImplicitOnly);
                 // The keyboard is shown after 100 ms so the password field has time to attach.
@@ -76,7 +76,7 @@ namespace DeltaMaster.Android.UI.Common
                     .SetView(view)
                     .SetPositiveButton(posBtn, (s, args) =>
             {
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     // The keyboard is hidden in a posted call so it runs after the dialog handles
                     // the button.
@@ -95,7 +95,7 @@ namespace DeltaMaster.Android.UI.Common
             {
                 builder.SetNegativeButton(negBtn, (s, args) =>
                 {
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         new Handler().Post(() =>
                         {

@@ -116,7 +116,7 @@ namespace DeltaMaster.Android.UI.Common
         private void ShowKeyboard()
         {
             // On API levels below 23 the keyboard is not opened or closed in code.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 var imm = (InputMethodManager)Activity.GetSystemService(Context.InputMethodService);
                 imm.ToggleSoftInput(ShowFlags.Forced, HideSoftInputFlags.ImplicitOnly);
@@ -125,7 +125,7 @@ namespace DeltaMaster.Android.UI.Common
 
         private void HideKeyboard()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 var imm = (InputMethodManager)Activity.GetSystemService(Context.InputMethodService);
                 // Posting the call lets it run after the dismissal that follows.

@@ -39,7 +39,7 @@ namespace DeltaMaster.Android.Views.Common
 
         private void SetupStatusBarColor()
         {
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return;
             }
