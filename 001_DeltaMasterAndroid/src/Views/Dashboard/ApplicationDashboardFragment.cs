@@ -17,7 +17,7 @@ using MvvmCross.Platforms.Android.Views.Fragments;
 
 namespace DeltaMaster.Android.Views.Dashboard
 {
-    [MvxFragmentPresentation(typeof(DashboardsViewModel), 2131231257, false)]
+    [MvxFragmentPresentation(typeof(DashboardsViewModel), Resource.Id.viewpager, false)]
     [Register("deltamaster.android.views.dashboard.ApplicationDashboardFragment")]
     public class ApplicationDashboardFragment : MvxFragment<ApplicationDashboardViewModel>, IClickedViewHandler
     {
