@@ -6,6 +6,7 @@ using Pelmerel.Mobile.Commons.Core.File;
 using Pelmerel.Mobile.DeltaMaster.Core.DataService.LocalStorage;
 
 using DeltaMaster.Android.Test;
+using DeltaMaster.Android.Views.Settings;
 using DeltaMasterApp.Mvx.Core.Services;
 using DeltaMasterApp.Mvx.Core.Utils;
 
@@ -278,7 +279,7 @@ namespace DeltaMaster.Android.CoreServices
                 if (ActivityHelper.GetTopActivity() is AndroidX.Fragment.App.FragmentActivity activity)
                 {
                     // Last() throws if the activity has no fragments.
-                    activity.SupportFragmentManager.Fragments.Last().RequestPermissions(new String[] { global::Android.Manifest.Permission.ReadExternalStorage }, 1);
+                    activity.SupportFragmentManager.Fragments.Last().RequestPermissions(new String[] { global::Android.Manifest.Permission.ReadExternalStorage }, DiagnosticsSettingsFragment.ExternalStorageRequestCode);
                 }
 
                 var message = "Missing permissions";
