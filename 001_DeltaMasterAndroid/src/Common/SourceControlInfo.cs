@@ -30,8 +30,7 @@ namespace DeltaMaster.Android.Common
         /// </summary>
         private static SourceControlInfoAttribute GetSourceControlInfo(Assembly assembly)
         {
-            var scInfo = (SourceControlInfoAttribute) Attribute.GetCustomAttribute(assembly, typeof (SourceControlInfoAttribute), false);
-            return scInfo;
+            return (SourceControlInfoAttribute) Attribute.GetCustomAttribute(assembly, typeof (SourceControlInfoAttribute), false);
         }
     }
 

@@ -58,8 +58,7 @@ namespace DeltaMaster.Android.CoreServices
                     {
                         var activityField = activityRecordClass.GetDeclaredField("activity");
                         activityField.Accessible = true;
-                        var activity = (Activity)activityField.Get(activityRecord);
-                        return activity;
+                        return (Activity)activityField.Get(activityRecord);
                     }
                 }
             }

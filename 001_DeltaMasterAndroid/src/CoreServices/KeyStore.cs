@@ -17,8 +17,7 @@ namespace DeltaMaster.Android.CoreServices
         public string GetValue(string keyName)
         {
             // Blocks the calling thread until secure storage answers.
-            var value = SecureStorage.GetAsync(keyName).GetAwaiter().GetResult();
-            return value;
+            return SecureStorage.GetAsync(keyName).GetAwaiter().GetResult();
         }
 
         public void RemoveKey(string keyName)

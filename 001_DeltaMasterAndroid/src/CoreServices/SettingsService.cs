@@ -282,8 +282,7 @@ namespace DeltaMaster.Android.CoreServices
                     activity.SupportFragmentManager.Fragments.Last().RequestPermissions(new String[] { global::Android.Manifest.Permission.ReadExternalStorage }, DiagnosticsSettingsFragment.ExternalStorageRequestCode);
                 }
 
-                var message = "Missing permissions";
-                throw new UnauthorizedAccessException(message);
+                throw new UnauthorizedAccessException("Missing permissions");
             }
 
             // A default suffix of local time to the second, e.g.

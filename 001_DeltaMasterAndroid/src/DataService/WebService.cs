@@ -118,13 +118,12 @@ namespace DeltaMaster.Android.DataService
 
         private SessionIDContainer GetSessionIdContainer(SessionType sessionType)
         {
-            var session = sessionType switch
+            return sessionType switch
             {
                 SessionType.Common => _commonSessionID,
                 SessionType.Export => _exportSessionID,
                 _ => _commonSessionID
             };
-            return session;
         }
 
         private async Task<Tuple<RequestResult, Stream>> CallMobileWebServiceAsync(SessionIDContainer session, string path,
@@ -471,8 +470,7 @@ namespace DeltaMaster.Android.DataService
             }
 
             var args = arguments.Count > 0 ? @"?" + arguments.Cast<string>().SelectMany(name => arguments.GetValues(name), (name, value) => new KeyValuePair<string, string>(name, value)).Select(nameValue => nameValue.Key + @"=" + Uri.EscapeDataString(nameValue.Value)).Join(@"&") : @"";
-            var url = @"http" + (SecureConnection ? @"s" : string.Empty) + @"://" + Server + @"/" + session.GetCookielessSessionUrlPart() + path + args;
-            return url;
+            return @"http" + (SecureConnection ? @"s" : string.Empty) + @"://" + Server + @"/" + session.GetCookielessSessionUrlPart() + path + args;
         }
 
         private HttpClient GetClientForSession(SessionIDContainer session)

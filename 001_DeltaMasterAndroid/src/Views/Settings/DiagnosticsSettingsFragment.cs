@@ -34,9 +34,7 @@ public class DiagnosticsSettingsFragment : MvxFragment<DiagnosticsSettingsViewMo
     {
         base.OnCreateView(inflater, container, savedInstanceState);
 
-        var view = this.BindingInflate(Resource.Layout.diagnostics_view, null);
-
-        return view;
+        return this.BindingInflate(Resource.Layout.diagnostics_view, null);
     }
 
     public void OnBackPressed()

@@ -21,9 +21,7 @@ public class ServerSettingsFragment : MvxFragment<ServerSettingsViewModel>, ICus
     {
         base.OnCreateView(inflater, container, savedInstanceState);
 
-        var view = this.BindingInflate(Resource.Layout.serversettings_view, null);
-
-        return view;
+        return this.BindingInflate(Resource.Layout.serversettings_view, null);
     }
 
     public void OnBackPressed()

@@ -33,8 +33,7 @@ namespace DeltaMaster.Android.UI.App.Converters
             // A missing parameter, or one that is not a bool, is taken as false.
             if (parameter is bool)
             {
-                var param = (bool)parameter;
-                isRedCircle = param;
+                isRedCircle = (bool)parameter;
             }
 
             return value.GetTextColor(isRedCircle);
